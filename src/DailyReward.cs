@@ -1,0 +1,303 @@
+using Copper.Module.ViewManagerSystem;
+using Copper.Utils;
+using Evrivik.RCTM.AI;
+using Evrivik.RCTM.Analytic;
+using Evrivik.RCTM.Cardulum;
+using Evrivik.RCTM.DeLorean;
+using Evrivik.RCTM.Events;
+using Evrivik.RCTM.GeneratedEnums;
+using Evrivik.RCTM.L10N;
+using Evrivik.RCTM.MemoryManagement;
+using Evrivik.RCTM.Player;
+using Evrivik.RCTM.UI;
+using Evrivik.RCTM.Utils;
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.UI;
+
+/// <summary>
+/// Free pack button that alternates between a timed daily pack and an ad-video pack, and shows a
+/// countdown for whichever is pending.
+/// </summary>
+public class DailyReward : MonoBehaviour
+{
+  /// <summary>
+  /// PlayerPrefs key that marks the video confirmation dialog as already shown once.
+  /// </summary>
+  public const string SHOW_VIDEO_ADD_CONFIRMATION_MESSAGE_PREF_KEY = "AlreadySeenVideoReward";
+  [SerializeField]
+  private Button button;
+  [SerializeField]
+  private Text counter;
+  [SerializeField]
+  private Text nextInLabel;
+  [SerializeField]
+  private Image icon;
+  [SerializeField]
+  private Image videoIcon;
+  private const string PACK_NOTIFICATION = "pushnotes__pack";
+  private float nextTime;
+  private bool firstUpdate = true;
+
+  public void Update()
+  {
+    // Refreshes at most once per second after the first frame.
+    if (!this.firstUpdate && (double) Time.time < (double) this.nextTime)
+      return;
+    if ((bool) ((UnityEngine.Object) this.button) && (bool) ((UnityEngine.Object) this.counter))
+    {
+      TimeSpan? dailyRewardTime = this.GetNextDailyRewardTime();
+      // While the daily pack is still counting down, the video pack is offered if videos can play
+      // and none was watched in this daily cycle.
+      if (dailyRewardTime.HasValue && dailyRewardTime.Value.TotalMinutes > 0.0)
+      {
+        if (RewardVideosManager.Instance.CanPlayVideos() && !Account.Instance.DailyRewardVideoShown)
+        {
+          TimeSpan? rewardTime = this.GetNextVideoRewardTime();
+          // The video pack has its own cooldown, counted in minutes from the last daily claim.
+          if (rewardTime.HasValue && rewardTime.Value.TotalSeconds > 0.0)
+          {
+            this.button.interactable = false;
+            this.nextInLabel.enabled = true;
+            this.counter.enabled = true;
+            this.icon.enabled = false;
+            this.icon.GetComponent<JumpingFeedback>().enabled = false;
+            this.videoIcon.enabled = true;
+            this.videoIcon.GetComponent<JumpingFeedback>().enabled = false;
+            this.videoIcon.color = Color.gray;
+            // The countdown is shown as whole minutes and the seconds part, e.g. 90.5 seconds
+            // shows as 1 and 30.
+            this.counter.text = string.Format(Localization.Instance.GetLocalizedString("view__main_hud__video_pack__counter_message"), (object) (int) rewardTime.Value.TotalMinutes, (object) rewardTime.Value.Seconds);
+          }
+          else if (rewardTime.HasValue)
+          {
+            this.button.interactable = true;
+            this.nextInLabel.enabled = false;
+            this.icon.enabled = false;
+            this.icon.GetComponent<JumpingFeedback>().enabled = false;
+            this.videoIcon.enabled = true;
+            this.videoIcon.GetComponent<JumpingFeedback>().enabled = true;
+            this.videoIcon.color = Color.white;
+            this.counter.text = Localization.Instance.GetLocalizedString("view__card_pack__button__watch");
+            this.counter.enabled = true;
+          }
+        }
+        else
+        {
+          this.button.interactable = false;
+          this.nextInLabel.enabled = true;
+          this.counter.enabled = true;
+          this.icon.enabled = true;
+          this.icon.color = Color.gray;
+          // TotalHours is truncated, so 25h30m shows as 25 and 30.
+          this.counter.text = string.Format(Localization.Instance.GetLocalizedString("view__main_hud__free_pack__counter_message"), (object) (int) dailyRewardTime.Value.TotalHours, (object) dailyRewardTime.Value.Minutes);
+          this.icon.GetComponent<JumpingFeedback>().enabled = false;
+          this.videoIcon.enabled = false;
+          this.videoIcon.GetComponent<JumpingFeedback>().enabled = false;
+        }
+      }
+      else if (dailyRewardTime.HasValue)
+      {
+        this.button.interactable = true;
+        this.nextInLabel.enabled = false;
+        this.counter.enabled = true;
+        this.icon.enabled = true;
+        this.icon.color = Color.white;
+        this.counter.text = Localization.Instance.GetLocalizedString("view__main_hud__free_pack__open_message");
+        this.icon.GetComponent<JumpingFeedback>().enabled = true;
+        this.videoIcon.enabled = false;
+        this.videoIcon.GetComponent<JumpingFeedback>().enabled = false;
+      }
+      else
+      {
+        this.button.interactable = false;
+        this.nextInLabel.enabled = false;
+        this.counter.enabled = false;
+        this.icon.enabled = false;
+        this.videoIcon.enabled = false;
+      }
+    }
+    this.nextTime = Time.time + 1f;
+    this.firstUpdate = false;
+  }
+
+  public void OnVideoCompletedEvent(bool wasUnityAd)
+  {
+    string str = !wasUnityAd ? "VideoAdTapjoy" : "VideoAdUnity";
+    AnalyticsWrapper.SendEvent(AnalyticsConstants.VideoAdSeenEventName, new Dictionary<string, object>()
+    {
+      {
+        "videoAdNetwork",
+        (object) str
+      },
+      {
+        "videoAdFeature",
+        (object) "FreePack"
+      }
+    });
+    // A null time marks a video reward, so the daily timer is not reset.
+    this.GiveReward(new DateTime?());
+  }
+
+  public void UI_DailyRewardButton()
+  {
+    // The visible video icon is what tells the tap apart as a video reward or a daily claim.
+    if (this.videoIcon.enabled)
+    {
+      if (!PlayerPrefsX.GetBool("AlreadySeenVideoReward"))
+      {
+        // Marked as seen before the dialog opens, so it shows only once even if it is dismissed.
+        PlayerPrefsX.SetBool("AlreadySeenVideoReward", true);
+        Localization instance = Localization.Instance;
+        GameDialog gameDialog = new GameDialog(instance.GetLocalizedString("video_ad__confirmation__message"));
+        gameDialog.title = instance.GetLocalizedString("video_ad__confirmation__title");
+        gameDialog.acceptButtonString = instance.GetLocalizedString("generic__yes");
+        gameDialog.acceptButtonCallback = new GameDialogCallback(this.PlayVideo);
+        gameDialog.closeButtonCallback = new GameDialogCallback(this.DismissedVideoAdPopup);
+        ViewManager.Instance.AddView((IComparable) GameDialogView.VIEW_ID, (object) gameDialog);
+      }
+      else
+        this.PlayVideo((object) null);
+    }
+    else
+    {
+      // A daily claim needs server time, and a tap is ignored until that time is available.
+      DateTime? dateTime = TimeManager.Instance.GetDateTime();
+      if (!dateTime.HasValue)
+        return;
+      this.GiveReward(dateTime);
+    }
+  }
+
+  private void PlayVideo(object data = null)
+  {
+    CoroutineRunner.RunCoroutine(this.CheckInternetConnectionAndPlayVideo());
+    AnalyticsWrapper.SendEvent(AnalyticsConstants.UserAcceptVideoAdEventName, new Dictionary<string, object>()
+    {
+      {
+        "acceptVideoAdAnswer",
+        (object) "Yes"
+      }
+    });
+  }
+
+  private void DismissedVideoAdPopup(object data = null)
+  {
+    AnalyticsWrapper.SendEvent(AnalyticsConstants.UserAcceptVideoAdEventName, new Dictionary<string, object>()
+    {
+      {
+        "acceptVideoAdAnswer",
+        (object) "No"
+      }
+    });
+  }
+
+  private IEnumerator CheckInternetConnectionAndPlayVideo()
+  {
+    ConnectionManager.StartCheckForInternetConnection(string.Empty);
+    WaitForSeconds waitForSecondsInstance = new WaitForSeconds(1f);
+    // Polls once a second until the connection check reports done.
+    while (!ConnectionManager.checkingDone)
+      yield return (object) waitForSecondsInstance;
+    if (!ConnectionManager.hasInternetConnection)
+      ParkManager.currentParkManager.CloseGame(Localization.Instance.GetLocalizedString("error_no_internet_connection"), "DailyReward:DismissedVideoAdPopup");
+    else if (RewardVideosManager.Instance.CanPlayVideos())
+    {
+      // Frees memory before the ad opens.
+      MemoryCleaner.CleanMemory();
+      RewardVideosManager.Instance.OnDailyVideoCompletedEvent = new Action<bool>(this.OnVideoCompletedEvent);
+      RewardVideosManager.Instance.ShowRewardVideo();
+    }
+  }
+
+  /// <summary>
+  /// A time value means a daily claim and null means a video claim.
+  /// </summary>
+  public void GiveReward(DateTime? time = null)
+  {
+    CardPack cardPackOfPackId;
+    // The very first claim, made before any daily date exists, gives the tutorial pack.
+    if (!Account.Instance.LastDailyRewardDateTime.HasValue)
+      cardPackOfPackId = CardPack.GetCardPackOfPackId("Pack_Tutorial_01");
+    else
+      cardPackOfPackId = CardPack.GetRandomCardPackOfPackType(PackTypeEnum.Daily);
+    if (cardPackOfPackId == null)
+      return;
+    if (time.HasValue)
+    {
+      // A daily claim restarts both the daily and video cooldowns from this moment and re-enables
+      // the video.
+      Account.Instance.LastDailyRewardDateTime = time;
+      Account.Instance.LastVideoRewardDateTime = time;
+      Account.Instance.DailyRewardVideoShown = false;
+      // The same key hash is used to cancel and schedule, so only one pack reminder is ever
+      // pending.
+      NotificationsManager.Instance.CancelNotification("pushnotes__pack".GetHashCode());
+      NotificationsManager.Instance.ScheduleNotification(time.Value.AddHours((double) SimulationParameters.GetDailyRewardTimeIntervalInHours()), Localization.Instance.GetLocalizedString("pushnotes__pack"), "pushnotes__pack".GetHashCode());
+    }
+    else
+      Account.Instance.DailyRewardVideoShown = true;
+    CardPack cardPack = new CardPack();
+    cardPack.Generate(cardPackOfPackId);
+    EventSystem.Dispatch<UIEvent>(UIEvent.OpenPackPressed, (object) cardPack, (object) false);
+  }
+
+  /// <summary>
+  /// Returns null without server time, zero when no reward was ever claimed, and otherwise the time
+  /// left until the next daily pack.
+  /// </summary>
+  private TimeSpan? GetNextDailyRewardTime()
+  {
+    TimeSpan? nullable1 = new TimeSpan?();
+    DateTime? dateTime1 = TimeManager.Instance.GetDateTime();
+    if (dateTime1.HasValue)
+    {
+      DateTime? rewardDateTime = Account.Instance.LastDailyRewardDateTime;
+      if (rewardDateTime.HasValue)
+      {
+        DateTime dateTime2 = Account.Instance.LastDailyRewardDateTime.Value;
+        nullable1 = new TimeSpan?(dateTime2.AddHours((double) SimulationParameters.GetDailyRewardTimeIntervalInHours()).Subtract(dateTime1.Value));
+        // A remainder longer than the interval means the stored time is in the future, such as
+        // after a clock change, so it is reset to now.
+        if (nullable1.Value.TotalHours > (double) SimulationParameters.GetDailyRewardTimeIntervalInHours())
+        {
+          Account.Instance.LastDailyRewardDateTime = dateTime1;
+          DateTime dateTime3 = Account.Instance.LastDailyRewardDateTime.Value;
+          nullable1 = new TimeSpan?(dateTime3.AddHours((double) SimulationParameters.GetDailyRewardTimeIntervalInHours()).Subtract(dateTime1.Value));
+        }
+      }
+      else
+        nullable1 = new TimeSpan?(new TimeSpan());
+    }
+    return nullable1;
+  }
+
+  /// <summary>
+  /// Same rules as the daily timer but counted in minutes.
+  /// </summary>
+  private TimeSpan? GetNextVideoRewardTime()
+  {
+    TimeSpan? rewardTime = new TimeSpan?();
+    DateTime? dateTime1 = TimeManager.Instance.GetDateTime();
+    if (dateTime1.HasValue)
+    {
+      DateTime? rewardDateTime = Account.Instance.LastVideoRewardDateTime;
+      if (rewardDateTime.HasValue)
+      {
+        DateTime dateTime2 = Account.Instance.LastVideoRewardDateTime.Value;
+        rewardTime = new TimeSpan?(dateTime2.AddMinutes((double) SimulationParameters.GetVideoRewardTimeIntervalInMinutes()).Subtract(dateTime1.Value));
+        if (rewardTime.Value.TotalMinutes > (double) SimulationParameters.GetVideoRewardTimeIntervalInMinutes())
+        {
+          Account.Instance.LastVideoRewardDateTime = dateTime1;
+          DateTime dateTime3 = Account.Instance.LastVideoRewardDateTime.Value;
+          rewardTime = new TimeSpan?(dateTime3.AddMinutes((double) SimulationParameters.GetVideoRewardTimeIntervalInMinutes()).Subtract(dateTime1.Value));
+        }
+      }
+      else
+        rewardTime = new TimeSpan?(new TimeSpan());
+    }
+    return rewardTime;
+  }
+}
