@@ -1,0 +1,65 @@
+// Stand-in for UnityEngine.Debug: each log call prints one line to standard output.
+using System;
+
+namespace UnityEngine
+{
+    public static class Debug
+    {
+        public static bool isDebugBuild
+        {
+            get { return true; }
+        }
+
+        public static void Log(object message)
+        {
+            Write("", message);
+        }
+
+        public static void Log(object message, Object context)
+        {
+            Write("", message);
+        }
+
+        public static void LogWarning(object message)
+        {
+            Write("Warning: ", message);
+        }
+
+        public static void LogWarning(object message, Object context)
+        {
+            Write("Warning: ", message);
+        }
+
+        public static void LogError(object message)
+        {
+            Write("Error: ", message);
+            EngineHost.errors.Add(message?.ToString() ?? "Null");
+        }
+
+        public static void LogError(object message, Object context)
+        {
+            LogError(message);
+        }
+
+        public static void LogFormat(string format, params object[] args)
+        {
+            Write("", string.Format(format, args));
+        }
+
+        public static void LogException(Exception exception)
+        {
+            Write("Exception: ", exception);
+            EngineHost.errors.Add(exception.ToString());
+        }
+
+        public static void LogException(Exception exception, Object context)
+        {
+            LogException(exception);
+        }
+
+        static void Write(string prefix, object message)
+        {
+            Console.Out.WriteLine(prefix + (message?.ToString() ?? "Null"));
+        }
+    }
+}

@@ -1,0 +1,80 @@
+// The host side of the engine stand-in (not engine API): player/ and the tests run frames, give touches and the back key, and raise pause, focus and quit.
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public static class EngineHost
+    {
+        // The UI object the finger is on, set by the host; the UI raycast reports it.
+        public static GameObject pointerTarget;
+
+        // Set by Application.Quit: the host ends its loop.
+        public static bool quitRequested;
+
+        // Every error and exception logged since the last Reset.
+        public static readonly List<string> errors = new List<string>();
+
+        public static void RunFrame(float deltaSeconds = 1f / 30f)
+        {
+            SceneRuntime.RunFrame(deltaSeconds);
+        }
+
+        public static void RunFrames(int n)
+        {
+            for (int i = 0; i < n && !quitRequested; i++)
+            {
+                RunFrame();
+            }
+        }
+
+        // Queues one frame with a single finger (id 0) at position in the given phase.
+        public static void QueueTouch(Vector2 position, TouchPhase phase)
+        {
+            Input.Queue(new[] { new Touch { fingerId = 0, position = position, phase = phase } });
+        }
+
+        // Queues one frame with several fingers at once.
+        public static void QueueTouches(params Touch[] touches)
+        {
+            Input.Queue((Touch[])touches.Clone());
+        }
+
+        // The back key, pressed during the next frame.
+        public static void PressBack()
+        {
+            Input.QueueBack();
+        }
+
+        public static void Pause(bool paused)
+        {
+            SceneRuntime.Broadcast("OnApplicationPause", paused);
+        }
+
+        public static void Focus(bool focused)
+        {
+            SceneRuntime.Broadcast("OnApplicationFocus", focused);
+        }
+
+        public static void Quit()
+        {
+            SceneRuntime.Broadcast("OnApplicationQuit", null);
+            quitRequested = true;
+        }
+
+        // Destroys every object and clears the engine's state so a fresh game can start in the same process.
+        public static void Reset()
+        {
+            SceneRuntime.Reset();
+            Coroutines.Reset();
+            Messages.Reset();
+            Time.Reset();
+            Input.Reset();
+            Resources.Reset();
+            PlayerPrefs.ClearCache();
+            UnityEngine.SceneManagement.SceneManager.Reset();
+            pointerTarget = null;
+            quitRequested = false;
+            errors.Clear();
+        }
+    }
+}
