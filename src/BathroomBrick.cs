@@ -1,13 +1,10 @@
-using Evrivik.RCTM.Localization;
 using Evrivik.RCTM.ParkEditor;
-using Evrivik.RCTM.Tutorial;
 using Evrivik.RCTM.DeLorean;
 using UnityEngine;
 using Evrivik.RCTM.Analytic;
 using Evrivik.RCTM.GeneratedEnums;
 using Evrivik.RCTM.Events;
 using Evrivik.RCTM.Sound;
-using CarbonCore.Unity.Extensions;
 
 /// <summary>
 /// Holds only the entity and its bathroom data, and reads nothing from save data.

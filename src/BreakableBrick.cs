@@ -1,15 +1,12 @@
 using System;
 using System.Collections.Generic;
-using Evrivik.RCTM.Localization;
 using Evrivik.RCTM.ParkEditor;
-using Evrivik.RCTM.Tutorial;
 using Evrivik.RCTM.DeLorean;
 using UnityEngine;
 using Evrivik.RCTM.Analytic;
 using Evrivik.RCTM.GeneratedEnums;
 using Evrivik.RCTM.Events;
 using Evrivik.RCTM.Sound;
-using CarbonCore.Unity.Extensions;
 using System.Linq;
 
 /// <summary>

@@ -1,6 +1,7 @@
 using System;
 using System.Text;
 using UnityEngine;
+using Resources = UnityEngine.Resources;
 using UnityEngine.UI;
 using System.Collections;
 using System.Collections.Generic;

@@ -21,6 +21,7 @@ using Copper.Utils;
 
 using Dreamteck.Splines;
 using UnityEngine;
+using Resources = UnityEngine.Resources;
 
 /// <summary>
 /// Builds and edits one coaster at a time. It owns the control nodes, supports, widgets and camera

@@ -1,9 +1,9 @@
 using Evrivik.RCTM;
-using Evrivik.RCTM.Asset;
 using Evrivik.RCTM.Database;
 using Evrivik.RCTM.GeneratedEnums;
 using System.Collections.Generic;
 using UnityEngine;
+using Resources = UnityEngine.Resources;
 
 /// <summary>
 /// Component used to control the visuals of a ride station

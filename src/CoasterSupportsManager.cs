@@ -1,12 +1,10 @@
 using System.Collections.Generic;
 using Dreamteck.Splines;
-using Evrivik.RCTM.Core.AI.Node;
 using Evrivik.RCTM.Events;
 using UnityEngine;
 using UnityEngine.Assertions;
 using Copper;
 using Copper.Utils;
-using Evrivik.RCTM.Core.Utilities;
 using Evrivik.RCTM.GeneratedEnums;
 
 /// <summary>

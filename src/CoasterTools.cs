@@ -5,7 +5,6 @@ using Copper;
 using Evrivik.RCTM.Events;
 using System.Linq;
 using System;
-using Evrivik.RCTM.Core.Utilities;
 public static class CoasterTools
 {
 	/// <summary>
@@ -404,7 +403,7 @@ public static class CoasterTools
 		supports.RemovePostAndReIndex(index);
 	}
 
-	public static Vector4 toVector4(Vector3 vec, float w = 1.0f)
+	public static Vector4 toVector4(this Vector3 vec, float w = 1.0f)
     {
 		return new Vector4(vec.x, vec.y, vec.z,w);
     }

@@ -5,7 +5,6 @@ using UnityEngine;
 
 using DG.Tweening;
 
-using CarbonCore.Utils.Unity.Runtime;
 
 using Copper;
 using Copper.Utils;
@@ -27,7 +26,6 @@ using Evrivik.RCTM.Social;
 using Evrivik.RCTM.UI;
 using Evrivik.RCTM.Utils;
 using Evrivik.RCTM.Views;
-using Evrivik.RCTM.Views.PopupViews;
 using Evrivik.RCTM.Views.TerraformingView;
 
 public class ParkEditor : IEventObserver

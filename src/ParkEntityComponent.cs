@@ -1,6 +1,5 @@
 using Copper.Utils;
 using DG.Tweening;
-using Evrivik.RCTM.Ads;
 using Evrivik.RCTM.Sound;
 using Evrivik.RCTM.Utils;
 using System.Collections;

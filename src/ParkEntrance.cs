@@ -10,7 +10,6 @@ using Evrivik.RCTM.Sound;
 using Evrivik.RCTM.AI;
 using Evrivik.RCTM.Events;
 using Evrivik.RCTM.Analytic;
-using Evrivik.RCTM.Assistant;
 
 /// <summary>
 /// Park gate that fills a cash store from visitor flow times ticket price, capped by storage, until

@@ -1,4 +1,5 @@
 using UnityEngine;
+using Copper.Utils;
 using System;
 using System.Collections;
 using System.Collections.Generic;

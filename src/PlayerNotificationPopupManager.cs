@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using Copper.Model;
 using Copper.Module.ViewManagerSystem;
 using Copper.Utils;
 using Evrivik.RCTM;

@@ -9,7 +9,6 @@ using Evrivik.RCTM.L10N;
 using Evrivik.RCTM.GeneratedEnums;
 using Evrivik.RCTM.Player;
 using Evrivik.RCTM.DeLorean;
-using Copper.Module.EventSystem;
 
 public class Shop
 {

@@ -15,7 +15,6 @@ using Evrivik.RCTM.UI;
 using Evrivik.RCTM.Analytic;
 
 using Copper.Module.ViewManagerSystem;
-using Copper.Module.SceneManagerSystem;
 using Copper.Utils;
 
 public class ShopButton : MonoBehaviour

@@ -16,6 +16,7 @@ using Evrivik.RCTM.Analytic;
 using Evrivik.RCTM.UI;
 using Evrivik.RCTM.Player;
 using Evrivik.RCTM.Events;
+using FriendInfo = Evrivik.RCTM.Social.FriendInfo;
 
 public class SocialGiftView : BaseView
 {

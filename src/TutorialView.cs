@@ -8,7 +8,6 @@ using Evrivik.RCTM.Database;
 using Evrivik.RCTM.Events;
 using Evrivik.RCTM.GeneratedEnums;
 using Evrivik.RCTM.GameState;
-using Evrivik.RCTM.Junkify.UI;
 using Evrivik.RCTM.L10N;
 using Evrivik.RCTM.ParkEditor;
 using Evrivik.RCTM.Player;

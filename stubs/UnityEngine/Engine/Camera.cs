@@ -11,15 +11,25 @@ namespace UnityEngine
         public bool orthographic;
         public float orthographicSize = 5f;
 
+        static Camera cachedMain;
+
+        // The first enabled camera on an active object tagged MainCamera (kept until it stops being one).
         public static Camera main
         {
             get
             {
+                Camera c = cachedMain;
+                if (!(c is null) && !c.isDestroyed && c.m_enabled && c.m_gameObject.activeInHierarchy && c.m_gameObject.CompareTag("MainCamera"))
+                {
+                    return c;
+                }
+                cachedMain = null;
                 foreach (GameObject go in GameObject.FindGameObjectsWithTag("MainCamera"))
                 {
-                    Camera c = go.GetComponent<Camera>();
+                    c = go.GetComponent<Camera>();
                     if (c != null && c.enabled)
                     {
+                        cachedMain = c;
                         return c;
                     }
                 }
@@ -98,17 +108,6 @@ namespace UnityEngine
         {
             Vector3 v = WorldToViewportPoint(position);
             return new Vector3(v.x * pixelWidth, v.y * pixelHeight, v.z);
-        }
-
-        public Vector3 ViewportToWorldPoint(Vector3 position)
-        {
-            Transform tr = transform;
-            return tr.position + tr.rotation * ViewportToCamera(position.x, position.y, position.z);
-        }
-
-        public Vector3 ScreenToWorldPoint(Vector3 position)
-        {
-            return ViewportToWorldPoint(new Vector3(position.x / pixelWidth, position.y / pixelHeight, position.z));
         }
     }
 }

@@ -56,6 +56,12 @@ namespace UnityEngine
                 {
                     ((Behaviour)p.Value).m_enabled = b.m_enabled;
                 }
+                GameObject owner = p.Value.m_gameObject;
+                if (owner.isPlaceholder && Placeholders.ShouldFill(owner, p.Value.GetType()))
+                {
+                    // Fields that the placeholder it was copied from left blank are filled from the copy's own depth.
+                    Placeholders.Fill(p.Value, owner);
+                }
             }
             Transform rt = root.m_transform;
             Transform st = source.m_transform;
@@ -97,7 +103,8 @@ namespace UnityEngine
             go.layer = src.layer;
             go.m_activeSelf = src.m_activeSelf;
             go.isPlaceholder = src.isPlaceholder;
-            go.fillDepth = src.fillDepth;
+            // A copy of a placeholder is a fresh instance: its blank fields are filled again from its own depth.
+            go.fillDepth = parentClone is null ? 0 : parentClone.fillDepth + 1;
             map[src] = go;
             map[src.m_transform] = go.m_transform;
             pairs.Add(new KeyValuePair<Component, Component>(src.m_transform, go.m_transform));
@@ -156,7 +163,7 @@ namespace UnityEngine
             copy = null;
             if (value == null)
             {
-                return !typeof(Object).IsAssignableFrom(declared) || true;
+                return true;
             }
             Type vt = value.GetType();
             if (value is Object o)
@@ -212,7 +219,7 @@ namespace UnityEngine
                     return false;
                 }
             }
-            if (!vt.IsSerializable || vt.IsAbstract)
+            if (!Placeholders.IsSerializableClass(vt))
             {
                 return false;
             }

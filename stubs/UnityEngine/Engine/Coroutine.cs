@@ -37,10 +37,6 @@ namespace UnityEngine
     {
     }
 
-    public sealed class WaitForFixedUpdate : YieldInstruction
-    {
-    }
-
     public abstract class CustomYieldInstruction : IEnumerator
     {
         public abstract bool keepWaiting { get; }
@@ -109,7 +105,6 @@ namespace UnityEngine
     {
         internal bool m_isDone;
         internal float m_progress;
-        internal Action onFinish;
         bool m_allowSceneActivation = true;
 
         public bool isDone
@@ -128,15 +123,10 @@ namespace UnityEngine
             set { m_allowSceneActivation = value; }
         }
 
-        public int priority { get; set; }
-
-        public event Action<AsyncOperation> completed;
-
         internal void Finish()
         {
             m_progress = 1f;
             m_isDone = true;
-            completed?.Invoke(this);
         }
     }
 }

@@ -15,17 +15,7 @@ namespace UnityEngine
             Write("", message);
         }
 
-        public static void Log(object message, Object context)
-        {
-            Write("", message);
-        }
-
         public static void LogWarning(object message)
-        {
-            Write("Warning: ", message);
-        }
-
-        public static void LogWarning(object message, Object context)
         {
             Write("Warning: ", message);
         }
@@ -34,11 +24,6 @@ namespace UnityEngine
         {
             Write("Error: ", message);
             EngineHost.errors.Add(message?.ToString() ?? "Null");
-        }
-
-        public static void LogError(object message, Object context)
-        {
-            LogError(message);
         }
 
         public static void LogFormat(string format, params object[] args)
@@ -50,11 +35,6 @@ namespace UnityEngine
         {
             Write("Exception: ", exception);
             EngineHost.errors.Add(exception.ToString());
-        }
-
-        public static void LogException(Exception exception, Object context)
-        {
-            LogException(exception);
         }
 
         static void Write(string prefix, object message)

@@ -1,4 +1,5 @@
 // The host side of the engine stand-in (not engine API): player/ and the tests run frames, give touches and the back key, and raise pause, focus and quit.
+using System;
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -11,12 +12,22 @@ namespace UnityEngine
         // Set by Application.Quit: the host ends its loop.
         public static bool quitRequested;
 
+        // Called with a scene's name when it loads, after the old scene's objects are gone: scenes are not written,
+        // so the host makes the objects the scene would hold.
+        public static Action<string> buildScene;
+
         // Every error and exception logged since the last Reset.
         public static readonly List<string> errors = new List<string>();
+
+        static bool quitSent;
 
         public static void RunFrame(float deltaSeconds = 1f / 30f)
         {
             SceneRuntime.RunFrame(deltaSeconds);
+            if (quitRequested)
+            {
+                Quit();
+            }
         }
 
         public static void RunFrames(int n)
@@ -55,10 +66,15 @@ namespace UnityEngine
             SceneRuntime.Broadcast("OnApplicationFocus", focused);
         }
 
+        // Ends the game as the engine does: OnApplicationQuit once, then the host's loop stops (Application.Quit ends up here after its frame).
         public static void Quit()
         {
-            SceneRuntime.Broadcast("OnApplicationQuit", null);
             quitRequested = true;
+            if (!quitSent)
+            {
+                quitSent = true;
+                SceneRuntime.Broadcast("OnApplicationQuit", null);
+            }
         }
 
         // Destroys every object and clears the engine's state so a fresh game can start in the same process.
@@ -74,6 +90,7 @@ namespace UnityEngine
             UnityEngine.SceneManagement.SceneManager.Reset();
             pointerTarget = null;
             quitRequested = false;
+            quitSent = false;
             errors.Clear();
         }
     }

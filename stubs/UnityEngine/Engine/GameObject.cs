@@ -88,13 +88,6 @@ namespace UnityEngine
             }
         }
 
-        public bool isStatic { get; set; }
-
-        public UnityEngine.SceneManagement.Scene scene
-        {
-            get { return UnityEngine.SceneManagement.SceneManager.GetActiveScene(); }
-        }
-
         public void SetActive(bool value)
         {
             if (m_activeSelf == value || isDestroyed)
@@ -143,24 +136,6 @@ namespace UnityEngine
                 }
             }
             return null;
-        }
-
-        public Component GetComponent(string type)
-        {
-            foreach (Component c in components)
-            {
-                if (!c.isDestroyed && c.GetType().Name == type)
-                {
-                    return c;
-                }
-            }
-            return null;
-        }
-
-        public bool TryGetComponent<T>(out T component)
-        {
-            component = GetComponent<T>();
-            return component != null;
         }
 
         public T[] GetComponents<T>()
@@ -284,32 +259,6 @@ namespace UnityEngine
             return list.ToArray();
         }
 
-        public void SendMessage(string methodName)
-        {
-            SendMessage(methodName, null, SendMessageOptions.RequireReceiver);
-        }
-
-        public void SendMessage(string methodName, object value)
-        {
-            SendMessage(methodName, value, SendMessageOptions.RequireReceiver);
-        }
-
-        public void SendMessage(string methodName, object value, SendMessageOptions options)
-        {
-            bool received = false;
-            foreach (Component c in components.ToArray())
-            {
-                if (c is MonoBehaviour mb && !mb.isDestroyed)
-                {
-                    received |= Messages.Send(mb, methodName, value);
-                }
-            }
-            if (!received && options == SendMessageOptions.RequireReceiver)
-            {
-                Debug.LogError("SendMessage " + methodName + " has no receiver!");
-            }
-        }
-
         public static GameObject Find(string name)
         {
             return SceneRuntime.Find(name);
@@ -346,9 +295,4 @@ namespace UnityEngine
         }
     }
 
-    public enum SendMessageOptions
-    {
-        RequireReceiver = 0,
-        DontRequireReceiver = 1
-    }
 }

@@ -10,7 +10,6 @@ namespace UnityEngine
         static readonly Dictionary<int, Vector2> lastPositions = new Dictionary<int, Vector2>();
         static bool backQueued;
         static bool backThisFrame;
-        static Vector3 lastMouse;
 
         internal static void Queue(Touch[] touches)
         {
@@ -44,10 +43,6 @@ namespace UnityEngine
                     lastPositions[t.fingerId] = t.position;
                 }
             }
-            if (current.Length > 0)
-            {
-                lastMouse = current[0].position;
-            }
             backThisFrame = backQueued;
             backQueued = false;
         }
@@ -63,7 +58,6 @@ namespace UnityEngine
             lastPositions.Clear();
             backQueued = false;
             backThisFrame = false;
-            lastMouse = Vector3.zero;
         }
 
         public static int touchCount
@@ -74,26 +68,6 @@ namespace UnityEngine
         public static Touch GetTouch(int index)
         {
             return current[index];
-        }
-
-        public static Touch[] touches
-        {
-            get { return (Touch[])current.Clone(); }
-        }
-
-        public static Vector3 mousePosition
-        {
-            get { return lastMouse; }
-        }
-
-        public static bool GetMouseButton(int button)
-        {
-            return button == 0 && current.Length > 0 && current[0].phase != TouchPhase.Ended && current[0].phase != TouchPhase.Canceled;
-        }
-
-        public static bool GetMouseButtonDown(int button)
-        {
-            return button == 0 && current.Length > 0 && current[0].phase == TouchPhase.Began;
         }
 
         public static bool GetMouseButtonUp(int button)

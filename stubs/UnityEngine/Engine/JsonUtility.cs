@@ -59,7 +59,7 @@ namespace UnityEngine
             {
                 return true;
             }
-            return t.IsSerializable && !typeof(IEnumerable).IsAssignableFrom(t);
+            return t.IsDefined(typeof(SerializableAttribute), false) && !typeof(IEnumerable).IsAssignableFrom(t);
         }
 
         static void FieldsOnly(JsonTypeInfo info)
@@ -72,7 +72,8 @@ namespace UnityEngine
             if (info.CreateObject == null && !info.Type.IsValueType && !info.Type.IsAbstract)
             {
                 Type type = info.Type;
-                info.CreateObject = () => RuntimeHelpers.GetUninitializedObject(type);
+                ConstructorInfo ctor = type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, Type.EmptyTypes);
+                info.CreateObject = () => ctor != null ? ctor.Invoke(null) : RuntimeHelpers.GetUninitializedObject(type);
             }
             List<Type> chain = new List<Type>();
             for (Type t = info.Type; t != null && t != typeof(object) && t != typeof(ValueType); t = t.BaseType)
@@ -84,7 +85,7 @@ namespace UnityEngine
             {
                 foreach (FieldInfo f in t.GetFields(Fields))
                 {
-                    if (f.IsStatic || f.IsInitOnly || f.IsLiteral || f.IsNotSerialized)
+                    if (f.IsStatic || f.IsInitOnly || f.IsLiteral || f.IsDefined(typeof(NonSerializedAttribute), false))
                     {
                         continue;
                     }

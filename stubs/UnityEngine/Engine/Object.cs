@@ -19,11 +19,6 @@ namespace UnityEngine
             set { objectName = value; }
         }
 
-        public int GetInstanceID()
-        {
-            return instanceId;
-        }
-
         // A copy of an asset (not a GameObject or component) for Instantiate.
         internal virtual Object CloneAsset()
         {

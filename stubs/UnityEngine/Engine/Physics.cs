@@ -116,7 +116,6 @@ namespace UnityEngine
 
     public class MeshCollider : Collider
     {
-        public Mesh sharedMesh { get; set; }
     }
 
     public struct RaycastHit

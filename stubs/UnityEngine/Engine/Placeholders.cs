@@ -18,7 +18,14 @@ namespace UnityEngine
 
         internal static bool IsSerialized(FieldInfo f)
         {
-            return !f.IsStatic && !f.IsNotSerialized && (f.IsPublic || f.IsDefined(typeof(SerializeField), false));
+            return !f.IsStatic && !f.IsDefined(typeof(NonSerializedAttribute), false) && (f.IsPublic || f.IsDefined(typeof(SerializeField), false));
+        }
+
+        // A plain class or struct the engine serializes by value: marked [Serializable], not an engine object or a collection.
+        internal static bool IsSerializableClass(Type t)
+        {
+            return t.IsDefined(typeof(SerializableAttribute), false) && !t.IsAbstract && !t.IsPrimitive && !t.IsEnum && t != typeof(string)
+                && !typeof(Object).IsAssignableFrom(t) && !typeof(System.Collections.IEnumerable).IsAssignableFrom(t) && !typeof(Delegate).IsAssignableFrom(t);
         }
 
         // A type that can be made for t: t itself, or for an abstract type the first concrete subclass by name in its assembly.
@@ -55,17 +62,50 @@ namespace UnityEngine
             return found;
         }
 
+        // Whether the blank fields of a component of this type on go are filled: to a bounded depth, and not again
+        // inside a placeholder made for the same type, so that types holding one another stop.
+        internal static bool ShouldFill(GameObject go, Type type)
+        {
+            if (IsEngineType(type) || go.fillDepth >= 6)
+            {
+                return false;
+            }
+            for (Transform t = go.m_transform.m_parent; !(t is null) && t.m_gameObject.fillDepth > 0; t = t.m_parent)
+            {
+                foreach (Component c in t.m_gameObject.components)
+                {
+                    if (c.GetType() == type)
+                    {
+                        return false;
+                    }
+                }
+            }
+            return true;
+        }
+
         internal static void Fill(Component c, GameObject owner)
         {
             for (Type t = c.GetType(); t != null && !IsEngineType(t); t = t.BaseType)
             {
                 foreach (FieldInfo f in t.GetFields(Fields))
                 {
-                    if (f.IsInitOnly || !IsSerialized(f) || !typeof(Object).IsAssignableFrom(f.FieldType) || f.FieldType == typeof(Object))
+                    if (f.IsInitOnly || !IsSerialized(f) || !(f.GetValue(c) is null))
                     {
                         continue;
                     }
-                    if (!(f.GetValue(c) is null))
+                    if (f.FieldType.IsArray || f.FieldType == typeof(string) || (f.FieldType.IsGenericType && f.FieldType.GetGenericTypeDefinition() == typeof(List<>)))
+                    {
+                        // The engine's serializer never leaves a string, array or list field empty: arrays and lists stay empty.
+                        f.SetValue(c, f.FieldType.IsArray ? Array.CreateInstance(f.FieldType.GetElementType(), 0) : f.FieldType == typeof(string) ? "" : Activator.CreateInstance(f.FieldType));
+                        continue;
+                    }
+                    if (!f.FieldType.IsValueType && IsSerializableClass(f.FieldType) && !IsEngineType(f.FieldType))
+                    {
+                        // The engine's serializer never leaves a [Serializable] class field empty.
+                        f.SetValue(c, NewSerializable(f.FieldType));
+                        continue;
+                    }
+                    if (!typeof(Object).IsAssignableFrom(f.FieldType) || f.FieldType == typeof(Object))
                     {
                         continue;
                     }
@@ -91,6 +131,18 @@ namespace UnityEngine
             }
             if (typeof(Component).IsAssignableFrom(made))
             {
+                // Objects of a prefab that refer to one another: a field of a type that the placeholder or one of its
+                // placeholder parents already carries points there.
+                for (Transform t = owner.m_transform; !(t is null) && (t.m_gameObject.isPlaceholder || t == owner.m_transform); t = t.m_parent)
+                {
+                    foreach (Component c in t.m_gameObject.components)
+                    {
+                        if (type.IsInstanceOfType(c) && !typeof(Transform).IsAssignableFrom(made))
+                        {
+                            return c;
+                        }
+                    }
+                }
                 GameObject child = NewChild(name, owner);
                 if (typeof(Transform).IsAssignableFrom(made))
                 {
@@ -101,8 +153,28 @@ namespace UnityEngine
             return NewAsset(made, name);
         }
 
+        static object NewSerializable(Type t)
+        {
+            try
+            {
+                return Activator.CreateInstance(t, true);
+            }
+            catch (Exception)
+            {
+                return System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(t);
+            }
+        }
+
         internal static Object NewAsset(Type type, string name)
         {
+            if (type == typeof(Sprite))
+            {
+                Texture2D texture = new Texture2D(1, 1);
+                texture.name = name;
+                Sprite sprite = Sprite.Create(texture, new Rect(0f, 0f, 1f, 1f), new Vector2(0.5f, 0.5f));
+                sprite.name = name;
+                return sprite;
+            }
             Object asset;
             try
             {
@@ -116,7 +188,7 @@ namespace UnityEngine
             return asset;
         }
 
-        static GameObject NewChild(string name, GameObject owner)
+        internal static GameObject NewChild(string name, GameObject owner)
         {
             GameObject go = new GameObject(name, owner.isAsset, true);
             go.isPlaceholder = true;

@@ -78,20 +78,6 @@ namespace UnityEngine
             }
         }
 
-        public Vector3 anchoredPosition3D
-        {
-            get
-            {
-                Vector2 a = anchoredPosition;
-                return new Vector3(a.x, a.y, m_localPosition.z);
-            }
-            set
-            {
-                anchoredPosition = new Vector2(value.x, value.y);
-                m_localPosition = new Vector3(m_localPosition.x, m_localPosition.y, value.z);
-            }
-        }
-
         public Vector2 offsetMin
         {
             get
@@ -135,15 +121,6 @@ namespace UnityEngine
             {
                 m_sizeDelta = new Vector2(m_sizeDelta.x, size - pr.height * (m_anchorMax.y - m_anchorMin.y));
             }
-        }
-
-        public void GetWorldCorners(Vector3[] fourCornersArray)
-        {
-            Rect r = rect;
-            fourCornersArray[0] = TransformPoint(new Vector3(r.x, r.y, 0f));
-            fourCornersArray[1] = TransformPoint(new Vector3(r.x, r.y + r.height, 0f));
-            fourCornersArray[2] = TransformPoint(new Vector3(r.x + r.width, r.y + r.height, 0f));
-            fourCornersArray[3] = TransformPoint(new Vector3(r.x + r.width, r.y, 0f));
         }
 
         internal override void CopyEngineState(Component source, Func<object, object> remap)

@@ -13,11 +13,6 @@ namespace UnityEngine
             set { m_enabled = value; }
         }
 
-        public bool isVisible
-        {
-            get { return m_enabled && m_gameObject.activeInHierarchy; }
-        }
-
         public Rendering.ShadowCastingMode shadowCastingMode { get; set; } = Rendering.ShadowCastingMode.On;
 
         public bool receiveShadows { get; set; } = true;
@@ -61,6 +56,13 @@ namespace UnityEngine
             }
         }
 
+        // A copy shares the material until it asks for its own (Instantiate).
+        internal override void CopyEngineState(Component source, System.Func<object, object> remap)
+        {
+            base.CopyEngineState(source, remap);
+            m_materialInstanced = false;
+        }
+
         // No mesh is drawn: the bounds are a unit box scaled like the object, centred on it.
         public Bounds bounds
         {
@@ -79,19 +81,6 @@ namespace UnityEngine
     public sealed class MeshFilter : Component
     {
         public Mesh sharedMesh { get; set; }
-
-        public Mesh mesh
-        {
-            get
-            {
-                if (sharedMesh is null)
-                {
-                    sharedMesh = new Mesh();
-                }
-                return sharedMesh;
-            }
-            set { sharedMesh = value; }
-        }
     }
 }
 

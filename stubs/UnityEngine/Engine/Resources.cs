@@ -15,23 +15,64 @@ namespace UnityEngine
             get { return Path.Combine(AppContext.BaseDirectory, "Resources"); }
         }
 
+        // The file at path (no extension, any extension; names compared without regard to case, like the device's asset lookup).
         static string FindFile(string path)
         {
-            string full = Path.Combine(Root, path.Replace('\\', '/'));
-            string dir = Path.GetDirectoryName(full);
-            string stem = Path.GetFileName(full);
+            string[] parts = path.Replace('\\', '/').Split('/', StringSplitOptions.RemoveEmptyEntries);
+            if (parts.Length == 0)
+            {
+                return null;
+            }
+            string dir = Root;
+            for (int i = 0; i < parts.Length - 1; i++)
+            {
+                if (!Directory.Exists(dir))
+                {
+                    return null;
+                }
+                string next = null;
+                foreach (string d in Directory.GetDirectories(dir))
+                {
+                    string n = Path.GetFileName(d);
+                    if (n == parts[i])
+                    {
+                        next = d;
+                        break;
+                    }
+                    if (next == null && string.Equals(n, parts[i], StringComparison.OrdinalIgnoreCase))
+                    {
+                        next = d;
+                    }
+                }
+                if (next == null)
+                {
+                    return null;
+                }
+                dir = next;
+            }
             if (!Directory.Exists(dir))
             {
                 return null;
             }
+            string stem = parts[parts.Length - 1];
+            string found = null;
             foreach (string f in Directory.GetFiles(dir))
             {
-                if (Path.GetFileNameWithoutExtension(f) == stem && !f.EndsWith(".meta", StringComparison.Ordinal))
+                if (f.EndsWith(".meta", StringComparison.Ordinal))
+                {
+                    continue;
+                }
+                string n = Path.GetFileNameWithoutExtension(f);
+                if (n == stem)
                 {
                     return f;
                 }
+                if (found == null && string.Equals(n, stem, StringComparison.OrdinalIgnoreCase))
+                {
+                    found = f;
+                }
             }
-            return null;
+            return found;
         }
 
         public static T Load<T>(string path) where T : Object
@@ -89,12 +130,6 @@ namespace UnityEngine
             if (concrete == null)
             {
                 return null;
-            }
-            if (concrete == typeof(Sprite))
-            {
-                Texture2D tex = new Texture2D(1, 1);
-                tex.name = name;
-                return Sprite.Create(tex, new Rect(0f, 0f, 1f, 1f), new Vector2(0.5f, 0.5f));
             }
             return Placeholders.NewAsset(concrete, name);
         }

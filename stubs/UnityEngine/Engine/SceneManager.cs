@@ -37,16 +37,10 @@ namespace UnityEngine.SceneManagement
             return active;
         }
 
+        // The engine loads a scene at the end of the frame; here the loading is done before the next frame's Start.
         public static void LoadScene(string sceneName)
         {
-            LoadScene(sceneName, LoadSceneMode.Single);
-        }
-
-        public static void LoadScene(string sceneName, LoadSceneMode mode)
-        {
-            // The engine loads a scene at the end of the frame; here the loading is done before the next frame's Start.
-            AsyncOperation op = new AsyncOperation();
-            pending.Add(new KeyValuePair<string, AsyncOperation>(sceneName, op));
+            pending.Add(new KeyValuePair<string, AsyncOperation>(sceneName, new AsyncOperation()));
         }
 
         public static AsyncOperation LoadSceneAsync(string sceneName)
@@ -55,11 +49,6 @@ namespace UnityEngine.SceneManagement
             op.m_progress = 0.1f;
             pending.Add(new KeyValuePair<string, AsyncOperation>(sceneName, op));
             return op;
-        }
-
-        public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode)
-        {
-            return LoadSceneAsync(sceneName);
         }
 
         internal static void ProcessPending()
@@ -86,7 +75,7 @@ namespace UnityEngine.SceneManagement
         {
             SceneRuntime.DestroyRoots(true);
             active = new Scene { m_name = sceneName };
-            Time.LevelLoaded();
+            EngineHost.buildScene?.Invoke(sceneName);
             Debug.Log("SceneManager: loaded scene " + sceneName);
             sceneLoaded?.Invoke(active, LoadSceneMode.Single);
         }

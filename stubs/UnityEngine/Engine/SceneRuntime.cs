@@ -6,7 +6,9 @@ namespace UnityEngine
 {
     internal static class SceneRuntime
     {
+        // Every live scene object, in creation order; destroyed ones are dropped at the end of the frame.
         static readonly List<GameObject> objects = new List<GameObject>();
+        static bool objectsDirty;
         static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
         static readonly List<MonoBehaviour> pendingStart = new List<MonoBehaviour>();
         static readonly List<KeyValuePair<Object, float>> destroyQueue = new List<KeyValuePair<Object, float>>();
@@ -191,7 +193,7 @@ namespace UnityEngine
             Component c = Cloner.NewComponent(type);
             c.m_gameObject = go;
             go.components.Add(c);
-            if (!Placeholders.IsEngineType(type) && go.fillDepth < 2)
+            if (Placeholders.ShouldFill(go, type))
             {
                 Placeholders.Fill(c, go);
             }
@@ -440,7 +442,7 @@ namespace UnityEngine
                 }
                 g.isDestroyed = true;
             }
-            objects.RemoveAll(o => o.isDestroyed);
+            objectsDirty = true;
         }
 
         static void DestroyComponent(Component c)
@@ -505,6 +507,11 @@ namespace UnityEngine
             }
             Coroutines.Tick(true);
             ProcessDestroyQueue();
+            if (objectsDirty)
+            {
+                objects.RemoveAll(o => o.isDestroyed);
+                objectsDirty = false;
+            }
             behaviours.RemoveAll(b =>
             {
                 if (b.isDestroyed)
@@ -562,8 +569,13 @@ namespace UnityEngine
 
         internal static void Reset()
         {
-            DestroyRoots(false);
+            // OnDestroy handlers may make new objects; those go too, within a few passes.
+            for (int pass = 0; pass < 3 && Roots().Count > 0; pass++)
+            {
+                DestroyRoots(false);
+            }
             objects.Clear();
+            objectsDirty = false;
             behaviours.Clear();
             pendingStart.Clear();
             destroyQueue.Clear();

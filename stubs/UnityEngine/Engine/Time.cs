@@ -9,7 +9,6 @@ namespace UnityEngine
         static float s_unscaledDeltaTime;
         static float s_timeScale = 1f;
         static int s_frameCount;
-        static float s_levelLoadTime;
 
         public static float time
         {
@@ -36,11 +35,6 @@ namespace UnityEngine
             get { return s_unscaledTime; }
         }
 
-        public static float timeSinceLevelLoad
-        {
-            get { return s_time - s_levelLoadTime; }
-        }
-
         public static float timeScale
         {
             get { return s_timeScale; }
@@ -61,11 +55,6 @@ namespace UnityEngine
             s_time += s_deltaTime;
         }
 
-        internal static void LevelLoaded()
-        {
-            s_levelLoadTime = s_time;
-        }
-
         internal static void Reset()
         {
             s_time = 0f;
@@ -74,7 +63,6 @@ namespace UnityEngine
             s_unscaledDeltaTime = 0f;
             s_timeScale = 1f;
             s_frameCount = 0;
-            s_levelLoadTime = 0f;
         }
     }
 }

@@ -80,7 +80,17 @@ namespace UnityEngine
 
         public Transform parent
         {
-            get { return m_parent; }
+            get
+            {
+                // A placeholder stands for a prefab or scene object: the parent it is asked for is made blank.
+                if (m_parent is null && m_gameObject.isPlaceholder && !m_gameObject.isAsset)
+                {
+                    GameObject blank = new GameObject(m_gameObject.name + "Parent", false, this is RectTransform);
+                    blank.isPlaceholder = true;
+                    SetParent(blank.m_transform, true);
+                }
+                return m_parent;
+            }
             set { SetParent(value, true); }
         }
 
@@ -101,8 +111,6 @@ namespace UnityEngine
         {
             get { return children.Count; }
         }
-
-        public bool hasChanged { get; set; }
 
         public Matrix4x4 localToWorldMatrix
         {
@@ -168,14 +176,13 @@ namespace UnityEngine
             }
         }
 
-        public void SetPositionAndRotation(Vector3 position, Quaternion rotation)
-        {
-            this.position = position;
-            this.rotation = rotation;
-        }
-
         public Transform GetChild(int index)
         {
+            // A placeholder stands for a prefab or scene object: the children it is asked for are made blank.
+            while (m_gameObject.isPlaceholder && index >= children.Count)
+            {
+                Placeholders.NewChild("Child" + children.Count, m_gameObject);
+            }
             if (index < 0 || index >= children.Count)
             {
                 throw new UnityException("Transform child out of bounds");
@@ -203,7 +210,12 @@ namespace UnityEngine
                 }
                 if (next is null)
                 {
-                    return null;
+                    if (!t.m_gameObject.isPlaceholder)
+                    {
+                        return null;
+                    }
+                    // A placeholder stands for a prefab or scene object: the child it is asked for is made blank.
+                    next = Placeholders.NewChild(part, t.m_gameObject).m_transform;
                 }
                 t = next;
             }
@@ -267,11 +279,6 @@ namespace UnityEngine
             return m_parent is null ? p : m_parent.TransformPoint(p);
         }
 
-        public Vector3 TransformPoint(float x, float y, float z)
-        {
-            return TransformPoint(new Vector3(x, y, z));
-        }
-
         public Vector3 InverseTransformPoint(Vector3 position)
         {
             Vector3 p = m_parent is null ? position : m_parent.InverseTransformPoint(position);
@@ -304,64 +311,22 @@ namespace UnityEngine
 
         public void Translate(Vector3 translation)
         {
-            Translate(translation, Space.Self);
+            position = position + TransformDirection(translation);
         }
 
         public void Translate(float x, float y, float z)
         {
-            Translate(new Vector3(x, y, z), Space.Self);
-        }
-
-        public void Translate(Vector3 translation, Space relativeTo)
-        {
-            position = position + (relativeTo == Space.World ? translation : TransformDirection(translation));
+            Translate(new Vector3(x, y, z));
         }
 
         public void Rotate(Vector3 eulers)
         {
-            Rotate(eulers, Space.Self);
-        }
-
-        public void Rotate(Vector3 eulers, Space relativeTo)
-        {
-            Quaternion q = Quaternion.Euler(eulers.x, eulers.y, eulers.z);
-            if (relativeTo == Space.Self)
-            {
-                m_localRotation = m_localRotation * q;
-            }
-            else
-            {
-                rotation = q * rotation;
-            }
-        }
-
-        public void Rotate(float xAngle, float yAngle, float zAngle)
-        {
-            Rotate(new Vector3(xAngle, yAngle, zAngle), Space.Self);
+            m_localRotation = m_localRotation * Quaternion.Euler(eulers.x, eulers.y, eulers.z);
         }
 
         public void Rotate(Vector3 axis, float angle)
         {
-            Rotate(axis, angle, Space.Self);
-        }
-
-        public void Rotate(Vector3 axis, float angle, Space relativeTo)
-        {
-            if (relativeTo == Space.Self)
-            {
-                m_localRotation = m_localRotation * Quaternion.AngleAxis(angle, axis);
-            }
-            else
-            {
-                rotation = Quaternion.AngleAxis(angle, axis) * rotation;
-            }
-        }
-
-        public void RotateAround(Vector3 point, Vector3 axis, float angle)
-        {
-            Quaternion q = Quaternion.AngleAxis(angle, axis);
-            position = point + q * (position - point);
-            rotation = q * rotation;
+            m_localRotation = m_localRotation * Quaternion.AngleAxis(angle, axis);
         }
 
         public void LookAt(Transform target)
@@ -407,11 +372,6 @@ namespace UnityEngine
         }
     }
 
-    public enum Space
-    {
-        World = 0,
-        Self = 1
-    }
 
     public class UnityException : Exception
     {

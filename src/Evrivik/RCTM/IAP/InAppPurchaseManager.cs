@@ -1,7 +1,6 @@
 #if IAP_IMPLEMENTED && !UNITY_WEBGL
 using System;
 using System.Collections.Generic;
-using CarbonCore.Utils.Unity.Runtime.Core;
 using Copper;
 using Copper.Utils;
 using Copper.Module.ViewManagerSystem;
@@ -9,7 +8,6 @@ using Evrivik.RCTM.Analytic;
 using Evrivik.RCTM.L10N;
 using Evrivik.RCTM.Social;
 using Evrivik.RCTM.Views;
-using Evrivik.Utils;
 using PlayFab;
 using PlayFab.ClientModels;
 using UnityEngine;

@@ -212,12 +212,12 @@ namespace Evrivik.RCTM.Player
       Evrivik.RCTM.Player.PlayerLevel.lastPlayerXP = 0;
       Evrivik.RCTM.Player.PlayerLevel.lastXpNeeded = 0;
       Evrivik.RCTM.Player.PlayerLevel.lastXpGiven = 0;
-      MainHUDView.triggerOpenPackCeremony = (EventManager.GenericDelegate<object>) null;
+      MainHUDView.triggerOpenPackCeremony = null;
       MainHUDView.triggerOpenPackCeremonyLock = false;
-      MainHUDView.triggerUpgrade = (EventManager.GenericDelegate<object>) null;
+      MainHUDView.triggerUpgrade = null;
       MainHUDView.updateRedBadge = true;
       MissionManager.LastResolvedPos = -1;
-      Mission.LastPopup = (Popup) null;
+      Mission.LastPopup = null;
       TutorialManager.currentSequence = 0;
     }
 

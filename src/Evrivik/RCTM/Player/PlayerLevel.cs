@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using Evrivik.RCTM.Services;
 using Evrivik.RCTM.Cardulum;
 using System.Collections;
 using System.Collections.Generic;
@@ -8,7 +7,6 @@ using Evrivik.RCTM.UI;
 using Evrivik.RCTM.Events;
 using Evrivik.RCTM.Sound;
 using Evrivik.RCTM.Views;
-using Evrivik.RCTM.Animation;
 using Evrivik.RCTM.Database;
 using Evrivik.RCTM.L10N;
 using Evrivik.RCTM.Social;

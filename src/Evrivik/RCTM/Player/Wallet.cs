@@ -10,6 +10,7 @@ using Evrivik.RCTM.SaveManager;
 using Evrivik.RCTM.L10N;
 using Copper.Module.ViewManagerSystem;
 using Evrivik.RCTM.Analytic;
+using Evrivik.RCTM.Views;
 using System.Collections.Generic;
 
 using Copper.Utils;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using CarbonCore.Utils.Unity.Runtime.Core;
 using Copper;
 using Copper.Utils;
 using Copper.Module.ViewManagerSystem;
@@ -11,7 +10,6 @@ using Evrivik.RCTM.ParkEditor;
 using Evrivik.RCTM.Player;
 using Evrivik.RCTM.UI;
 using Evrivik.RCTM.Utils;
-using Evrivik.Utils;
 using PlayFab;
 using PlayFab.ClientModels;
 using UnityEngine;

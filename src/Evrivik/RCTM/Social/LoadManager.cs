@@ -1,10 +1,6 @@
-using CarbonCore.Utils.Unity.Runtime.Core;
 using Copper.Module.ViewManagerSystem;
-using Evrivik.Utils;
 using UnityEngine;
-using Evrivik.CopperGame;
 using Evrivik.RCTM.AI;
-using Evrivik.RCTM.Audio;
 using Evrivik.RCTM.GameState;
 using Evrivik.RCTM.Player;
 using Evrivik.RCTM.Utils;

@@ -10,7 +10,6 @@ using Evrivik.RCTM.Social;
 
 using Evrivik.RCTM.Analytic;
 using Copper.Module.ViewManagerSystem;
-using Evrivik.RCTM.Attributes;
 
 using UnityEngine.UI;
 using Evrivik.RCTM.L10N;
@@ -18,14 +17,12 @@ using PlayFab.ClientModels;
 using PlayFab;
 using Evrivik.RCTM.SaveManager;
 using Evrivik.RCTM.Utils;
-using UnityEngine.SocialPlatforms;
 using Evrivik.RCTM.Data;
 using Copper.Utils;
 using Evrivik.RCTM.Player;
 using Evrivik.RCTM.DeLorean;
 using Evrivik.RCTM.GameState;
 
-using Evrivik.RCTM.Components.Miscellaneous;
 
 namespace Evrivik.RCTM.Social
 {

@@ -9,7 +9,6 @@ using Copper.Utils;
 using Evrivik.RCTM.Cardulum;
 using Evrivik.RCTM.Database;
 using Evrivik.RCTM.Events;
-using Evrivik.RCTM.GameData;
 using Evrivik.RCTM.GameState;
 using Evrivik.RCTM.GeneratedEnums;
 using Evrivik.RCTM.Player;
@@ -32,6 +31,7 @@ namespace Evrivik.RCTM.Views
     /// </summary>
     public class MainHUDView : BaseView, IEventObserver
     {
+        public const int MAIN_HUD_VIEW_ID = Copper.Module.ViewManagerSystem.ViewRegistry.MAIN_HUD;
         public enum UpdateViewCommand
         {
             None,

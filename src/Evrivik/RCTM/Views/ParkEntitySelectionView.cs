@@ -22,6 +22,7 @@ namespace Evrivik.RCTM.Views
     /// </summary>
     public class ParkEntitySelectionView : BaseView
     {
+        public const int VIEW_ID = Copper.Module.ViewManagerSystem.ViewRegistry.PARK_ENTITY_SELECTION, PARK_ENTITY_SELECTION_VIEW_ID = VIEW_ID;
         [System.NonSerialized] private List<ParkEntityDataButton>                     cardButtons                 = new List<ParkEntityDataButton>();
         [System.NonSerialized] private List<CategoryButton>                           categoryButtons             = new List<CategoryButton>();
         [System.NonSerialized] private List<CollectionButton>                         collectionButtons           = new List<CollectionButton>();

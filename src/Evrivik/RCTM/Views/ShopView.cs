@@ -14,6 +14,7 @@ using Evrivik.RCTM.Analytic;
 namespace Evrivik.RCTM.Views { 
 
 	public class ShopView : BaseView {
+		public const int VIEW_ID = Copper.Module.ViewManagerSystem.ViewRegistry.SHOP;
 		
 		[SerializeField] private Transform shopListContent;
 		

@@ -1,8 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
-using Copper.Database;
 using Copper.Module.ViewManagerSystem;
-using Copper.Module.ViewManagerSystem.Transitions;
 using Copper.Utils;
 using Evrivik.RCTM.Database;
 using Evrivik.RCTM.Events;
@@ -333,7 +331,7 @@ namespace Evrivik.RCTM.Views
                 // The tag must match filter.ToString() for SetItemsVisibility to show the entry
                 // under the Friends tab.
                 friendData.SetFilter(currentFilter.ToString());
-                friendData.SetIsLeaderboardData(false);
+                friendData.SetIsLeaderboardData(false, 0);
 
 				// stack gift icon
 				giftIcons.Add(new KeyValuePair<FriendInfo, SocialFriendData>(friend, friendData));

@@ -1,0 +1,15 @@
+using UnityEngine;
+
+/// <summary>
+/// A HUD element that opens and closes an information bubble when pressed.
+/// </summary>
+public class BasicUIBubble : MonoBehaviour
+{
+    [SerializeField]
+    protected GameObject bubble;
+
+    public virtual void UI_BubblePressed()
+    {
+        bubble.SetActive(!bubble.activeSelf);
+    }
+}

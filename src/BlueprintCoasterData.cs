@@ -1,0 +1,9 @@
+using System;
+
+/// <summary>
+/// A coaster that comes with a ready-made layout.
+/// </summary>
+[Serializable]
+public class BlueprintCoasterData : BaseCoasterData
+{
+}

@@ -1,0 +1,10 @@
+namespace Evrivik.RCTM.Events
+{
+    /// <summary>
+    /// The park's clock.
+    /// </summary>
+    public enum NatureEvents
+    {
+        CityTimeUpdated,
+    }
+}

@@ -1,0 +1,11 @@
+namespace Evrivik.RCTM.GeneratedEnums
+{
+    /// <summary>
+    /// What an achievement counts.
+    /// </summary>
+    public enum AchievementGoalEnum
+    {
+        SpendCoins,
+        GatherCoins,
+    }
+}

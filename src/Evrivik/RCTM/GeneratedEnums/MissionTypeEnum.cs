@@ -1,0 +1,10 @@
+namespace Evrivik.RCTM.GeneratedEnums
+{
+    /// <summary>
+    /// A mission's kind.
+    /// </summary>
+    public enum MissionTypeEnum
+    {
+        Tutorial,
+    }
+}

@@ -1,0 +1,11 @@
+namespace Evrivik.RCTM.GeneratedEnums
+{
+    /// <summary>
+    /// How a card pack is given.
+    /// </summary>
+    public enum PackTypeEnum
+    {
+        Reward,
+        Daily,
+    }
+}

@@ -1,0 +1,17 @@
+using UnityEngine;
+
+/// <summary>
+/// Booleans kept in the player's preferences.
+/// </summary>
+public static class PlayerPrefsX
+{
+    public static bool GetBool(string key)
+    {
+        return PlayerPrefs.GetInt(key, 0) == 1;
+    }
+
+    public static void SetBool(string key, bool value)
+    {
+        PlayerPrefs.SetInt(key, value ? 1 : 0);
+    }
+}
