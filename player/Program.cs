@@ -57,6 +57,7 @@ public static class Program
             MakeMainCamera().AddComponent<ParkCamera>();
             new GameObject("Park").AddComponent<Park>();
             new GameObject("CardOpeningParent").AddComponent<Evrivik.RCTM.Cardulum.CardOpening>();
+            new GameObject("CelebrationFX").AddComponent<CelebrationFXManager>();
         }
     }
 

@@ -65,6 +65,11 @@ public class CelebrationFXManager : MonoBehaviour
     /// </summary>
     private float missionVFXMainDurationSeconds = 1.2f;
 
+    void Awake()
+    {
+        CelebrationManager.celebrationFXManager = this;
+    }
+
     public void PlayLevelUpVFX()
     {
         SoundManager.Instance.PlaySoundFX(SoundManager.Instance.SoundBank.LevelUp, 1f);

@@ -122,7 +122,7 @@ namespace UnityEngine
         {
             if (type == typeof(GameObject))
             {
-                return NewChild(name, owner);
+                return NewChild(name, Containers(name, owner));
             }
             Type made = ConcreteType(type);
             if (made == null)
@@ -143,7 +143,7 @@ namespace UnityEngine
                         }
                     }
                 }
-                GameObject child = NewChild(name, owner);
+                GameObject child = NewChild(name, Containers(name, owner));
                 if (typeof(Transform).IsAssignableFrom(made))
                 {
                     return child.m_transform;
@@ -186,6 +186,16 @@ namespace UnityEngine
             }
             asset.name = name;
             return asset;
+        }
+
+        // What a field points to stands inside blank containers of its own, as in a prefab, so that code hiding or
+        // moving the parent of a field's object does not reach the owner.
+        static GameObject Containers(string name, GameObject owner)
+        {
+            GameObject outer = NewChild(name + "Group", owner);
+            GameObject inner = NewChild(name + "Parent", outer);
+            inner.fillDepth = outer.fillDepth = owner.fillDepth;
+            return inner;
         }
 
         internal static GameObject NewChild(string name, GameObject owner)

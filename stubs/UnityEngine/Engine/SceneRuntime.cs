@@ -103,8 +103,8 @@ namespace UnityEngine
 
         internal static IEnumerable<Component> ComponentsInChildren(GameObject go, Type type, bool includeInactive)
         {
-            bool startActive = go.isAsset ? go.m_activeSelf : go.activeInHierarchy;
-            if (go.isDestroyed || (!includeInactive && !startActive))
+            // The object itself is searched whatever its active state; its children only while active.
+            if (go.isDestroyed)
             {
                 yield break;
             }
@@ -115,7 +115,7 @@ namespace UnityEngine
             {
                 Transform t = stack.Pop();
                 GameObject g = t.m_gameObject;
-                if (g.isDestroyed || (!includeInactive && !g.m_activeSelf))
+                if (g.isDestroyed || (!includeInactive && !g.m_activeSelf && g != go))
                 {
                     continue;
                 }

@@ -80,17 +80,7 @@ namespace UnityEngine
 
         public Transform parent
         {
-            get
-            {
-                // A placeholder stands for a prefab or scene object: the parent it is asked for is made blank.
-                if (m_parent is null && m_gameObject.isPlaceholder && !m_gameObject.isAsset)
-                {
-                    GameObject blank = new GameObject(m_gameObject.name + "Parent", false, this is RectTransform);
-                    blank.isPlaceholder = true;
-                    SetParent(blank.m_transform, true);
-                }
-                return m_parent;
-            }
+            get { return m_parent; }
             set { SetParent(value, true); }
         }
 

@@ -102,11 +102,14 @@ namespace Evrivik.RCTM.Events
             {
                 return;
             }
-            // A copy, so observers may register or unregister while handling. One that has been
-            // unregistered by an earlier observer of the same event is skipped.
-            foreach (IEventObserver observer in list.ToArray())
+            // Observers may register or unregister while handling: one registered during the delivery
+            // receives the event too (a view added in answer to it, for example), one unregistered before
+            // its turn does not, and none receives it twice.
+            HashSet<IEventObserver> reached = new HashSet<IEventObserver>();
+            for (int i = 0; i < list.Count; i++)
             {
-                if (!list.Contains(observer))
+                IEventObserver observer = list[i];
+                if (!reached.Add(observer))
                 {
                     continue;
                 }
@@ -120,6 +123,7 @@ namespace Evrivik.RCTM.Events
                 {
                     Debug.LogException(exception);
                 }
+                i = -1;
             }
         }
     }

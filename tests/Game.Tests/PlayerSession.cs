@@ -1,0 +1,59 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+
+namespace Game.Tests
+{
+    // Runs the program (player/) in a process of its own, as a person would: typed commands in,
+    // printed lines out. Each session has a save folder of its own, kept between its runs.
+    public sealed class PlayerSession : IDisposable
+    {
+        public readonly string saveDirectory = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
+
+        public string Run(params string[] commands)
+        {
+            ProcessStartInfo start = new ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "Player.dll") + "\"")
+            {
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true,
+                RedirectStandardError = true,
+                WorkingDirectory = AppContext.BaseDirectory
+            };
+            start.Environment["GAME_SAVE_DIR"] = saveDirectory;
+            start.Environment["PLAYFAB_DATA_DIR"] = Path.Combine(saveDirectory, "server");
+            using (Process process = Process.Start(start))
+            {
+                process.StandardInput.Write(string.Join("\n", commands) + "\n");
+                process.StandardInput.Close();
+                var error = process.StandardError.ReadToEndAsync();
+                string output = process.StandardOutput.ReadToEnd();
+                process.WaitForExit();
+                return output + error.Result;
+            }
+        }
+
+        // The text shown by the element of that name in the last listing of that view by `show`.
+        public static string Shown(string output, string view, string element)
+        {
+            string[] lines = output.Split('\n').Select(l => l.TrimEnd('\r')).ToArray();
+            int start = Array.LastIndexOf(lines, "[" + view + "]");
+            for (int i = start + 1; start >= 0 && i < lines.Length && lines[i].StartsWith("  "); i++)
+            {
+                if (lines[i].StartsWith("  " + element + ": "))
+                {
+                    return lines[i].Substring(element.Length + 4);
+                }
+            }
+            return null;
+        }
+
+        public void Dispose()
+        {
+            if (Directory.Exists(saveDirectory))
+            {
+                Directory.Delete(saveDirectory, true);
+            }
+        }
+    }
+}
