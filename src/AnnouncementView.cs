@@ -2,6 +2,7 @@ using Copper.Module.ViewManagerSystem;
 using Evrivik.RCTM.Events;
 using Evrivik.RCTM.GameState;
 using Evrivik.RCTM.Player;
+using Evrivik.RCTM.Views;
 using UnityEngine;
 
 /// <summary>

@@ -10,7 +10,7 @@ using Evrivik.RCTM.GeneratedEnums;
 /// The park of the "Park" scene: the entities standing in it, its entrance, its visitors (the
 /// PeepSpawner), day and night, and its save. It makes itself the current park when it wakes.
 /// </summary>
-public class Park : MonoBehaviour, IEventObserver
+public class Park : MonoBehaviour
 {
 	private const string PARK_ENTRANCE_OBJECT_NAME = "ParkEntrance";
 	private const string PARK_SURROUNDINGS_OBJECT_NAME = "ParkSurroundings";
@@ -38,11 +38,6 @@ public class Park : MonoBehaviour, IEventObserver
 	private bool wasNightTime = false;
 	private float nightCheckCountdown = 0f;
 
-	private readonly Type[] eventTypes = new Type[]
-	{
-		typeof(GameStateEvent)
-	};
-
 	public PeepSpawner PeepSpawner
 	{
 		get { return peepSpawner; }
@@ -52,12 +47,10 @@ public class Park : MonoBehaviour, IEventObserver
 	{
 		peepSpawner = new PeepSpawner(this);
 		ParkManager.SetPark(this);
-		EventSystem.Register(this, eventTypes);
 	}
 
 	void OnDestroy()
 	{
-		EventSystem.Unregister(this, eventTypes);
 		if (ParkManager.currentPark == this)
 		{
 			ParkManager.SetPark(null);
@@ -84,16 +77,6 @@ public class Park : MonoBehaviour, IEventObserver
 				wasNightTime = isNight;
 				EventSystem.Dispatch(NatureEvents.CityTimeUpdated);
 			}
-		}
-	}
-
-	public void HandleEvent(IComparable gameEvent, object data)
-	{
-		if (gameEvent is GameStateEvent && (GameStateEvent)(int)gameEvent == GameStateEvent.ShouldReloadPark)
-		{
-			// The editor has stopped; the park is saved and reported cleared, which reloads it.
-			SavePark();
-			EventSystem.Dispatch(GameStateEvent.ParkCleared);
 		}
 	}
 

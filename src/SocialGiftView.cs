@@ -10,7 +10,6 @@ using Evrivik.RCTM.Sound;
 using System;
 using Evrivik.RCTM.MemoryManagement;
 using Evrivik.RCTM.Cardulum;
-using Tapjoy;
 using Evrivik.RCTM.GameState;
 using Evrivik.RCTM.Analytic;
 using Evrivik.RCTM.UI;

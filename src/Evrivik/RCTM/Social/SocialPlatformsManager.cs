@@ -22,6 +22,7 @@ using Copper.Utils;
 using Evrivik.RCTM.Player;
 using Evrivik.RCTM.DeLorean;
 using Evrivik.RCTM.GameState;
+using Evrivik.RCTM.Views;
 
 
 namespace Evrivik.RCTM.Social

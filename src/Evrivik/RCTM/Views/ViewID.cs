@@ -1,5 +1,3 @@
-global using ViewID = Evrivik.RCTM.Views.ViewID;
-
 using Copper.Module.ViewManagerSystem;
 
 namespace Evrivik.RCTM.Views
