@@ -8,6 +8,12 @@ public class BasicUIBubble : MonoBehaviour
     [SerializeField]
     protected GameObject bubble;
 
+    // The bubble starts closed.
+    private void Awake()
+    {
+        bubble.SetActive(false);
+    }
+
     public virtual void UI_BubblePressed()
     {
         bubble.SetActive(!bubble.activeSelf);

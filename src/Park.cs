@@ -47,6 +47,8 @@ public class Park : MonoBehaviour
 	{
 		peepSpawner = new PeepSpawner(this);
 		ParkManager.SetPark(this);
+		// The park's scene is up and its save is about to be read: saving waits until it is entered.
+		EventSystem.Dispatch(GameStateEvent.ParkLoading);
 	}
 
 	void OnDestroy()
@@ -276,6 +278,7 @@ public class Park : MonoBehaviour
 		{
 			SetDayNightCyclesEnabled(true);
 		}
+		EventSystem.Dispatch(GameStateEvent.ParkBeingEntered);
 		EventSystem.Dispatch(GameStateEvent.ParkEntered);
 	}
 

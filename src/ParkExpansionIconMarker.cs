@@ -1,5 +1,6 @@
 using UnityEngine;
 using Copper.Module.ViewManagerSystem;
+using Evrivik.RCTM.Database;
 using Evrivik.RCTM.L10N;
 using Evrivik.RCTM.Player;
 using Evrivik.RCTM.Views;
@@ -21,11 +22,23 @@ public class ParkExpansionIconMarker : MonoBehaviour
 		get { return parkExpansion; }
 	}
 
+	/// <summary>
+	/// The sign stands over the middle of its plot, and the plot's collider is made to cover the
+	/// plot, so that tapping anywhere on it opens the sign's bubbles.
+	/// </summary>
 	public void Initialize(ParkExpansion parkExpansion)
 	{
 		this.parkExpansion = parkExpansion;
 		transform.position = parkExpansion.GetMiddlePosition() + Vector3.up * HEIGHT_ABOVE_GROUND;
 		parkExpansion.SetIconMarkerReference(this);
+
+		ParkExpansionData data = ParkDatabase.GetParkExpansionDataByID(parkExpansion.ParkExpansionID);
+		SphereCollider plotCollider = parkExpansion.GetComponent<SphereCollider>();
+		if (data != null && plotCollider != null)
+		{
+			int blocksAcross = Mathf.Min(data.topRightXIndex - data.bottomLeftXIndex, data.topRightYIndex - data.bottomLeftYIndex) + 1;
+			plotCollider.radius = blocksAcross * Tile.width / 2f;
+		}
 		UpdateBubbles();
 	}
 

@@ -64,7 +64,8 @@ public class SPFacebook : SA_Singleton<SPFacebook>
     {
         MobilePluginsRunner.Schedule(() =>
         {
-            userId = MobilePluginsSettings.PlayerId;
+            // Facebook names the player with an id of its own, never the game-services id.
+            userId = "fb-" + MobilePluginsSettings.PlayerId;
             accessToken = "fb-token-" + userId;
             Debug.Log("SPFacebook: signed in " + userId);
 

@@ -89,6 +89,15 @@ namespace UnityEngine
             {
                 foreach (FieldInfo f in t.GetFields(Fields))
                 {
+                    if (!f.IsInitOnly && IsSerialized(f) && f.GetValue(c) is Object[] slots && typeof(Object).IsAssignableFrom(f.FieldType.GetElementType()))
+                    {
+                        // An array the script sizes itself (e.g. Train.wagons): each empty slot is a field of its own.
+                        for (int i = 0; i < slots.Length; i++)
+                        {
+                            slots[i] = slots[i] is null ? Make(f.FieldType.GetElementType(), f.Name + i, owner) : slots[i];
+                        }
+                        continue;
+                    }
                     if (f.IsInitOnly || !IsSerialized(f) || !(f.GetValue(c) is null))
                     {
                         continue;
@@ -131,10 +140,13 @@ namespace UnityEngine
             }
             if (typeof(Component).IsAssignableFrom(made))
             {
-                // Objects of a prefab that refer to one another: a field of a type that the placeholder or one of its
-                // placeholder parents already carries points there.
-                for (Transform t = owner.m_transform; !(t is null) && (t.m_gameObject.isPlaceholder || t == owner.m_transform); t = t.m_parent)
+                // Objects of a prefab that refer to one another: a field of a type that the placeholder, one of its
+                // placeholder parents or the prefab's root (the first parent that is no placeholder) already carries
+                // points there.
+                bool pastRoot = false;
+                for (Transform t = owner.m_transform; !(t is null) && !pastRoot; t = t.m_parent)
                 {
+                    pastRoot = !t.m_gameObject.isPlaceholder;
                     foreach (Component c in t.m_gameObject.components)
                     {
                         if (type.IsInstanceOfType(c) && !typeof(Transform).IsAssignableFrom(made))

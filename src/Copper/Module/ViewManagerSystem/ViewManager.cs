@@ -228,20 +228,23 @@ namespace Copper.Module.ViewManagerSystem
         }
 
         /// <summary>
-        /// The kept-alive view of that id, made (hidden) if it does not exist yet. For a view that
-        /// is not kept alive, the open one, or null.
+        /// The kept-alive view of that id. The kept-alive views are made together, hidden, the first
+        /// time one of them is asked for, so that they all listen to the game's events from then on
+        /// (the HUD, for one, is shown again by ParkEntered). For a view that is not kept alive, the
+        /// open one, or null.
         /// </summary>
         public T GetStayAliveView<T>(IComparable viewId) where T : class
         {
             int key = ToViewKey(viewId);
             BaseView view = GetOpenView(key);
-            if (view == null)
+            ViewRegistry.Entry entry = ViewRegistry.Get(key);
+            if (view == null && entry != null && entry.stayAlive)
             {
-                ViewRegistry.Entry entry = ViewRegistry.Get(key);
-                if (entry != null && entry.stayAlive)
+                foreach (int keptKey in ViewRegistry.StayAliveIds())
                 {
-                    view = GetOrCreateView(key);
+                    GetOrCreateView(keptKey);
                 }
+                view = GetOrCreateView(key);
             }
             return view as T;
         }

@@ -162,5 +162,21 @@ namespace Copper.Module.ViewManagerSystem
             id = 0;
             return false;
         }
+
+        /// <summary>
+        /// The ids of the views that are kept alive.
+        /// </summary>
+        public static List<int> StayAliveIds()
+        {
+            List<int> ids = new List<int>();
+            foreach (KeyValuePair<int, Entry> pair in entries)
+            {
+                if (pair.Value.stayAlive)
+                {
+                    ids.Add(pair.Key);
+                }
+            }
+            return ids;
+        }
     }
 }

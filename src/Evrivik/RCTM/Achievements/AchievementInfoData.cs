@@ -51,7 +51,7 @@ namespace Evrivik.RCTM.Achievements
 			achievementData = data;
 			if (title)
 			{
-				title.text = string.Format(Localization.Instance.GetLocalizedString(data.locId), data.goalValue);
+				title.text = string.Format(Localization.Instance.GetLocalizedString(data.locId), Localization.Instance.StringFormatGameCurrency(data.goalValue));
 			}
 			if (tierText)
 			{

@@ -102,14 +102,11 @@ namespace Evrivik.RCTM.Events
             {
                 return;
             }
-            // Observers may register or unregister while handling: one registered during the delivery
-            // receives the event too (a view added in answer to it, for example), one unregistered before
-            // its turn does not, and none receives it twice.
-            HashSet<IEventObserver> reached = new HashSet<IEventObserver>();
-            for (int i = 0; i < list.Count; i++)
+            // A copy, so observers may register or unregister while handling. One that has been
+            // unregistered by an earlier observer of the same event is skipped.
+            foreach (IEventObserver observer in list.ToArray())
             {
-                IEventObserver observer = list[i];
-                if (!reached.Add(observer))
+                if (!list.Contains(observer))
                 {
                     continue;
                 }
@@ -123,7 +120,6 @@ namespace Evrivik.RCTM.Events
                 {
                     Debug.LogException(exception);
                 }
-                i = -1;
             }
         }
     }

@@ -16,7 +16,6 @@ namespace Evrivik.RCTM.GameState
         ShouldReloadPark = ParkCleared,
         NormalGameState,
         CleanUIGameState,
-        GameStateChangedToPlay,
         ParkEditorState,
         OpenParkEditorHUDView,
         TerraformEditorState,
@@ -25,5 +24,7 @@ namespace Evrivik.RCTM.GameState
         CoasterBuildingState,
         QuitCoasterBuildingState,
         CheckParkEntitiesConnections,
+        // The game is back to play: the normal state under the name the popups listen for.
+        GameStateChangedToPlay = NormalGameState,
     }
 }

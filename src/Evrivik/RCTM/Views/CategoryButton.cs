@@ -13,11 +13,12 @@ namespace Evrivik.RCTM.Views
     /// </summary>
     public class CategoryButton : MonoBehaviour
     {
-        public BuildMenuFilter buildMenuCategory;
-        public ParkEntitySelectionView selectionView;
+        // Set by the view that makes the button, never by its prefab.
+        [System.NonSerialized] public BuildMenuFilter buildMenuCategory;
+        [System.NonSerialized] public ParkEntitySelectionView selectionView;
 
-        public ShopCategory shopCategory;
-        public ShopView shopView;
+        [System.NonSerialized] public ShopCategory shopCategory;
+        [System.NonSerialized] public ShopView shopView;
 
         public Text redBadgeText;
         public GameObject redBadge;

@@ -1,0 +1,117 @@
+using System;
+using System.Reflection;
+using Evrivik.RCTM.GeneratedEnums;
+using Evrivik.RCTM.Views;
+using UnityEngine;
+using UnityEngine.UI;
+
+/// <summary>
+/// What the HUD prefab holds on its mission group, which is not written: the Mission component,
+/// and the objects its array fields list (the engine would fill them from the prefab; blank
+/// placeholders leave arrays empty). The bubble has two tabs: the missions, one row a slot, and
+/// the challenge widget. The bubble and the popups start hidden, as in the prefab.
+/// </summary>
+public static class MissionBubblePrefab
+{
+	private const int SLOT_COUNT = 3;
+	private const int TAB_COUNT = 2;
+	private static readonly string[] TabTitles = { "view__mission_hud__title", "view__coaster_challenge__name" };
+
+	public static Mission AddTo(GameObject missionGroup)
+	{
+		Mission mission = missionGroup.AddComponent<Mission>();
+		Transform bubble = ((GameObject)Get(mission, "bubble")).transform;
+		Set(mission, "panel", Make<GameObject>("panel", TAB_COUNT, i => bubble));
+		Set(mission, "categoryButton", Make<CategoryButton>("categoryButton", TAB_COUNT, i => bubble));
+		foreach (CategoryButton tab in (CategoryButton[])Get(mission, "categoryButton"))
+		{
+			tab.redBadgeText.transform.SetParent(tab.redBadge.transform, false);
+		}
+		Set(mission, "titleLoc", TabTitles);
+		GameObject[] panels = (GameObject[])Get(mission, "panel");
+		panels[1].AddComponent<ChallengeWidget>();
+		Transform[] rows = new Transform[SLOT_COUNT];
+		for (int i = 0; i < SLOT_COUNT; i++)
+		{
+			rows[i] = new GameObject("mission" + (i + 1)).transform;
+			rows[i].SetParent(panels[0].transform, false);
+		}
+		Set(mission, "spriteByAction", Sprites("spriteByAction", Enum.GetValues(typeof(MissionActionEnum)).Length));
+		Set(mission, "spriteByAugmentGoal", Sprites("spriteByAugmentGoal", Enum.GetValues(typeof(MissionGoalEnum)).Length));
+		Set(mission, "spritePackIcon", Sprites("spritePackIcon", SLOT_COUNT));
+		// Every other array holds one object a slot, inside that slot's row.
+		foreach (FieldInfo field in typeof(Mission).GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public))
+		{
+			if (field.FieldType.IsArray && ((Array)field.GetValue(mission)).Length == 0)
+			{
+				Type element = field.FieldType.GetElementType();
+				Array objects = Array.CreateInstance(element, SLOT_COUNT);
+				for (int i = 0; i < SLOT_COUNT; i++)
+				{
+					GameObject go = new GameObject(field.Name + (i + 1));
+					go.transform.SetParent(rows[i], false);
+					objects.SetValue(element == typeof(GameObject) ? (object)go : go.AddComponent(element), i);
+				}
+				field.SetValue(mission, objects);
+			}
+		}
+		// The skip button shows its price on a label inside it.
+		GameObject[] recycleRed = (GameObject[])Get(mission, "missionRecycleRed");
+		for (int i = 0; i < SLOT_COUNT; i++)
+		{
+			GameObject label = new GameObject("missionRecyclePrice" + (i + 1));
+			label.transform.SetParent(recycleRed[i].transform, false);
+			label.AddComponent<Text>();
+		}
+		// Labels sit inside what shows them: the badge count in the badge, the popup's texts in
+		// the popup.
+		foreach (string[] pair in new[] { new[] { "badgeText", "badge" }, new[] { "popupText", "popup" }, new[] { "popupBarText", "popup" }, new[] { "popupRewardText", "popup" }, new[] { "popupXpText", "popup" } })
+		{
+			((Component)Get(mission, pair[0])).transform.SetParent(GameObjectOf(Get(mission, pair[1])).transform, false);
+		}
+		foreach (string hidden in new[] { "bubble", "popup", "challengePopup", "challengePopupProgress" })
+		{
+			GameObjectOf(Get(mission, hidden)).SetActive(false);
+		}
+		return mission;
+	}
+
+	private static T[] Make<T>(string name, int count, Func<int, Transform> parent) where T : class
+	{
+		T[] objects = new T[count];
+		for (int i = 0; i < count; i++)
+		{
+			GameObject go = new GameObject(name + (i + 1));
+			go.transform.SetParent(parent(i), false);
+			objects[i] = typeof(T) == typeof(GameObject) ? go as T : go.AddComponent(typeof(T)) as T;
+		}
+		return objects;
+	}
+
+	private static Sprite[] Sprites(string name, int count)
+	{
+		Sprite[] sprites = new Sprite[count];
+		for (int i = 0; i < count; i++)
+		{
+			sprites[i] = Sprite.Create(null, new Rect(), Vector2.zero);
+			sprites[i].name = name + i;
+		}
+		return sprites;
+	}
+
+	private static GameObject GameObjectOf(object value)
+	{
+		Component component = value as Component;
+		return component != null ? component.gameObject : (GameObject)value;
+	}
+
+	private static object Get(Mission mission, string name)
+	{
+		return typeof(Mission).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(mission);
+	}
+
+	private static void Set(Mission mission, string name, object value)
+	{
+		typeof(Mission).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(mission, value);
+	}
+}
