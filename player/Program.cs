@@ -216,7 +216,7 @@ public static class Program
                 {
                     if (!string.IsNullOrEmpty(text.text))
                     {
-                        Console.WriteLine("  " + text.name + ": " + text.text);
+                        Console.WriteLine("  " + text.name + ": " + text.text.Replace("\n", "\n    "));
                     }
                 }
             }

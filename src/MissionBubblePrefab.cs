@@ -29,32 +29,27 @@ public static class MissionBubblePrefab
 		}
 		Set(mission, "titleLoc", TabTitles);
 		GameObject[] panels = (GameObject[])Get(mission, "panel");
-		panels[1].AddComponent<ChallengeWidget>();
-		Transform[] rows = new Transform[SLOT_COUNT];
-		for (int i = 0; i < SLOT_COUNT; i++)
+		// The HUD's challenge widget is not the coaster builder's: its prefab leaves the builder's
+		// views out.
+		ChallengeWidget challenge = panels[1].AddComponent<ChallengeWidget>();
+		foreach (string builderView in new[] { "coasterBuildingView", "coasterEditEINResultsView" })
 		{
-			rows[i] = new GameObject("mission" + (i + 1)).transform;
-			rows[i].SetParent(panels[0].transform, false);
+			FieldInfo field = typeof(ChallengeWidget).GetField(builderView, BindingFlags.Instance | BindingFlags.NonPublic);
+			Component view = field.GetValue(challenge) as Component;
+			if (view != null && view.transform.IsChildOf(panels[1].transform))
+			{
+				UnityEngine.Object.Destroy(view.gameObject);
+			}
+			field.SetValue(challenge, null);
 		}
+		// The level the challenge asks for is told on its locked panel.
+		Text lvlRequired = (Text)typeof(ChallengeWidget).GetField("lvlRequired", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(challenge);
+		lvlRequired.transform.SetParent(((GameObject)typeof(ChallengeWidget).GetField("lockedPanel", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(challenge)).transform, false);
 		Set(mission, "spriteByAction", Sprites("spriteByAction", Enum.GetValues(typeof(MissionActionEnum)).Length));
 		Set(mission, "spriteByAugmentGoal", Sprites("spriteByAugmentGoal", Enum.GetValues(typeof(MissionGoalEnum)).Length));
 		Set(mission, "spritePackIcon", Sprites("spritePackIcon", SLOT_COUNT));
-		// Every other array holds one object a slot, inside that slot's row.
-		foreach (FieldInfo field in typeof(Mission).GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public))
-		{
-			if (field.FieldType.IsArray && ((Array)field.GetValue(mission)).Length == 0)
-			{
-				Type element = field.FieldType.GetElementType();
-				Array objects = Array.CreateInstance(element, SLOT_COUNT);
-				for (int i = 0; i < SLOT_COUNT; i++)
-				{
-					GameObject go = new GameObject(field.Name + (i + 1));
-					go.transform.SetParent(rows[i], false);
-					objects.SetValue(element == typeof(GameObject) ? (object)go : go.AddComponent(element), i);
-				}
-				field.SetValue(mission, objects);
-			}
-		}
+		FillSlotArrays(mission, "mission", panels[0].transform);
+		FillSlotArrays(challenge, "required", panels[1].transform);
 		// The skip button shows its price on a label inside it.
 		GameObject[] recycleRed = (GameObject[])Get(mission, "missionRecycleRed");
 		for (int i = 0; i < SLOT_COUNT; i++)
@@ -74,6 +69,35 @@ public static class MissionBubblePrefab
 			GameObjectOf(Get(mission, hidden)).SetActive(false);
 		}
 		return mission;
+	}
+
+	/// <summary>
+	/// Every array of the component still empty holds one object a slot (the mission rows, the
+	/// challenge's required special inserts), each inside that slot's row.
+	/// </summary>
+	private static void FillSlotArrays(Component owner, string rowName, Transform parent)
+	{
+		Transform[] rows = new Transform[SLOT_COUNT];
+		for (int i = 0; i < SLOT_COUNT; i++)
+		{
+			rows[i] = new GameObject(rowName + (i + 1)).transform;
+			rows[i].SetParent(parent, false);
+		}
+		foreach (FieldInfo field in owner.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly))
+		{
+			if (field.FieldType.IsArray && ((Array)field.GetValue(owner)).Length == 0)
+			{
+				Type element = field.FieldType.GetElementType();
+				Array objects = Array.CreateInstance(element, SLOT_COUNT);
+				for (int i = 0; i < SLOT_COUNT; i++)
+				{
+					GameObject go = new GameObject(field.Name + (i + 1));
+					go.transform.SetParent(rows[i], false);
+					objects.SetValue(element == typeof(GameObject) ? (object)go : go.AddComponent(element), i);
+				}
+				field.SetValue(owner, objects);
+			}
+		}
 	}
 
 	private static T[] Make<T>(string name, int count, Func<int, Transform> parent) where T : class

@@ -552,8 +552,9 @@ public class MissionManager : IEventObserver
 	}
 
 	/// <summary>
-	/// The first pack opens with the ceremony, once the HUD is free; further ones go straight
-	/// into the inventory.
+	/// The first pack opens with the ceremony at once (it takes over the ceremony locks the HUD
+	/// took for the claim; deferred, it would wait for a level-up that waits for those locks);
+	/// further ones go straight into the inventory.
 	/// </summary>
 	private static void GivePacks(string packId, int count)
 	{
@@ -572,7 +573,7 @@ public class MissionManager : IEventObserver
 		}
 		CardPack pack = new CardPack();
 		pack.Generate(template);
-		EventSystem.Dispatch(UIEvent.OpenPackPressed, pack, true);
+		EventSystem.Dispatch(UIEvent.OpenPackPressed, pack, false);
 	}
 
 	/// <summary>

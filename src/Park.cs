@@ -288,6 +288,8 @@ public class Park : MonoBehaviour
 	/// </summary>
 	public void Dispose()
 	{
+		// The park is closing: as while one loads, nothing is saved until a park is entered again.
+		EventSystem.Dispatch(GameStateEvent.ParkLoading);
 		peepSpawner.Dispose();
 		if (parkEntrance != null)
 		{

@@ -42,7 +42,13 @@ namespace Game.Tests
             {
                 if (lines[i].StartsWith("  " + element + ": "))
                 {
-                    return lines[i].Substring(element.Length + 4);
+                    string text = lines[i].Substring(element.Length + 4);
+                    // A text of several lines goes on in lines indented further.
+                    for (i++; i < lines.Length && lines[i].StartsWith("    "); i++)
+                    {
+                        text += "\n" + lines[i].Substring(4);
+                    }
+                    return text;
                 }
             }
             return null;
