@@ -21,8 +21,8 @@ public static class MissionBubblePrefab
 	{
 		Mission mission = missionGroup.AddComponent<Mission>();
 		Transform bubble = ((GameObject)Get(mission, "bubble")).transform;
-		Set(mission, "panel", Make<GameObject>("panel", TAB_COUNT, i => bubble));
-		Set(mission, "categoryButton", Make<CategoryButton>("categoryButton", TAB_COUNT, i => bubble));
+		Set(mission, "panel", Make<GameObject>("panel", TAB_COUNT, bubble));
+		Set(mission, "categoryButton", Make<CategoryButton>("categoryButton", TAB_COUNT, bubble));
 		foreach (CategoryButton tab in (CategoryButton[])Get(mission, "categoryButton"))
 		{
 			tab.redBadgeText.transform.SetParent(tab.redBadge.transform, false);
@@ -100,13 +100,13 @@ public static class MissionBubblePrefab
 		}
 	}
 
-	private static T[] Make<T>(string name, int count, Func<int, Transform> parent) where T : class
+	private static T[] Make<T>(string name, int count, Transform parent) where T : class
 	{
 		T[] objects = new T[count];
 		for (int i = 0; i < count; i++)
 		{
 			GameObject go = new GameObject(name + (i + 1));
-			go.transform.SetParent(parent(i), false);
+			go.transform.SetParent(parent, false);
 			objects[i] = typeof(T) == typeof(GameObject) ? go as T : go.AddComponent(typeof(T)) as T;
 		}
 		return objects;

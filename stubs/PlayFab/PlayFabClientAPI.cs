@@ -134,29 +134,29 @@ namespace PlayFab
         }
 
         /// <summary>
-        /// The request carries the session it was made in; the server answers it on a later
-        /// frame, through the error callback when it fails (logged when there is none).
+        /// The request carries the session it was made in. The server handles it when it is sent,
+        /// and its answer reaches the game on a later frame, through the error callback when it
+        /// fails (logged when there is none).
         /// </summary>
         private static void Send<TResult>(string apiEndpoint, Action<TResult> resultCallback, Action<PlayFabError> errorCallback, Func<string, TResult> answer)
         {
             string session = LocalServer.SessionPlayFabId;
+            TResult result = default(TResult);
+            PlayFabError error = null;
+            try
+            {
+                result = answer(session);
+            }
+            catch (ServerFailure failure)
+            {
+                error = new PlayFabError(failure.Code, failure.Message);
+            }
+            catch (Exception e) when (e is System.IO.IOException || e is UnauthorizedAccessException)
+            {
+                error = new PlayFabError(PlayFabErrorCode.Unknown, "The server could not keep its state: " + e.Message);
+            }
             CallbackRunner.Enqueue(() =>
             {
-                TResult result = default(TResult);
-                PlayFabError error = null;
-                try
-                {
-                    result = answer(session);
-                }
-                catch (ServerFailure failure)
-                {
-                    error = new PlayFabError(failure.Code, failure.Message);
-                }
-                catch (Exception e) when (e is System.IO.IOException || e is UnauthorizedAccessException)
-                {
-                    error = new PlayFabError(PlayFabErrorCode.Unknown, "The server could not keep its state: " + e.Message);
-                }
-
                 if (error != null)
                 {
                     error.ApiEndpoint = apiEndpoint;

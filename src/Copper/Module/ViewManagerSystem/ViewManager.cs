@@ -320,7 +320,14 @@ namespace Copper.Module.ViewManagerSystem
             Transform layer = GetLayer(entry.layer);
             GameObject go = new GameObject(entry.objectName, typeof(RectTransform));
             go.transform.SetParent(layer, false);
+            // The prefab is whole before the view wakes.
+            go.SetActive(false);
             view = (BaseView)go.AddComponent(entry.viewType);
+            if (entry.buildPrefab != null)
+            {
+                entry.buildPrefab(view);
+            }
+            go.SetActive(true);
             view.SetViewID(key);
 
             if (entry.stayAlive)

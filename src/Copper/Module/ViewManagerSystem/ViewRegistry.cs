@@ -83,13 +83,19 @@ namespace Copper.Module.ViewManagerSystem
             public readonly string objectName;
             public readonly string layer;
             public readonly bool stayAlive;
+            /// <summary>
+            /// Builds what the view's prefab holds beyond its fields' blank objects, before the view
+            /// wakes; null for a prefab that holds nothing more.
+            /// </summary>
+            public readonly Action<BaseView> buildPrefab;
 
-            public Entry(Type viewType, string prefabName, string layer, bool stayAlive = false)
+            public Entry(Type viewType, string prefabName, string layer, bool stayAlive = false, Action<BaseView> buildPrefab = null)
             {
                 this.viewType = viewType;
                 objectName = prefabName + "(Clone)";
                 this.layer = layer;
                 this.stayAlive = stayAlive;
+                this.buildPrefab = buildPrefab;
             }
         }
 
@@ -103,7 +109,7 @@ namespace Copper.Module.ViewManagerSystem
         // The other ids are only ever closed or checked, never opened, and need no class.
         private static readonly Dictionary<int, Entry> entries = new Dictionary<int, Entry>()
         {
-            { MAIN_HUD,                 new Entry(typeof(MainHUDView),             "MainHUDView",             ViewManager.LAYER_MAIN, true) },
+            { MAIN_HUD,                 new Entry(typeof(MainHUDView),             "MainHUDView",             ViewManager.LAYER_MAIN, true, MainHUDViewPrefab.Build) },
             { BUILD_BUTTON_HUD,         new Entry(typeof(ParkHUDView),             "BuildButtonHUDView",      ViewManager.LAYER_MAIN) },
             { PARK_EDITOR_HUD,          new Entry(typeof(ParkEditorView),          "ParkEditorHUDView",       ViewManager.LAYER_MAIN) },
             { TERRAFORM_EDITOR,         new Entry(typeof(Evrivik.RCTM.Views.TerraformingView.TerraformEditorView), "TerraformToolSelectionHUDView", ViewManager.LAYER_MAIN) },
@@ -113,7 +119,7 @@ namespace Copper.Module.ViewManagerSystem
             { NODE_WIDGETS,             new Entry(typeof(CoasterNodeEditorView),   "CoasterNodeEditorView",   ViewManager.LAYER_MAIN) },
             { SPECIAL_INSERT_SELECTION, new Entry(typeof(SpecialInsertSelectionView), "SpecialInsertSelectionView", ViewManager.LAYER_MAIN) },
             { PARK_ENTITY_SELECTION,    new Entry(typeof(ParkEntitySelectionView), "ParkEntitySelectionView", ViewManager.LAYER_MAIN, true) },
-            { SHOP,                     new Entry(typeof(ShopView),                "ShopView",                ViewManager.LAYER_MAIN) },
+            { SHOP,                     new Entry(typeof(ShopView),                "ShopView",                ViewManager.LAYER_MAIN, false, view => ShopPromoPrefab.AddTo(((ShopView)view).shopPromo)) },
             { SOCIAL,                   new Entry(typeof(SocialView),              "SocialView",              ViewManager.LAYER_MAIN) },
             { ACHIEVEMENTS,             new Entry(typeof(AchievementsView),        "AchievementsView",        ViewManager.LAYER_MAIN) },
             { SETTINGS,                 new Entry(typeof(SettingsView),            "SettingsView",            ViewManager.LAYER_DIALOG) },

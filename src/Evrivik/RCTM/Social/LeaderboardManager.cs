@@ -56,7 +56,10 @@ namespace Evrivik.RCTM.Social
 
         private LeaderboardsManager()
         {
-            
+            EventSystem.Register(this, new[]
+            {
+                typeof(ParkEditorEvent), typeof(GameStateEvent),  typeof(UIEvent)
+            });
         }
 
         public static LeaderboardsManager Instance

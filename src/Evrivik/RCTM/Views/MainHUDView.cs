@@ -257,12 +257,6 @@ namespace Evrivik.RCTM.Views
 
         public void Awake()
         {
-            // The mission bubble is part of the HUD prefab, which is not written.
-            MissionBubblePrefab.AddTo(missionGroup);
-            // So are the scripts on its daily-reward button and its park-value and peeps info bars.
-            dailyRewardButton.gameObject.AddComponent<DailyReward>();
-            parkValueInfoBar.gameObject.AddComponent<ParkValueUIBubble>();
-            peepsInfoBar.gameObject.AddComponent<NumberPeepsUIBubble>();
             UpdatePeepGreenArrowState();
             EventSystem.Register(this, eventsToListen);
         }

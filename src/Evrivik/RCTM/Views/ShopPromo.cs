@@ -82,12 +82,6 @@ public class ShopPromo : MonoBehaviour
 	private float				nextTime;
 	private bool				firstUpdate = true;
 
-	// The banners the prefab holds, which no code adds.
-	private void Awake()
-	{
-		ShopPromoPrefab.AddTo(this);
-	}
-
 	/// <summary>
 	/// bannerNames and banners are parallel arrays, and banners must be at least as long as
 	/// bannerNames. The shopCategory argument is not read here.

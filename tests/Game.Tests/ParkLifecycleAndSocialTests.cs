@@ -1,0 +1,255 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using Xunit;
+
+namespace Game.Tests
+{
+    // Start and park (restart, quit, exit, reload, auto-save and cloud save) and social (sign-in,
+    // the choice of local or server save, friends, the leaderboards' level lock), played through
+    // the program; a second device or player shares the first one's server folder.
+    public class ParkLifecycleAndSocialTests
+    {
+        // The park is entered and the first tutorial step is skipped (the back key, then yes).
+        private static readonly string[] EnterAndSkipTutorial =
+        {
+            "frames 300", "back", "call GameDialogView(Clone) UI_AcceptButton", "frames 30"
+        };
+
+        // The first land plot costs 1,000 coins and adds 1,000 to the park value.
+        private static readonly string[] BuyFirstPlot =
+        {
+            "call ParkExpansionIconMarker_1 UI_BuyButtonPressed", "frames 60"
+        };
+
+        private static readonly string[] SignInWithFacebook =
+        {
+            "call MainHUDView(Clone) UI_OpenSettings", "frames 5",
+            "call SettingsView(Clone) UI_ToggleFacebookStatus", "frames 200"
+        };
+
+        private static string[] Commands(params string[][] parts)
+        {
+            return parts.SelectMany(p => p).ToArray();
+        }
+
+        private static int Count(string output, string line)
+        {
+            return Regex.Matches(output, "^" + Regex.Escape(line) + "\r?$", RegexOptions.Multiline).Count;
+        }
+
+        // Another device of the same player: its own save folder, the same server.
+        private static PlayerSession SecondDevice(PlayerSession first)
+        {
+            PlayerSession second = new PlayerSession();
+            string from = Path.Combine(first.saveDirectory, "server");
+            string to = Path.Combine(second.saveDirectory, "server");
+            Directory.CreateDirectory(to);
+            foreach (string file in Directory.GetFiles(from))
+            {
+                File.Copy(file, Path.Combine(to, Path.GetFileName(file)));
+            }
+            return second;
+        }
+
+        // One run of the program for a player whose sign-in id is playerId, with a save folder of
+        // its own and the server folder that other players use too.
+        private static string RunAs(string playerId, string playerName, string saveDirectory, string serverDirectory, params string[] commands)
+        {
+            ProcessStartInfo start = new ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "Player.dll") + "\"")
+            {
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true,
+                RedirectStandardError = true,
+                WorkingDirectory = AppContext.BaseDirectory
+            };
+            start.Environment["GAME_SAVE_DIR"] = saveDirectory;
+            start.Environment["PLAYFAB_DATA_DIR"] = serverDirectory;
+            start.Environment["GAME_PLAYER_ID"] = playerId;
+            start.Environment["GAME_PLAYER_NAME"] = playerName;
+            using (Process process = Process.Start(start))
+            {
+                process.StandardInput.Write(string.Join("\n", commands) + "\n");
+                process.StandardInput.Close();
+                var error = process.StandardError.ReadToEndAsync();
+                string output = process.StandardOutput.ReadToEnd();
+                process.WaitForExit();
+                return output + error.Result;
+            }
+        }
+
+        [Fact]
+        public void RestartFindsTheSavedWalletAndPark()
+        {
+            using (PlayerSession session = new PlayerSession())
+            {
+                string first = session.Run(Commands(EnterAndSkipTutorial, BuyFirstPlot, new[] { "show" }));
+                Assert.Equal("4,000", PlayerSession.Shown(first, "MainHUDView", "softCashText"));
+
+                string second = session.Run("frames 300", "show");
+
+                Assert.Equal("4,000", PlayerSession.Shown(second, "MainHUDView", "softCashText"));
+                Assert.Equal("1,000", PlayerSession.Shown(second, "MainHUDView", "parkValueText"));
+                Assert.DoesNotContain("[TutorialView]", second);
+                Assert.DoesNotContain("Exception", first + second);
+            }
+        }
+
+        [Fact]
+        public void RestartBeforeTheFirstTutorialIsDoneStartsANewGame()
+        {
+            using (PlayerSession session = new PlayerSession())
+            {
+                session.Run("frames 300", "call shopButtonPrefab_CardPack_Small ConfirmPurchaseUI", "frames 5",
+                    "call ShopDialogView(Clone) UI_AcceptButton", "frames 60");
+
+                string second = session.Run("frames 300", "show");
+
+                Assert.Equal("5,000", PlayerSession.Shown(second, "MainHUDView", "softCashText"));
+                Assert.Contains("[TutorialView]", second);
+            }
+        }
+
+        [Fact]
+        public void ANewDeviceGetsTheParkBackFromTheCloudSave()
+        {
+            using (PlayerSession session = new PlayerSession())
+            {
+                session.Run(Commands(EnterAndSkipTutorial, BuyFirstPlot));
+                File.Delete(Path.Combine(session.saveDirectory, "playerprefs.json"));
+
+                string output = session.Run("frames 300", "show");
+
+                Assert.Equal("4,000", PlayerSession.Shown(output, "MainHUDView", "softCashText"));
+                Assert.Equal("1,000", PlayerSession.Shown(output, "MainHUDView", "parkValueText"));
+            }
+        }
+
+        [Fact]
+        public void TheQuitConfirmationClosesTheGameOnlyWhenAccepted()
+        {
+            using (PlayerSession session = new PlayerSession())
+            {
+                string output = session.Run(Commands(EnterAndSkipTutorial, new[]
+                {
+                    "back", "frames 5", "show",
+                    "call GameDialogView(Clone) UI_CloseButton", "frames 5", "show",
+                    "back", "frames 5", "call GameDialogView(Clone) UI_AcceptButton", "frames 5", "show"
+                }));
+
+                Assert.Equal("Quit", PlayerSession.Shown(output, "GameDialogView", "titleText"));
+                Assert.Equal("Do you want to quit the game?", PlayerSession.Shown(output, "GameDialogView", "messageText"));
+                // Declining leaves the park on screen; accepting ends the program before the last show.
+                Assert.Equal(2, Count(output, "[MainHUDView]"));
+                Assert.Equal(1, Count(output, "[GameDialogView]"));
+            }
+        }
+
+        [Fact]
+        public void ExitingToTheMenuSavesThePark()
+        {
+            using (PlayerSession session = new PlayerSession())
+            {
+                string exit = session.Run(Commands(EnterAndSkipTutorial, BuyFirstPlot, new[]
+                {
+                    "call MainHUDView(Clone) UI_OpenSettings", "frames 5",
+                    "call SettingsView(Clone) UI_BackToDebugMenu", "frames 60", "show"
+                }));
+
+                Assert.Contains("SceneManager: loaded scene menu", exit);
+                Assert.Contains("[MainMenuView]", exit);
+                Assert.DoesNotContain("[MainHUDView]", exit.Substring(exit.LastIndexOf("SceneManager: loaded scene menu")));
+                Assert.DoesNotContain("Exception", exit);
+
+                string restart = session.Run("frames 300", "show");
+
+                Assert.Equal("4,000", PlayerSession.Shown(restart, "MainHUDView", "softCashText"));
+                Assert.Equal("1,000", PlayerSession.Shown(restart, "MainHUDView", "parkValueText"));
+            }
+        }
+
+        [Fact]
+        public void FacebookSignInMovesTheGameToItsOwnAccountAndSignOutComesBack()
+        {
+            using (PlayerSession session = new PlayerSession())
+            {
+                string output = session.Run(Commands(EnterAndSkipTutorial, new[] { "call MainHUDView(Clone) UI_OpenSettings", "frames 5", "show" },
+                    SignInWithFacebook, new[]
+                    {
+                        "show",
+                        "call SettingsView(Clone) UI_ToggleFacebookStatus", "frames 5", "show",
+                        "call GameDialogView(Clone) UI_AcceptButton", "frames 200", "show"
+                    }));
+
+                string[] ids = Regex.Matches(output, "^  playfabID: (\\S+)", RegexOptions.Multiline).Select(m => m.Groups[1].Value).ToArray();
+                string[] buttons = Regex.Matches(output, "^  facebookButtonText: (.+?)\r?$", RegexOptions.Multiline).Select(m => m.Groups[1].Value).ToArray();
+                Assert.Equal(4, ids.Length);
+                Assert.NotEqual(ids[0], ids[1]);
+                Assert.Equal(ids[0], ids[3]);
+                Assert.Equal(new[] { "Sign in", "Sign out", "Sign out", "Sign in" }, buttons);
+                Assert.Equal("Disconnect from Facebook?", PlayerSession.Shown(output, "GameDialogView", "messageText"));
+                Assert.DoesNotContain("Exception", output);
+            }
+        }
+
+        [Fact]
+        public void FacebookOnASecondDeviceOffersTheServerSaveAndReloadsTheParkIntoIt()
+        {
+            using (PlayerSession firstDevice = new PlayerSession())
+            {
+                // Signed in with Facebook on the first device, the plot is bought into the Facebook
+                // account, which the next start uploads whole.
+                firstDevice.Run(Commands(EnterAndSkipTutorial, SignInWithFacebook, new[] { "call SettingsView(Clone) UI_CloseView" }, BuyFirstPlot));
+                firstDevice.Run("frames 300");
+
+                using (PlayerSession secondDevice = SecondDevice(firstDevice))
+                {
+                    string output = secondDevice.Run(Commands(new[] { "frames 300", "show" }, SignInWithFacebook, new[]
+                    {
+                        "show", "call ProfileMergeOptionsView(Clone) UI_TakeServerSave", "frames 400", "show"
+                    }));
+
+                    Assert.Equal("5,000", PlayerSession.Shown(output, "ProfileMergeOptionsView", "localCoins"));
+                    Assert.Equal("4,000", PlayerSession.Shown(output, "ProfileMergeOptionsView", "serverCoins"));
+                    Assert.Contains("SceneManager: loaded scene menu", output);
+                    Assert.Equal("4,000", PlayerSession.Shown(output, "MainHUDView", "softCashText"));
+                    Assert.Equal("1,000", PlayerSession.Shown(output, "MainHUDView", "parkValueText"));
+                    Assert.DoesNotContain("Exception", output);
+                }
+            }
+        }
+
+        [Fact]
+        public void FacebookFriendsShowEachOthersParkAndLeaderboardsWaitForLevel5()
+        {
+            using (PlayerSession alice = new PlayerSession())
+            using (PlayerSession bob = new PlayerSession())
+            {
+                string server = Path.Combine(alice.saveDirectory, "server");
+                RunAs("alice", "Alice", alice.saveDirectory, server, Commands(EnterAndSkipTutorial, SignInWithFacebook, new[] { "call SettingsView(Clone) UI_CloseView" }, BuyFirstPlot));
+                RunAs("alice", "Alice", alice.saveDirectory, server, "frames 300");
+
+                string output = RunAs("bob", "Bob", bob.saveDirectory, server, Commands(EnterAndSkipTutorial, SignInWithFacebook, new[]
+                {
+                    "call SettingsView(Clone) UI_CloseView", "frames 5",
+                    "call MainHUDView(Clone) UI_ShowFacebookFriends", "frames 100", "show",
+                    "click SocialFriendData(Clone)/socialFriendButtonGroup/socialFriendButtonParent/socialFriendButton", "frames 5", "show",
+                    // Below level 5 the leaderboard tabs stay locked: the friends stay listed.
+                    "call FriendProfileView(Clone) UI_Close", "frames 5",
+                    "call SocialView(Clone) UI_OnFilterSelected 1", "frames 30", "show"
+                }));
+
+                Assert.Equal("Alice", PlayerSession.Shown(output, "SocialView", "nameText"));
+                Assert.Equal("1,000", PlayerSession.Shown(output, "SocialView", "parkValueText"));
+                Assert.Equal("Alice", PlayerSession.Shown(output, "FriendProfileView", "friendName"));
+                Assert.Equal("1", PlayerSession.Shown(output, "FriendProfileView", "friendLevel"));
+                Assert.Equal("1,000", PlayerSession.Shown(output, "FriendProfileView", "friendParkValue"));
+                string afterTab = output.Substring(output.LastIndexOf("[SocialView]"));
+                Assert.DoesNotContain("[FriendProfileView]", afterTab);
+                Assert.Equal("Alice", PlayerSession.Shown(afterTab, "SocialView", "nameText"));
+            }
+        }
+    }
+}

@@ -1,0 +1,190 @@
+using Xunit;
+
+namespace Game.Tests
+{
+    // Progression: the tutorial, the missions bubble, the achievements view and the challenge tab,
+    // through the program as a player drives it.
+    public class ProgressionTests
+    {
+        private const string Start = "frames 300";
+        private const string SkipTutorial = "call TutorialView(Clone) Skip x";
+        private const string OpenMissions = "call missionGroup OpenCloseBubble";
+
+        [Fact]
+        public void TutorialStartsAtTheFirstStartAndNextWalksThroughItsSteps()
+        {
+            using (PlayerSession firstSession = new PlayerSession())
+            using (PlayerSession secondSession = new PlayerSession())
+            using (PlayerSession endSession = new PlayerSession())
+            {
+                string first = firstSession.Run(Start, "show");
+                string second = secondSession.Run(Start, "call TutorialView(Clone) NextButtonClick", "frames 10", "show");
+                string end = endSession.Run(Start, "call TutorialView(Clone) NextButtonClick", "frames 10", "call TutorialView(Clone) NextButtonClick", "frames 10", "show");
+
+                Assert.Equal("Welcome to your park! Let's build it together.", PlayerSession.Shown(first, "TutorialView", "TutoText"));
+                Assert.Equal("Tap the build button to choose a ride for your park.", PlayerSession.Shown(second, "TutorialView", "TutoText"));
+                Assert.DoesNotContain("[TutorialView]", end);
+                Assert.DoesNotContain("Exception", first + second + end);
+            }
+        }
+
+        [Fact]
+        public void SkippingTheTutorialAsksFirstAndThenEndsItForGood()
+        {
+            using (PlayerSession session = new PlayerSession())
+            {
+                string cancelled = session.Run(Start, "call TutorialView(Clone) SkipButtonClick", "frames 5", "show",
+                    "call GameDialogView(Clone) UI_CloseButton", "frames 5", "show");
+                string accepted = session.Run(Start, "call TutorialView(Clone) SkipButtonClick", "frames 5",
+                    "call GameDialogView(Clone) UI_AcceptButton", "frames 150", "show");
+                string restarted = session.Run(Start, "show");
+
+                Assert.Contains("[GameDialogView]", cancelled);
+                Assert.NotNull(PlayerSession.Shown(cancelled, "TutorialView", "TutoText"));
+                Assert.DoesNotContain("[TutorialView]", accepted);
+                Assert.DoesNotContain("[TutorialView]", restarted);
+            }
+        }
+
+        [Fact]
+        public void MissionBubbleShowsTheTutorialMissionFirstAndTwoTimedMissions()
+        {
+            using (PlayerSession session = new PlayerSession())
+            {
+                string closed = session.Run(Start, SkipTutorial, "frames 10", "show", OpenMissions, "frames 5", "show");
+                string open = closed.Substring(closed.LastIndexOf("[MainHUDView]"));
+
+                Assert.Equal("3", PlayerSession.Shown(closed.Substring(0, closed.LastIndexOf("[MainHUDView]")), "MainHUDView", "badgeText"));
+                Assert.Null(PlayerSession.Shown(open, "MainHUDView", "badgeText"));
+                Assert.Contains("  title: Missions", open);
+                Assert.StartsWith("Place a ", PlayerSession.Shown(open, "MainHUDView", "missionText1"));
+                Assert.Equal("0 / 1", PlayerSession.Shown(open, "MainHUDView", "barText1"));
+                Assert.Equal("200", PlayerSession.Shown(open, "MainHUDView", "rewardText1"));
+                Assert.Null(PlayerSession.Shown(open, "MainHUDView", "missionTimer1"));
+                for (int slot = 2; slot <= 3; slot++)
+                {
+                    Assert.False(string.IsNullOrEmpty(PlayerSession.Shown(open, "MainHUDView", "missionText" + slot)));
+                    Assert.Equal("Complete for 5", PlayerSession.Shown(open, "MainHUDView", "missionRecyclePrice" + slot));
+                    Assert.Matches(@"^23h 5\dm left$", PlayerSession.Shown(open, "MainHUDView", "missionTimer" + slot));
+                }
+                Assert.DoesNotContain("Exception", closed);
+            }
+        }
+
+        [Fact]
+        public void SkippingAMissionCostsItsTicketsAndClaimingItGivesItsXp()
+        {
+            using (PlayerSession session = new PlayerSession())
+            {
+                string output = session.Run(Start, SkipTutorial, "frames 10", OpenMissions, "frames 5",
+                    "call missionGroup Recycle2Pressed", "frames 5", "show", "call missionGroup Mission2Pressed", "frames 30", "show");
+                string skipped = output.Substring(0, output.LastIndexOf("[MainHUDView]"));
+                int xp = int.Parse(PlayerSession.Shown(skipped, "MainHUDView", "xpText2").TrimStart('+'));
+
+                Assert.Equal("45", PlayerSession.Shown(skipped, "MainHUDView", "hardCashText"));
+                Assert.Null(PlayerSession.Shown(skipped, "MainHUDView", "missionRecyclePrice2"));
+                Assert.Matches(@"^(\S+) / \1$", PlayerSession.Shown(skipped, "MainHUDView", "barText2"));
+                Assert.Equal("XP " + xp + "/50", PlayerSession.Shown(output, "MainHUDView", "xpText"));
+                Assert.Equal("Complete for 5", PlayerSession.Shown(output, "MainHUDView", "missionRecyclePrice2"));
+                Assert.DoesNotContain("Exception", output);
+            }
+        }
+
+        [Fact]
+        public void TheTutorialMissionCanNeitherBeSkippedNorClaimedBeforeItIsDone()
+        {
+            using (PlayerSession session = new PlayerSession())
+            {
+                string output = session.Run(Start, SkipTutorial, "frames 10", OpenMissions, "frames 5",
+                    "call missionGroup Recycle1Pressed", "frames 5", "call missionGroup Mission1Pressed", "frames 5", "show");
+
+                Assert.Equal("50", PlayerSession.Shown(output, "MainHUDView", "hardCashText"));
+                Assert.Equal("XP 0/50", PlayerSession.Shown(output, "MainHUDView", "xpText"));
+                Assert.Equal("0 / 1", PlayerSession.Shown(output, "MainHUDView", "barText1"));
+                Assert.StartsWith("Place a ", PlayerSession.Shown(output, "MainHUDView", "missionText1"));
+            }
+        }
+
+        [Fact]
+        public void AchievementsViewListsTheParkTabAndTheCoasterTabHidesItsRows()
+        {
+            using (PlayerSession session = new PlayerSession())
+            {
+                string output = session.Run(Start, SkipTutorial, "frames 10", "call MainHUDView(Clone) UI_OpenAchievements", "frames 10", "show",
+                    "call AchievementsView(Clone) OnFilterSelected Coaster", "frames 5", "show");
+                string park = output.Substring(0, output.LastIndexOf("[AchievementsView]"));
+                string coaster = output.Substring(output.LastIndexOf("[AchievementsView]"));
+
+                Assert.Contains("  title: Earn 1,000 coins", park);
+                Assert.Contains("  title: Spend 1,000 coins", park);
+                Assert.Equal("0 / 1,000", PlayerSession.Shown(park, "AchievementsView", "progressText"));
+                Assert.Null(PlayerSession.Shown(coaster, "AchievementsView", "title"));
+            }
+        }
+
+        // Five missions skipped and claimed (each gives 10 XP or more) take the player to level 2;
+        // a pack reward's ceremony is tapped through.
+        private static string[] ReachLevel2(params string[] then)
+        {
+            System.Collections.Generic.List<string> commands = new System.Collections.Generic.List<string> { Start, SkipTutorial, "frames 10", OpenMissions, "frames 5" };
+            for (int i = 0; i < 5; i++)
+            {
+                commands.AddRange(new[] { "call missionGroup Recycle2Pressed", "frames 5", "call missionGroup Mission2Pressed", "frames 5" });
+                for (int card = 0; card < 14; card++)
+                {
+                    commands.Add("call CardOpeningParent UI_NextCard");
+                }
+            }
+            commands.AddRange(then);
+            return commands.ToArray();
+        }
+
+        [Fact]
+        public void LevelUpIsCelebratedOnceTheMissionsBubbleIsClosed()
+        {
+            using (PlayerSession session = new PlayerSession())
+            {
+                string output = session.Run(ReachLevel2("frames 60", "show", OpenMissions, "frames 60", "show"));
+                string bubbleOpen = output.Substring(0, output.LastIndexOf("[UIParkEditorView]"));
+
+                Assert.Equal("2", PlayerSession.Shown(bubbleOpen, "MainHUDView", "level"));
+                Assert.DoesNotContain("[LevelUpView]", bubbleOpen);
+                Assert.Equal("2", PlayerSession.Shown(output, "LevelUpView", "levelText"));
+                Assert.DoesNotContain("Exception", output);
+            }
+        }
+
+        [Fact]
+        public void ReachingTheChallengeLevelAnnouncesTheChallengeAndItsTabShowsIt()
+        {
+            using (PlayerSession session = new PlayerSession())
+            {
+                string output = session.Run(ReachLevel2(OpenMissions, "frames 60", "call LevelUpView(Clone) UI_Close", "frames 1900", "show",
+                    "call AnnouncementView(Clone) UI_CloseButton", "frames 10", OpenMissions, "frames 5", "call missionGroup SelectTab 1", "frames 10", "show"));
+                string announced = output.Substring(0, output.LastIndexOf("[UIParkEditorView]"));
+                string tab = output.Substring(output.LastIndexOf("[UIParkEditorView]"));
+
+                Assert.Contains("[AnnouncementView]", announced);
+                Assert.DoesNotContain("[AnnouncementView]", tab);
+                Assert.Matches(@"  title: Build a (wooden|metal) coaster with a (drop|loop)\n", tab);
+                Assert.Matches(@"^\dd \d+h$", PlayerSession.Shown(tab, "MainHUDView", "remaining"));
+                Assert.Contains("  xpText: +50\n", tab);
+                Assert.Null(PlayerSession.Shown(tab, "MainHUDView", "lvlRequired"));
+                Assert.DoesNotContain("Exception", output);
+            }
+        }
+
+        [Fact]
+        public void ChallengeTabIsLockedBelowItsLevel()
+        {
+            using (PlayerSession session = new PlayerSession())
+            {
+                string output = session.Run(Start, SkipTutorial, "frames 10", OpenMissions, "frames 5", "call missionGroup SelectTab 1", "frames 5", "show");
+
+                Assert.Contains("  title: Coaster challenge", output);
+                Assert.Equal("Reach level 2 to take part", PlayerSession.Shown(output, "MainHUDView", "lvlRequired"));
+                Assert.Null(PlayerSession.Shown(output, "MainHUDView", "missionText1"));
+            }
+        }
+    }
+}
