@@ -164,7 +164,7 @@ public static class Program
         string[] args = words.Skip(3).ToArray();
         foreach (Component component in target.GetComponents<Component>())
         {
-            MethodInfo method = component.GetType().GetMethods(BindingFlags.Public | BindingFlags.Instance)
+            MethodInfo method = component.GetType().GetMethods(BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static)
                 .FirstOrDefault(m => m.Name == words[2] && m.GetParameters().Count(p => !p.IsOptional) <= args.Length && m.GetParameters().Length >= args.Length);
             if (method != null)
             {

@@ -290,15 +290,6 @@ public class CoasterEditor : IDisposable, IEventObserver {
     Node[] nodes = null;
     if (newCoaster) {
       nodes = coasterUnderConstruction.gameObject.transform.GetComponentsInChildren<Node>(true);
-      if (nodes.Length == 0 && nodePrefabObj != null) {
-        // Prefabs are blank here: the station's TrackNodes (points 0-3) are laid as the code reads them,
-        // level, in a line across the station and the node spacing of 10 used for the guide point.
-        nodes = new Node[NonEditableNodesIndex];
-        for (int i = 0; i < NonEditableNodesIndex; i++) {
-          nodes[i] = UnityEngine.Object.Instantiate(nodePrefabObj, coasterUnderConstruction.parkEntityModels.transform).GetComponent<Node>();
-          nodes[i].transform.localPosition = new Vector3((i - (NonEditableNodesIndex - 1) * 0.5f) * 10f, 0f, 0f);
-        }
-      }
       // The extra guide point below is extended from the last two nodes, so at least two are
       // required.
       if (nodes == null || nodes.Length < 2) {

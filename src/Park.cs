@@ -5,6 +5,10 @@ using Evrivik.RCTM.DeLorean;
 using Evrivik.RCTM.Events;
 using Evrivik.RCTM.GameState;
 using Evrivik.RCTM.GeneratedEnums;
+using Evrivik.RCTM.Social;
+using Evrivik.RCTM.Views;
+using Copper.Module.ViewManagerSystem;
+using PlayFab.ClientModels;
 
 /// <summary>
 /// The park of the "Park" scene: the entities standing in it, its entrance, its visitors (the
@@ -271,6 +275,8 @@ public class Park : MonoBehaviour
 
 	/// <summary>
 	/// The park is loaded: day and night follow the player's level and the game enters the park.
+	/// Gifts that friends sent meanwhile wait in the player's server inventory: then the gifts
+	/// view opens with that inventory (announcements wait for it to close).
 	/// </summary>
 	public void EnterPark()
 	{
@@ -280,6 +286,19 @@ public class Park : MonoBehaviour
 		}
 		EventSystem.Dispatch(GameStateEvent.ParkBeingEntered);
 		EventSystem.Dispatch(GameStateEvent.ParkEntered);
+		SocialInventoryManager.Instance.GetUserInventory(ShowWaitingGifts);
+	}
+
+	private void ShowWaitingGifts(List<ItemInstance> inventory)
+	{
+		if (!inventory.Exists(item => item.ItemId.Contains("Gift")))
+		{
+			return;
+		}
+		SocialGiftView.SocialGiftUpdateViewData data = new SocialGiftView.SocialGiftUpdateViewData();
+		data.command = SocialGiftView.SocialGiftUpdateViewCommand.InitializeSocialGiftView;
+		data.data = inventory;
+		ViewManager.Instance.AddView(ViewIDs.SocialGiftsView, data);
 	}
 
 	/// <summary>

@@ -162,6 +162,10 @@ public class ParkEntity
 		}
 
 		parkEntityComponent.InitializeParkEntity(this);
+		if (parkEntityData is BYOCoasterData)
+		{
+			CoasterModelPrefab.AddStationNodes(parkEntityModels);
+		}
 		if (callback != null)
 		{
 			callback(this);

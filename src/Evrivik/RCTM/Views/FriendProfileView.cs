@@ -1,4 +1,5 @@
 using Copper.Module.ViewManagerSystem;
+using Evrivik.RCTM.DeLorean;
 using Evrivik.RCTM.L10N;
 using Evrivik.RCTM.Social;
 using UnityEngine;
@@ -8,7 +9,8 @@ namespace Evrivik.RCTM.Views
 {
 	/// <summary>
 	/// A friend's profile, opened from the social view with the friend's FriendInfo: name, level,
-	/// and park value. Level and park value stay blank until the friend's data has come.
+	/// and park value. Level and park value stay blank until the friend's data has come. The send
+	/// button, shown while the friend can be gifted, sends the friend a card pack.
 	/// </summary>
 	public class FriendProfileView : BaseView
 	{
@@ -21,6 +23,13 @@ namespace Evrivik.RCTM.Views
 		[SerializeField]
 		private Text friendParkValue;
 
+		[SerializeField]
+		private Button sendGiftButton;
+
+		private FriendInfo friend;
+		private bool sendingGift;
+		private float nextGiftRefreshTime;
+
 		public override void TransitionIn(ViewTransitionComplete onInComplete)
 		{
 			OnBackButtonPressed = UI_Close;
@@ -30,7 +39,8 @@ namespace Evrivik.RCTM.Views
 		public override void UpdateView(object data)
 		{
 			base.UpdateView(data);
-			FriendInfo friend = data as FriendInfo;
+			friend = data as FriendInfo;
+			RefreshSendGiftButton();
 			if (friend == null)
 			{
 				return;
@@ -46,6 +56,46 @@ namespace Evrivik.RCTM.Views
 			if (friendParkValue)
 			{
 				friendParkValue.text = friend.ParkValue >= 0f ? Localization.Instance.StringFormatParkValue(friend.ParkValue) : string.Empty;
+			}
+		}
+
+		public void Update()
+		{
+			// As in the friends list, the gift timer runs out without any event: polled once a second.
+			if (Time.time >= nextGiftRefreshTime)
+			{
+				RefreshSendGiftButton();
+				nextGiftRefreshTime = Time.time + 1f;
+			}
+		}
+
+		/// <summary>
+		/// Sends the friend a card pack. Once the server has sent it, the gift is recorded at the
+		/// server's time, so the friend can't be gifted again before the gifting timer has passed.
+		/// </summary>
+		public void UI_SendGift()
+		{
+			PlayerGiftingInfo giftingInfo = SocialInventoryManager.Instance.PlayerGiftingInfo;
+			if (sendingGift || !giftingInfo.CanGiftPlayer(friend))
+			{
+				return;
+			}
+			sendingGift = true;
+			RefreshSendGiftButton();
+			string friendID = friend.PlayfabInfo.FriendPlayFabId;
+			SocialInventoryManager.Instance.GiftCardPack(friendID, () =>
+			{
+				giftingInfo.AddPlayerGifted(friendID, TimeManager.Instance.GetDateTime());
+				sendingGift = false;
+				RefreshSendGiftButton();
+			});
+		}
+
+		private void RefreshSendGiftButton()
+		{
+			if (sendGiftButton)
+			{
+				sendGiftButton.gameObject.SetActive(!sendingGift && SocialInventoryManager.Instance.PlayerGiftingInfo.CanGiftPlayer(friend));
 			}
 		}
 

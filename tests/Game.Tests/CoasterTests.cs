@@ -1,0 +1,140 @@
+using System.Collections.Generic;
+using System.Linq;
+using Xunit;
+
+namespace Game.Tests
+{
+    public class CoasterTests
+    {
+        // The coaster tutorial's grant (the Pack_Tutorial_07 parts and the coaster's placing cost),
+        // the pack ceremony tapped through, the welcome tutorial skipped.
+        private static readonly string[] WithWoodenParts =
+        {
+            "frames 300",
+            "call TutorialView(Clone) GivePackTutorial07",
+            "call CardOpeningParent UI_NextCard", "call CardOpeningParent UI_NextCard", "call CardOpeningParent UI_NextCard",
+            "call CardOpeningParent UI_NextCard", "call CardOpeningParent UI_NextCard",
+            "call TutorialView(Clone) SkipButtonClick", "call GameDialogView(Clone) UI_AcceptButton", "frames 30"
+        };
+
+        private static readonly string[] PickWoodenCoaster =
+        {
+            "call MainHUDView(Clone) UI_BuildButton", "frames 30",
+            "call ParkEntitySelectionView(Clone) SetFilter Coasters",
+            "call ParkEntitySelectionView(Clone) SetSubFilter Coaster_Wooden", "frames 10",
+            "call peDataListElementPrefab_Wooden_BYO UI_BuildButtonClick", "frames 30"
+        };
+
+        private static readonly string[] BuildWoodenCoaster =
+            WithWoodenParts.Concat(PickWoodenCoaster).Concat(new[] { "call ParkEditorHUDView(Clone) UI_ConfirmButton", "frames 30" }).ToArray();
+
+        // Drags of the track's end node (the camera follows it to the screen's centre) that lay a loop
+        // back onto the station's first point.
+        private static readonly string[] LoopDrags =
+        {
+            "1061 960", "723 960", "623 960", "590 960", "553 1276", "558 1132", "563 1009", "198 977", "125 977",
+            "149 977", "125 977", "76 977", "466 977", "502 120", "522 909", "938 935", "690 960"
+        };
+
+        private static IEnumerable<string> DragEndNode(string to)
+        {
+            return new[] { "call CoasterBuilderHUDView(Clone) UI_SelectLastNodeButton", "frames 9", "drag 540 960 " + to };
+        }
+
+        private static string[] Commands(params IEnumerable<string>[] parts)
+        {
+            return parts.SelectMany(p => p).ToArray();
+        }
+
+        [Fact]
+        public void WoodenCoasterWithoutItsPartsOffersTheShopAndBuildsNothing()
+        {
+            using (PlayerSession session = new PlayerSession())
+            {
+                string output = session.Run(Commands(new[] { "frames 300", "call TutorialView(Clone) SkipButtonClick", "call GameDialogView(Clone) UI_AcceptButton", "frames 30" },
+                    PickWoodenCoaster, new[] { "show" }));
+
+                Assert.Equal("Collection incomplete", PlayerSession.Shown(output, "GameDialogView", "titleText"));
+                Assert.DoesNotContain("[CoasterBuildingView]", output);
+                Assert.Equal("5,000", PlayerSession.Shown(output, "MainHUDView", "softCashText"));
+            }
+        }
+
+        [Fact]
+        public void NewCoasterOpensTheBuilderOnItsStation()
+        {
+            using (PlayerSession session = new PlayerSession())
+            {
+                string output = session.Run(Commands(BuildWoodenCoaster, new[] { "show" }));
+
+                Assert.Equal("40 / 400 m", PlayerSession.Shown(output, "CoasterBuildingView", "CompletionText"));
+                Assert.Contains("[CoasterNodeEditorView]", output);
+            }
+        }
+
+        [Fact]
+        public void DraggingTheEndNodeExtendsTheTrack()
+        {
+            using (PlayerSession session = new PlayerSession())
+            {
+                string output = session.Run(Commands(BuildWoodenCoaster, DragEndNode(LoopDrags[0]), new[] { "show" }));
+
+                Assert.Equal("72 / 400 m", PlayerSession.Shown(output, "CoasterBuildingView", "CompletionText"));
+            }
+        }
+
+        [Fact]
+        public void SelectedNodeIsRaisedByItsHeightHandleAndThenRemoved()
+        {
+            string[] raise = Commands(BuildWoodenCoaster, DragEndNode(LoopDrags[0]),
+                new[] { "call CoasterBuilderHUDView(Clone) UI_DeselectButton", "frames 30", "touch 454 960", "frames 20", "drag 494 1030 494 1230", "show" });
+            using (PlayerSession raising = new PlayerSession(), removing = new PlayerSession())
+            {
+                string raised = raising.Run(raise);
+                string removed = removing.Run(Commands(raise, new[] { "call CoasterBuilderHUDView(Clone) UI_RemoveNodeButton", "frames 30", "show" }));
+
+                Assert.Equal("81 / 400 m", PlayerSession.Shown(raised, "CoasterBuildingView", "CompletionText"));
+                Assert.Equal("72 / 400 m", PlayerSession.Shown(removed, "CoasterBuildingView", "CompletionText"));
+            }
+        }
+
+        [Fact]
+        public void TheStationsFirstNodeCannotBeRemoved()
+        {
+            using (PlayerSession session = new PlayerSession())
+            {
+                string output = session.Run(Commands(BuildWoodenCoaster, new[] { "call CoasterBuilderHUDView(Clone) UI_RemoveNodeButton", "frames 30", "show" }));
+
+                Assert.Equal("40 / 400 m", PlayerSession.Shown(output, "CoasterBuildingView", "CompletionText"));
+            }
+        }
+
+        [Fact]
+        public void ClosedLoopTestRunShowsTheLayoutAndItsRatings()
+        {
+            using (PlayerSession session = new PlayerSession())
+            {
+                string output = session.Run(Commands(BuildWoodenCoaster, LoopDrags.SelectMany(DragEndNode),
+                    new[] { "call CoasterBuilderHUDView(Clone) UI_TestButton", "frames 300", "show" }));
+
+                Assert.StartsWith("Length: 344 m\nDuration: 34 s\n", PlayerSession.Shown(output, "CoasterBuildingView", "StatsText"));
+                Assert.Equal("Excitement: 24\nIntensity: 19\nNausea: 7", PlayerSession.Shown(output, "CoasterBuildingView", "ResultsText"));
+            }
+        }
+
+        [Fact]
+        public void ValidatedCoasterIsPaidForAndRebuiltOnTheNextStart()
+        {
+            using (PlayerSession session = new PlayerSession())
+            {
+                string built = session.Run(Commands(BuildWoodenCoaster, LoopDrags.SelectMany(DragEndNode),
+                    new[] { "call CoasterBuilderHUDView(Clone) UI_ValidateButton", "frames 200", "show" }));
+                string reloaded = session.Run("frames 300", "touch 727 1007", "frames 30", "show");
+
+                Assert.Equal("5,000", PlayerSession.Shown(built, "MainHUDView", "softCashText"));
+                Assert.Equal("card__Wooden_BYO__name 1", PlayerSession.Shown(reloaded, "InfoPanelView", "titleText"));
+                Assert.DoesNotContain("Exception", reloaded);
+            }
+        }
+    }
+}
