@@ -66,7 +66,7 @@ public class CoasterBrick : Brick
             {
                 // The entity's visual hierarchy must already contain a CoasterStationVisuals
                 // component by the time any modifier is changed.
-                stationVisuals = entity.parkEntityModels.GetComponentInChildren<CoasterStationVisuals>(); // the station is part of the coaster's model
+                stationVisuals = entity.visualComponentsParent.GetComponentInChildren<CoasterStationVisuals>();
                 stationVisuals.InitializeValues(baseCoasterData.coasterType);
             }
             return stationVisuals;

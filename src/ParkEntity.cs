@@ -164,7 +164,7 @@ public class ParkEntity
 		parkEntityComponent.InitializeParkEntity(this);
 		if (parkEntityData is BYOCoasterData)
 		{
-			CoasterModelPrefab.AddStationNodes(parkEntityModels);
+			CoasterModelPrefab.Build(parkEntityModels);
 		}
 		if (callback != null)
 		{

@@ -127,7 +127,7 @@ namespace Copper.Module.ViewManagerSystem
             { CARD_DETAILS,             new Entry(typeof(ParkEntityDataButton),    "ParkEntityInfoView",      ViewManager.LAYER_DIALOG) },
             { SHOP_DIALOG,              new Entry(typeof(ShopDialogView),          "ShopDialogView",          ViewManager.LAYER_DIALOG) },
             { SHOP_DETAILS_DIALOG,      new Entry(typeof(ShopDetailsView),         "ShopDetailsView",         ViewManager.LAYER_DIALOG) },
-            { SOCIAL_GIFTS,             new Entry(typeof(SocialGiftView),          "SocialGiftView",          ViewManager.LAYER_DIALOG) },
+            { SOCIAL_GIFTS,             new Entry(typeof(SocialGiftView),          "SocialGiftView",          ViewManager.LAYER_DIALOG, false, SocialGiftViewPrefab.Build) },
             { ANNOUNCEMENT,             new Entry(typeof(AnnouncementView),        "AnnouncementView",        ViewManager.LAYER_DIALOG) },
             { GAME_DIALOG,              new Entry(typeof(GameDialogView),          "GameDialogView",          ViewManager.LAYER_DIALOG2) },
             { TUTORIAL,                 new Entry(typeof(TutorialView),            "TutorialView",            ViewManager.LAYER_OVERLAY) },
