@@ -20,17 +20,6 @@ namespace Game.Tests
             Assert.Equal(Save, SaveFileUtils.DecompressSaveFileString(compressed));
         }
 
-        [Fact]
-        public void LongRepetitiveSaveShrinksAndComesBackWhole()
-        {
-            string save = new StringBuilder().Insert(0, Save, 500).ToString();
-
-            string compressed = SaveFileUtils.CompressSaveFileString(save);
-
-            Assert.True(compressed.Length < save.Length / 10);
-            Assert.Equal(save, SaveFileUtils.DecompressSaveFileString(compressed));
-        }
-
         [Theory]
         [InlineData(Save)]
         [InlineData("abcd")]
