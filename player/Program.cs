@@ -97,7 +97,7 @@ public static class Program
                 Call(words);
                 break;
             case "click":
-                Find(words[1]).GetComponent<Button>().onClick.Invoke();
+                Interactable(Find(words[1])).GetComponent<Button>().onClick.Invoke();
                 Frames(1);
                 break;
             case "back":
@@ -157,10 +157,21 @@ public static class Program
         return found;
     }
 
+    // A finger can't press a button that is greyed out.
+    private static GameObject Interactable(GameObject target)
+    {
+        Button button = target.GetComponent<Button>();
+        if (button != null && !button.interactable)
+        {
+            throw new ArgumentException(target.name + " is not interactable");
+        }
+        return target;
+    }
+
     // What a button's click does where the scene wires it: the public method on the live component.
     private static void Call(string[] words)
     {
-        GameObject target = Find(words[1]);
+        GameObject target = Interactable(Find(words[1]));
         string[] args = words.Skip(3).ToArray();
         foreach (Component component in target.GetComponents<Component>())
         {
