@@ -26,10 +26,6 @@ namespace UnityEngine
             EngineHost.errors.Add(message?.ToString() ?? "Null");
         }
 
-        public static void LogFormat(string format, params object[] args)
-        {
-            Write("", string.Format(format, args));
-        }
 
         public static void LogException(Exception exception)
         {

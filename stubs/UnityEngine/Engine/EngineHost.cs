@@ -30,13 +30,6 @@ namespace UnityEngine
             }
         }
 
-        public static void RunFrames(int n)
-        {
-            for (int i = 0; i < n && !quitRequested; i++)
-            {
-                RunFrame();
-            }
-        }
 
         // Queues one frame with a single finger (id 0) at position in the given phase.
         public static void QueueTouch(Vector2 position, TouchPhase phase)
@@ -44,11 +37,6 @@ namespace UnityEngine
             Input.Queue(new[] { new Touch { fingerId = 0, position = position, phase = phase } });
         }
 
-        // Queues one frame with several fingers at once.
-        public static void QueueTouches(params Touch[] touches)
-        {
-            Input.Queue((Touch[])touches.Clone());
-        }
 
         // The back key, pressed during the next frame.
         public static void PressBack()

@@ -264,10 +264,6 @@ namespace UnityEngine
             return SceneRuntime.Find(name);
         }
 
-        public static GameObject FindWithTag(string tag)
-        {
-            return FindGameObjectWithTag(tag);
-        }
 
         public static GameObject FindGameObjectWithTag(string tag)
         {
@@ -294,5 +290,4 @@ namespace UnityEngine
             return list.ToArray();
         }
     }
-
 }

@@ -79,11 +79,6 @@ namespace UnityEngine
         {
             return buttonName == "Cancel" && backThisFrame;
         }
-
-        public static bool GetButtonDown(string buttonName)
-        {
-            return buttonName == "Cancel" && backThisFrame;
-        }
     }
 
     public struct Touch

@@ -104,10 +104,6 @@ namespace UnityEngine
             return e == null ? defaultValue : e.value;
         }
 
-        public static bool HasKey(string key)
-        {
-            return Entries.ContainsKey(key);
-        }
 
         public static void DeleteKey(string key)
         {
@@ -117,11 +113,6 @@ namespace UnityEngine
             }
         }
 
-        public static void DeleteAll()
-        {
-            Entries.Clear();
-            Save();
-        }
 
         public static void Save()
         {

@@ -36,11 +36,6 @@ namespace UnityEngine
             return roots;
         }
 
-        internal static int RootIndex(GameObject go)
-        {
-            return Roots().IndexOf(go);
-        }
-
         internal static GameObject Find(string name)
         {
             if (name == null)

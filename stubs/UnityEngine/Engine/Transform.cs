@@ -229,18 +229,7 @@ namespace UnityEngine
             return false;
         }
 
-        public void DetachChildren()
-        {
-            foreach (Transform c in children.ToArray())
-            {
-                c.SetParent(null, true);
-            }
-        }
 
-        public int GetSiblingIndex()
-        {
-            return m_parent is null ? SceneRuntime.RootIndex(m_gameObject) : m_parent.children.IndexOf(this);
-        }
 
         public void SetSiblingIndex(int index)
         {
