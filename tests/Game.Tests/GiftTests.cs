@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -48,43 +47,17 @@ namespace Game.Tests
             return Regex.Matches(output, "^" + Regex.Escape(line) + "\r?$", RegexOptions.Multiline).Count;
         }
 
-        // One run of the program for a player whose sign-in id is playerId, with a save folder of
-        // its own and the server folder that both players use.
-        private static string RunAs(string playerId, string playerName, string saveDirectory, string serverDirectory, params string[] commands)
-        {
-            ProcessStartInfo start = new ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "Player.dll") + "\"")
-            {
-                RedirectStandardInput = true,
-                RedirectStandardOutput = true,
-                RedirectStandardError = true,
-                WorkingDirectory = AppContext.BaseDirectory
-            };
-            start.Environment["GAME_SAVE_DIR"] = saveDirectory;
-            start.Environment["PLAYFAB_DATA_DIR"] = serverDirectory;
-            start.Environment["GAME_PLAYER_ID"] = playerId;
-            start.Environment["GAME_PLAYER_NAME"] = playerName;
-            using (Process process = Process.Start(start))
-            {
-                process.StandardInput.Write(string.Join("\n", commands) + "\n");
-                process.StandardInput.Close();
-                var error = process.StandardError.ReadToEndAsync();
-                string output = process.StandardOutput.ReadToEnd();
-                process.WaitForExit();
-                return output + error.Result;
-            }
-        }
-
         // Alice and Bob are Facebook friends; Bob plays the given commands from Alice's profile.
         private static void BobSendsFromAlicesProfile(PlayerSession alice, PlayerSession bob, params string[] commands)
         {
             string server = Path.Combine(alice.saveDirectory, "server");
-            RunAs("alice", "Alice", alice.saveDirectory, server, EnterWithFacebook);
-            RunAs("bob", "Bob", bob.saveDirectory, server, Commands(EnterWithFacebook, OpenFriendProfile, commands));
+            PlayerSession.RunAs("alice", "Alice", alice.saveDirectory, server, EnterWithFacebook);
+            PlayerSession.RunAs("bob", "Bob", bob.saveDirectory, server, Commands(EnterWithFacebook, OpenFriendProfile, commands));
         }
 
         private static string Alice(PlayerSession alice, params string[] commands)
         {
-            return RunAs("alice", "Alice", alice.saveDirectory, Path.Combine(alice.saveDirectory, "server"), commands);
+            return PlayerSession.RunAs("alice", "Alice", alice.saveDirectory, Path.Combine(alice.saveDirectory, "server"), commands);
         }
 
         [Fact]

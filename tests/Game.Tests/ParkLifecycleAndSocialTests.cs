@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -52,32 +51,6 @@ namespace Game.Tests
                 File.Copy(file, Path.Combine(to, Path.GetFileName(file)));
             }
             return second;
-        }
-
-        // One run of the program for a player whose sign-in id is playerId, with a save folder of
-        // its own and the server folder that other players use too.
-        private static string RunAs(string playerId, string playerName, string saveDirectory, string serverDirectory, params string[] commands)
-        {
-            ProcessStartInfo start = new ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "Player.dll") + "\"")
-            {
-                RedirectStandardInput = true,
-                RedirectStandardOutput = true,
-                RedirectStandardError = true,
-                WorkingDirectory = AppContext.BaseDirectory
-            };
-            start.Environment["GAME_SAVE_DIR"] = saveDirectory;
-            start.Environment["PLAYFAB_DATA_DIR"] = serverDirectory;
-            start.Environment["GAME_PLAYER_ID"] = playerId;
-            start.Environment["GAME_PLAYER_NAME"] = playerName;
-            using (Process process = Process.Start(start))
-            {
-                process.StandardInput.Write(string.Join("\n", commands) + "\n");
-                process.StandardInput.Close();
-                var error = process.StandardError.ReadToEndAsync();
-                string output = process.StandardOutput.ReadToEnd();
-                process.WaitForExit();
-                return output + error.Result;
-            }
         }
 
         [Fact]
@@ -228,10 +201,10 @@ namespace Game.Tests
             using (PlayerSession bob = new PlayerSession())
             {
                 string server = Path.Combine(alice.saveDirectory, "server");
-                RunAs("alice", "Alice", alice.saveDirectory, server, Commands(EnterAndSkipTutorial, SignInWithFacebook, new[] { "call SettingsView(Clone) UI_CloseView" }, BuyFirstPlot));
-                RunAs("alice", "Alice", alice.saveDirectory, server, "frames 300");
+                PlayerSession.RunAs("alice", "Alice", alice.saveDirectory, server, Commands(EnterAndSkipTutorial, SignInWithFacebook, new[] { "call SettingsView(Clone) UI_CloseView" }, BuyFirstPlot));
+                PlayerSession.RunAs("alice", "Alice", alice.saveDirectory, server, "frames 300");
 
-                string output = RunAs("bob", "Bob", bob.saveDirectory, server, Commands(EnterAndSkipTutorial, SignInWithFacebook, new[]
+                string output = PlayerSession.RunAs("bob", "Bob", bob.saveDirectory, server, Commands(EnterAndSkipTutorial, SignInWithFacebook, new[]
                 {
                     "call SettingsView(Clone) UI_CloseView", "frames 5",
                     "call MainHUDView(Clone) UI_ShowFacebookFriends", "frames 100", "show",

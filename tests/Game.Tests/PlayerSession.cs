@@ -13,6 +13,13 @@ namespace Game.Tests
 
         public string Run(params string[] commands)
         {
+            return RunAs(null, null, saveDirectory, Path.Combine(saveDirectory, "server"), commands);
+        }
+
+        // One run of the program for a player whose sign-in id is playerId (the default one when
+        // null), with its save folder and the server folder that other players may use too.
+        public static string RunAs(string playerId, string playerName, string saveDirectory, string serverDirectory, params string[] commands)
+        {
             ProcessStartInfo start = new ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "Player.dll") + "\"")
             {
                 RedirectStandardInput = true,
@@ -21,7 +28,12 @@ namespace Game.Tests
                 WorkingDirectory = AppContext.BaseDirectory
             };
             start.Environment["GAME_SAVE_DIR"] = saveDirectory;
-            start.Environment["PLAYFAB_DATA_DIR"] = Path.Combine(saveDirectory, "server");
+            start.Environment["PLAYFAB_DATA_DIR"] = serverDirectory;
+            if (playerId != null)
+            {
+                start.Environment["GAME_PLAYER_ID"] = playerId;
+                start.Environment["GAME_PLAYER_NAME"] = playerName;
+            }
             using (Process process = Process.Start(start))
             {
                 process.StandardInput.Write(string.Join("\n", commands) + "\n");
