@@ -201,7 +201,8 @@ public class TutorialManager : IEventObserver
 
 	/// <summary>
 	/// Ends the step on screen: skipping ends the whole sequence. Otherwise the next step follows,
-	/// at once or on its trigger, and the sequence is completed after its last step.
+	/// at once or on its trigger, and the sequence is completed after its last step. The rows
+	/// after a WaitTestCoaster step only hold the texts that step shows, so it is the last step.
 	/// </summary>
 	public void FinishStep(bool skip = false)
 	{
@@ -213,7 +214,7 @@ public class TutorialManager : IEventObserver
 		}
 		AddFinishedStep(step);
 		TutorialSequenceData next = GetTutorial(step.sequence, step.step + 1);
-		if (skip || next == null)
+		if (skip || next == null || step.triggerId == "WaitTestCoaster")
 		{
 			CompleteSequence(step.sequence);
 			return;

@@ -261,7 +261,8 @@ public class World
 
 	/// <summary>
 	/// Paints the ground of the block under a position. Locked land, blocks with an entity or a
-	/// fence, and blocks already of that texture are left alone.
+	/// fence, and blocks already of that texture are left alone. The paths the entrance reaches
+	/// are found again at once, so a ride is seen connected while the path is still being painted.
 	/// </summary>
 	public void SetBlockTileType(Vector3 position, ParkConstants.TileTextureType textureType)
 	{
@@ -273,6 +274,7 @@ public class World
 		block.SetTileTextureType(textureType);
 		worldGround.UpdateBlock(this, block);
 		hasUnsavedChanges = true;
+		RecalculatePathsConnectedToEntrance();
 	}
 
 	/// <summary>
