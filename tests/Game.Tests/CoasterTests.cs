@@ -20,7 +20,7 @@ namespace Game.Tests
         private static readonly string[] PickWoodenCoaster =
         {
             "call MainHUDView(Clone) UI_BuildButton", "frames 30",
-            "call ParkEntitySelectionView(Clone) SetFilter Coasters",
+            "call ParkEntitySelectionView(Clone) SetFilter Coaster",
             "call ParkEntitySelectionView(Clone) SetSubFilter Coaster_Wooden", "frames 10",
             "call peDataListElementPrefab_Wooden_BYO UI_BuildButtonClick", "frames 30"
         };

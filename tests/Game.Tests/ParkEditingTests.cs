@@ -106,15 +106,43 @@ namespace Game.Tests
             string output = Play(Start, Do(
                 "call MainHUDView(Clone) UI_BuildButton",
                 "frames 30",
-                "call ParkEntitySelectionView(Clone) SetFilter Food",
-                "call ParkEntitySelectionView(Clone) SetSubFilter Food_Resto",
+                "call peMainFilterButtons_Food UI_ButtonTapped",
+                "frames 30",
+                "show",
+                "call peMainFilterButtons_Rides UI_ButtonTapped",
                 "frames 30",
                 "show"));
 
-            string[] menu = ViewBlock(output, "ParkEntitySelectionView");
-            Assert.Contains("  cardName: Burger stand", menu);
-            Assert.Contains("  cardName: Pizza stand", menu);
-            Assert.DoesNotContain("  cardName: Merry-go-round", menu);
+            string[] food = ViewBlock(output.Substring(0, output.LastIndexOf("[UIParkEditorView]")), "ParkEntitySelectionView");
+            Assert.Contains("  cardName: Burger stand", food);
+            Assert.Contains("  cardName: Pizza stand", food);
+            Assert.DoesNotContain("  cardName: Merry-go-round", food);
+            string[] rides = ViewBlock(output, "ParkEntitySelectionView");
+            Assert.Contains("  cardName: Merry-go-round", rides);
+            Assert.DoesNotContain("  cardName: Burger stand", rides);
+        }
+
+        // The coaster tutorial's parts granted: the wooden coaster category, the coaster filter's
+        // first, lists its nine cards, the parts after the coaster's own group too.
+        [Fact]
+        public void TheCoasterCategoryListsEveryPartOfItsType()
+        {
+            string output = Play(Do(
+                "frames 300",
+                "call TutorialView(Clone) GivePackTutorial07",
+                "call CardOpeningParent UI_NextCard", "call CardOpeningParent UI_NextCard", "call CardOpeningParent UI_NextCard",
+                "call CardOpeningParent UI_NextCard", "call CardOpeningParent UI_NextCard",
+                "call TutorialView(Clone) SkipButtonClick",
+                "call GameDialogView(Clone) UI_AcceptButton",
+                "frames 30",
+                "call MainHUDView(Clone) UI_BuildButton",
+                "frames 30",
+                "call peMainFilterButtons_Coaster UI_ButtonTapped",
+                "frames 30",
+                "show"));
+
+            Assert.Equal(9, ViewBlock(output, "ParkEntitySelectionView").Count(l => l.StartsWith("  cardName: ")));
+            Assert.DoesNotContain("Exception", output);
         }
 
         [Fact]

@@ -118,7 +118,7 @@ namespace Copper.Module.ViewManagerSystem
             { COASTER_BUILDING,         new Entry(typeof(CoasterBuildingView),     "CoasterBuilderHUDView",   ViewManager.LAYER_MAIN) },
             { NODE_WIDGETS,             new Entry(typeof(CoasterNodeEditorView),   "CoasterNodeEditorView",   ViewManager.LAYER_MAIN) },
             { SPECIAL_INSERT_SELECTION, new Entry(typeof(SpecialInsertSelectionView), "SpecialInsertSelectionView", ViewManager.LAYER_MAIN) },
-            { PARK_ENTITY_SELECTION,    new Entry(typeof(ParkEntitySelectionView), "ParkEntitySelectionView", ViewManager.LAYER_MAIN, true) },
+            { PARK_ENTITY_SELECTION,    new Entry(typeof(ParkEntitySelectionView), "ParkEntitySelectionView", ViewManager.LAYER_MAIN, true, ParkEntitySelectionViewPrefab.Build) },
             { SHOP,                     new Entry(typeof(ShopView),                "ShopView",                ViewManager.LAYER_MAIN, false, view => ShopPromoPrefab.AddTo(((ShopView)view).shopPromo)) },
             { SOCIAL,                   new Entry(typeof(SocialView),              "SocialView",              ViewManager.LAYER_MAIN) },
             { ACHIEVEMENTS,             new Entry(typeof(AchievementsView),        "AchievementsView",        ViewManager.LAYER_MAIN) },
