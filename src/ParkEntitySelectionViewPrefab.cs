@@ -4,7 +4,7 @@ using UnityEngine;
 
 /// <summary>
 /// What the build menu's prefab holds, which is not written, beyond its fields' blank objects: one
-/// main filter button a filter of the BuildMenuFilter table. Its collection button is a prefab of
+/// main filter button for each filter of the BuildMenuFilter table. Its collection button is a prefab of
 /// its own, not part of the scene: its blank object is kept inactive, so that no search of the
 /// scene finds it; the menu hides its copies itself.
 /// </summary>
