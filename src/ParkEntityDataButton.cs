@@ -1162,7 +1162,7 @@ public class ParkEntityDataButton : BaseView
 
         if (description)
         {
-            description.text = entityData.locDescId;
+            description.text = Localization.Instance.GetLocalizedString(entityData.locDescId);
         }
 
         AddStats();

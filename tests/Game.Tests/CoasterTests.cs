@@ -132,7 +132,7 @@ namespace Game.Tests
                 string reloaded = session.Run("frames 300", "touch 727 1007", "frames 30", "show");
 
                 Assert.Equal("5,000", PlayerSession.Shown(built, "MainHUDView", "softCashText"));
-                Assert.Equal("card__Wooden_BYO__name 1", PlayerSession.Shown(reloaded, "InfoPanelView", "titleText"));
+                Assert.Equal("Wooden coaster 1", PlayerSession.Shown(reloaded, "InfoPanelView", "titleText"));
                 Assert.DoesNotContain("Exception", reloaded);
             }
         }

@@ -233,6 +233,40 @@ namespace Game.Tests
             }
         }
 
+        // A text missing from the string table shows as its key, and every key has "__" in it.
+        [Fact]
+        public void MissionsAchievementsShopBuildMenuAndCardDetailsShowNoRawKey()
+        {
+            using (PlayerSession session = new PlayerSession())
+            {
+                var commands = new System.Collections.Generic.List<string> { "frames 300", "call TutorialView(Clone) Skip x", "frames 10",
+                    "call missionGroup OpenCloseBubble", "frames 5", "show", "call missionGroup OpenCloseBubble",
+                    "call MainHUDView(Clone) UI_OpenAchievements", "frames 10", "show", "back",
+                    "call dailyRewardButton UI_DailyRewardButton", "frames 250", "call MainHUDView(Clone) UI_OpenShop", "frames 30" };
+                foreach (string tab in new[] { "CardsPack", "Coins", "Tickets", "Bundle" })
+                {
+                    commands.AddRange(new[] { "call ShopView(Clone) Filter " + tab, "frames 10", "show" });
+                }
+                commands.AddRange(new[] { "back", "frames 10", "call MainHUDView(Clone) UI_BuildButton", "frames 30" });
+                foreach (string category in new[] { "Coasters Coaster_Wooden", "Coasters Coaster_Metallic", "Food Food_Resto",
+                    "Shops Shops_Gift", "Utilities Utilities_Services", "Decorations Deco_Nature", "Rides Rides_Flat" })
+                {
+                    string[] filters = category.Split(' ');
+                    commands.AddRange(new[] { "call ParkEntitySelectionView(Clone) SetFilter " + filters[0], "call ParkEntitySelectionView(Clone) SetSubFilter " + filters[1], "frames 10", "show" });
+                }
+                string output = session.Run(commands.Concat(new[] { "call peDataListElementPrefab_Flat_MerryGoRound UI_ButtonTapped", "frames 30", "show" }).ToArray());
+
+                string[] texts = output.Split('\n').Where(l => l.StartsWith("  ") && !l.StartsWith("   at ")).ToArray();
+                Assert.Empty(texts.Where(l => l.Contains("__")));
+                Assert.Contains(texts, l => l.StartsWith("  missionText1: "));
+                Assert.Contains(texts, l => l.StartsWith("  progressText: "));
+                Assert.Equal(4, Listings(output).Count(l => l.Contains("[ShopView]")));
+                Assert.Equal(7, Listings(output).Count(l => l.Contains("[ParkEntitySelectionView]")));
+                Assert.Contains(texts, l => l.StartsWith("  tooltipDescription: "));
+                Assert.Contains("[ParkEntityDataButton]", output);
+            }
+        }
+
         [Fact]
         public void InfoBarBubblesOpenWithTheParkValueBreakdownAndPeepCounts()
         {
