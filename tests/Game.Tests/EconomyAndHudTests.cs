@@ -248,7 +248,7 @@ namespace Game.Tests
                     commands.AddRange(new[] { "call ShopView(Clone) Filter " + tab, "frames 10", "show" });
                 }
                 commands.AddRange(new[] { "back", "frames 10", "call MainHUDView(Clone) UI_BuildButton", "frames 30" });
-                foreach (string category in new[] { "Coasters Coaster_Wooden", "Coasters Coaster_Metallic", "Food Food_Resto",
+                foreach (string category in new[] { "Coaster Coaster_Wooden", "Coaster Coaster_Metallic", "Food Food_Resto",
                     "Shops Shops_Gift", "Utilities Utilities_Services", "Decorations Deco_Nature", "Rides Rides_Flat" })
                 {
                     string[] filters = category.Split(' ');
@@ -264,6 +264,7 @@ namespace Game.Tests
                 Assert.Equal(7, Listings(output).Count(l => l.Contains("[ParkEntitySelectionView]")));
                 Assert.Contains(texts, l => l.StartsWith("  tooltipDescription: "));
                 Assert.Contains("[ParkEntityDataButton]", output);
+                Assert.DoesNotContain("Exception", output);
             }
         }
 
