@@ -25,23 +25,23 @@ namespace Game.Tests
             "call peDataListElementPrefab_Wooden_BYO UI_BuildButtonClick", "frames 30"
         };
 
-        private static readonly string[] BuildWoodenCoaster =
+        internal static readonly string[] BuildWoodenCoaster =
             WithWoodenParts.Concat(PickWoodenCoaster).Concat(new[] { "call ParkEditorHUDView(Clone) UI_ConfirmButton", "frames 30" }).ToArray();
 
         // Drags of the track's end node (the camera follows it to the screen's centre) that lay a loop
         // back onto the station's first point.
-        private static readonly string[] LoopDrags =
+        internal static readonly string[] LoopDrags =
         {
             "1061 960", "723 960", "623 960", "590 960", "553 1276", "558 1132", "563 1009", "198 977", "125 977",
             "149 977", "125 977", "76 977", "466 977", "502 120", "522 909", "938 935", "690 960"
         };
 
-        private static IEnumerable<string> DragEndNode(string to)
+        internal static IEnumerable<string> DragEndNode(string to)
         {
             return new[] { "call CoasterBuilderHUDView(Clone) UI_SelectLastNodeButton", "frames 9", "drag 540 960 " + to };
         }
 
-        private static string[] Commands(params IEnumerable<string>[] parts)
+        internal static string[] Commands(params IEnumerable<string>[] parts)
         {
             return parts.SelectMany(p => p).ToArray();
         }

@@ -106,7 +106,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void AchievementsViewListsTheParkTabAndTheCoasterTabHidesItsRows()
+        public void AchievementsViewListsTheParkTabAndTheCoasterTab()
         {
             using (PlayerSession session = new PlayerSession())
             {
@@ -118,7 +118,33 @@ namespace Game.Tests
                 Assert.Contains("  title: Earn 1,000 coins", park);
                 Assert.Contains("  title: Spend 1,000 coins", park);
                 Assert.Equal("0 / 1,000", PlayerSession.Shown(park, "AchievementsView", "progressText"));
-                Assert.Null(PlayerSession.Shown(coaster, "AchievementsView", "title"));
+                Assert.DoesNotContain("Build a coaster", park);
+                Assert.Equal("Build a coaster with excitement 20", PlayerSession.Shown(coaster, "AchievementsView", "title"));
+                Assert.Equal("0 / 20", PlayerSession.Shown(coaster, "AchievementsView", "progressText"));
+                Assert.DoesNotContain("Earn 1,000 coins", coaster);
+            }
+        }
+
+        // The test run of a closed loop gives excitement 24; after a restart the coaster tab still
+        // shows the excitement achievement reached and the build menu lists its statue as owned.
+        [Fact]
+        public void TestedCoasterReachesTheExcitementAchievementAndUnlocksItsStatue()
+        {
+            using (PlayerSession session = new PlayerSession())
+            {
+                string tested = session.Run(CoasterTests.Commands(CoasterTests.BuildWoodenCoaster, System.Linq.Enumerable.SelectMany(CoasterTests.LoopDrags, CoasterTests.DragEndNode),
+                    new[] { "call CoasterBuilderHUDView(Clone) UI_TestButton", "frames 300", "call CoasterBuilderHUDView(Clone) UI_ExitRunTestButton", "frames 100" }));
+                string restarted = session.Run(Start, "call MainHUDView(Clone) UI_OpenAchievements", "frames 10",
+                    "call AchievementsView(Clone) OnFilterSelected Coaster", "frames 5", "show", "call AchievementsView(Clone) UI_CloseView", "frames 10",
+                    "call MainHUDView(Clone) UI_BuildButton", "frames 30", "call ParkEntitySelectionView(Clone) SetFilter Decorations",
+                    "call ParkEntitySelectionView(Clone) SetSubFilter Deco_Nature", "frames 30", "show");
+                string statue = restarted.Substring(restarted.LastIndexOf("  cardName: Thrill statue"));
+
+                Assert.Equal("20 / 20", PlayerSession.Shown(restarted.Substring(0, restarted.LastIndexOf("[ParkEntitySelectionView]")), "AchievementsView", "progressText"));
+                Assert.StartsWith("  collection: Statue unlocked", statue.Substring(statue.IndexOf("  collection: ")));
+                // The build menu's coaster tab throws in CollectionButton (another issue's fault),
+                // so only exceptions through the achievement code are looked for.
+                Assert.DoesNotContain("at Evrivik.RCTM.Achievements.", tested + restarted);
             }
         }
 

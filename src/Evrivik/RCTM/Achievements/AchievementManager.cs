@@ -10,9 +10,9 @@ namespace Evrivik.RCTM.Achievements
 {
 	/// <summary>
 	/// The player's progress on the achievements of the Achievements table. Progress comes from
-	/// AchievementEvents.AchievementGoal events ({goal, amount}). The tiers of one achievement are
-	/// reached in order: only the first tier not yet reached counts, and a tier starts from the
-	/// count its previous tier ended with. Reaching a tier lights the HUD's check mark, unlocks the
+	/// AchievementEvents.AchievementGoal events ({goal, amount}), the park's decoration and the
+	/// coasters' ratings. The tiers of one achievement are reached in order: only the first tier
+	/// not yet reached counts, and a tier starts from the count its previous tier ended with. Reaching a tier lights the HUD's check mark, unlocks the
 	/// statue card named after it, and updates the achievements view when it is open.
 	/// </summary>
 	public class AchievementManager : IEventObserver
@@ -121,21 +121,39 @@ namespace Evrivik.RCTM.Achievements
 		}
 
 		/// <summary>
-		/// Decoration around the park changed. No goal of the table counts decoration, so only the
-		/// states are checked again.
+		/// Decoration around the park changed: the attractions' average decoration counts towards
+		/// the decoration goal, as the best average reached.
 		/// </summary>
 		public void UpdateAverageDecorationData()
 		{
-			CheckAllStates();
+			List<ParkEntity> entities = ParkManager.currentPark.GetParkEntitiesAsList();
+			int total = 0;
+			int count = 0;
+			for (int i = 0; i < entities.Count; i++)
+			{
+				DecoratedBrick decoratedBrick = entities[i].construction.GetBrick<DecoratedBrick>();
+				if (decoratedBrick != null)
+				{
+					total += decoratedBrick.TotalDecoration;
+					count++;
+				}
+			}
+			if (count > 0)
+			{
+				AddProgress(AchievementGoalEnum.AverageDecoration, total / count, true);
+			}
 		}
 
 		/// <summary>
-		/// A coaster was built or tested. No goal of the table counts coaster stats, so only the
-		/// states are checked again.
+		/// A coaster was built or tested: its excitement, intensity and nausea count towards the
+		/// coaster goals, as the best value reached.
 		/// </summary>
 		public void CheckCoasterAchievementsData(ParkEntity coaster)
 		{
-			CheckAllStates();
+			CoasterBrick coasterBrick = coaster.construction.GetBrick<CoasterBrick>();
+			AddProgress(AchievementGoalEnum.CoasterExcitement, coasterBrick.Excitement, true);
+			AddProgress(AchievementGoalEnum.CoasterIntensity, coasterBrick.Intensity, true);
+			AddProgress(AchievementGoalEnum.CoasterNausea, coasterBrick.Nausea, true);
 		}
 
 		public void HandleEvent(IComparable gameEvent, object data)
@@ -149,13 +167,14 @@ namespace Evrivik.RCTM.Achievements
 			{
 				return;
 			}
-			AddProgress((AchievementGoalEnum)values[0], (int)values[1]);
+			AddProgress((AchievementGoalEnum)values[0], (int)values[1], false);
 		}
 
 		/// <summary>
-		/// Adds to the first tier not yet reached of every achievement with that goal.
+		/// Adds to the first tier not yet reached of every achievement with that goal, or, for a
+		/// best value, raises its count to the amount.
 		/// </summary>
-		private void AddProgress(AchievementGoalEnum goal, int amount)
+		private void AddProgress(AchievementGoalEnum goal, int amount, bool isBestValue)
 		{
 			if (!isLoaded || amount <= 0)
 			{
@@ -185,7 +204,7 @@ namespace Evrivik.RCTM.Achievements
 					continue;
 				}
 				chainsDone.Add(chain);
-				progress.Value += amount;
+				progress.Value = isBestValue ? Math.Max(progress.Value, amount) : progress.Value + amount;
 				progress.State = AchievementState.InProgress;
 				UpdateProgress(data, progress);
 			}

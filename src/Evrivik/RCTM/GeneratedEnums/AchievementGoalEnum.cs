@@ -7,5 +7,9 @@ namespace Evrivik.RCTM.GeneratedEnums
     {
         SpendCoins,
         GatherCoins,
+        AverageDecoration,
+        CoasterExcitement,
+        CoasterIntensity,
+        CoasterNausea,
     }
 }
