@@ -142,9 +142,7 @@ namespace Game.Tests
 
                 Assert.Equal("20 / 20", PlayerSession.Shown(restarted.Substring(0, restarted.LastIndexOf("[ParkEntitySelectionView]")), "AchievementsView", "progressText"));
                 Assert.StartsWith("  collection: Statue unlocked", statue.Substring(statue.IndexOf("  collection: ")));
-                // The build menu's coaster tab throws in CollectionButton (another issue's fault),
-                // so only exceptions through the achievement code are looked for.
-                Assert.DoesNotContain("at Evrivik.RCTM.Achievements.", tested + restarted);
+                Assert.DoesNotContain("Exception", tested + restarted);
             }
         }
 
