@@ -93,6 +93,12 @@ public static class Program
             case "drag":
                 Finger(Point(words, 1), Point(words, words[1].StartsWith("@") ? 2 : 3), 15);
                 break;
+            case "pinch":
+                TwoFingers(Point(words, 1), Number(words[words.Length - 2]), Number(words[words.Length - 1]), 0f);
+                break;
+            case "twist":
+                TwoFingers(Point(words, 1), 400f, 400f, Number(words[words.Length - 1]));
+                break;
             case "call":
                 Call(words);
                 break;
@@ -121,15 +127,21 @@ public static class Program
         }
     }
 
-    // A point is "X Y" in screen pixels, or "@NAME": the finger on the UI object of that name.
+    // A point is "X Y" in screen pixels, or "@NAME": the finger on the UI object of that name, at its own screen
+    // point (a UI object's position on a screen-space canvas).
     private static Vector2 Point(string[] words, int index)
     {
         if (words[index].StartsWith("@"))
         {
             EngineHost.pointerTarget = Find(words[index].Substring(1));
-            return new Vector2(Screen.width / 2f, Screen.height / 2f);
+            return EngineHost.pointerTarget.transform.position;
         }
         return new Vector2(float.Parse(words[index], CultureInfo.InvariantCulture), float.Parse(words[index + 1], CultureInfo.InvariantCulture));
+    }
+
+    private static float Number(string text)
+    {
+        return float.Parse(text, CultureInfo.InvariantCulture);
     }
 
     // The finger goes down at from, moves to to over the given frames, and lifts.
@@ -143,6 +155,25 @@ public static class Program
         }
         EngineHost.QueueTouch(to, TouchPhase.Ended);
         Frames(frames + 2);
+        EngineHost.pointerTarget = null;
+        Frames(1);
+    }
+
+    // Two fingers go down about center, fromDistance pixels apart, move over 15 frames until they are toDistance apart
+    // and turned by degrees (counter-clockwise), and lift, the second one first.
+    private static void TwoFingers(Vector2 center, float fromDistance, float toDistance, float degrees)
+    {
+        const int frames = 15;
+        Vector2 half = Vector2.zero;
+        for (int i = 0; i <= frames; i++)
+        {
+            TouchPhase phase = i == 0 ? TouchPhase.Began : TouchPhase.Moved;
+            half = Quaternion.Euler(0f, 0f, degrees * i / frames) * new Vector3(Mathf.Lerp(fromDistance, toDistance, (float)i / frames) / 2f, 0f, 0f);
+            EngineHost.QueueTouch(center - half, phase, center + half, phase);
+        }
+        EngineHost.QueueTouch(center - half, TouchPhase.Stationary, center + half, TouchPhase.Ended);
+        EngineHost.QueueTouch(center - half, TouchPhase.Ended);
+        Frames(frames + 3);
         EngineHost.pointerTarget = null;
         Frames(1);
     }

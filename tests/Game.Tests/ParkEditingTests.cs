@@ -164,6 +164,51 @@ namespace Game.Tests
             Assert.DoesNotContain("Exception", output);
         }
 
+        // The panel covers the HUD: back closes the panel alone, and the next back is the HUD's.
+        [Fact]
+        public void BackOnARidesPanelClosesOnlyThePanel()
+        {
+            string output = Play(Start, BuildMerryGoRound, Do(
+                "click confirmButton",
+                "frames 10",
+                "touch 662 1053",
+                "frames 5",
+                "back",
+                "frames 5",
+                "show",
+                "back",
+                "frames 5",
+                "show"));
+
+            string closed = output.Substring(0, output.LastIndexOf("[UIParkEditorView]"));
+            Assert.DoesNotContain("[InfoPanelView]", LastShownViews(closed));
+            Assert.DoesNotContain("[GameDialogView]", LastShownViews(closed));
+            Assert.Contains("[MainHUDView]", LastShownViews(closed));
+            Assert.Equal("Quit", PlayerSession.Shown(output, "GameDialogView", "titleText"));
+        }
+
+        [Fact]
+        public void DraggingACardOntoAFreeTileStartsItsPlacementThere()
+        {
+            string output = Play(Start, Do(
+                "call MainHUDView(Clone) UI_BuildButton",
+                "frames 30",
+                "drag @peDataListElementPrefab_Flat_MerryGoRound 700 1300",
+                "click confirmButton",
+                "frames 10",
+                "touch 662 1053",
+                "frames 5",
+                "show",
+                "touch 700 1300",
+                "frames 5",
+                "show"));
+
+            string atTheMiddle = output.Substring(0, output.LastIndexOf("[UIParkEditorView]"));
+            Assert.DoesNotContain("[InfoPanelView]", LastShownViews(atTheMiddle));
+            Assert.Equal("Merry-go-round 1", PlayerSession.Shown(output, "InfoPanelView", "titleText"));
+            Assert.Equal("4,700", PlayerSession.Shown(output, "MainHUDView", "softCashText"));
+        }
+
         [Fact]
         public void ANewRideOverAnotherCannotBeConfirmedUntilDraggedClear()
         {
@@ -312,6 +357,41 @@ namespace Game.Tests
 
             Assert.Equal("4,000", PlayerSession.Shown(output, "MainHUDView", "softCashText"));
             Assert.Equal("You need a higher level to buy this land.", PlayerSession.Shown(output, "SimpleMessageWindowView", "messageText"));
+        }
+
+        // The camera zooms and turns about the screen's middle: spreading two fingers brings the
+        // ride under (900, 1053), closing them takes it away; a quarter turn takes the ride from
+        // under (662, 1053), turning back brings it.
+        [Fact]
+        public void PinchingZoomsAndTwistingTurnsTheViewAndBothGoBack()
+        {
+            string output = Play(Start, BuildMerryGoRound, Do(
+                "click confirmButton",
+                "frames 10",
+                "pinch 540 960 100 900",
+                "frames 30",
+                "touch 900 1053",
+                "frames 5",
+                "show",
+                "pinch 540 960 900 100",
+                "frames 30",
+                "touch 900 1053",
+                "frames 5",
+                "show",
+                "twist 540 960 90",
+                "frames 30",
+                "touch 662 1053",
+                "frames 5",
+                "show",
+                "twist 540 960 -90",
+                "frames 30",
+                "touch 662 1053",
+                "frames 5",
+                "show"));
+
+            string[] shows = output.Split(new[] { "[UIParkEditorView]" }, System.StringSplitOptions.None).Skip(1).ToArray();
+            Assert.Equal(new[] { "Merry-go-round 1", null, null, "Merry-go-round 1" }, shows.Select(l => PlayerSession.Shown(l, "InfoPanelView", "titleText")));
+            Assert.DoesNotContain("Exception", output);
         }
 
         [Fact]

@@ -37,6 +37,12 @@ namespace UnityEngine
             Input.Queue(new[] { new Touch { fingerId = 0, position = position, phase = phase } });
         }
 
+        // Queues one frame with two fingers (ids 0 and 1), each in its own phase.
+        public static void QueueTouch(Vector2 first, TouchPhase firstPhase, Vector2 second, TouchPhase secondPhase)
+        {
+            Input.Queue(new[] { new Touch { fingerId = 0, position = first, phase = firstPhase }, new Touch { fingerId = 1, position = second, phase = secondPhase } });
+        }
+
 
         // The back key, pressed during the next frame.
         public static void PressBack()

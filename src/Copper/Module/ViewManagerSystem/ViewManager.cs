@@ -10,7 +10,10 @@ namespace Copper.Module.ViewManagerSystem
     /// /ViewCanvas carrying the view's component; it is made when added (from ViewRegistry),
     /// transitioned in and out through IView, and destroyed when removed, except views kept alive,
     /// which are only hidden and come back as the same object. Ids are compared by value, so an
-    /// enum member, a constant and a number that name one view all reach it.
+    /// enum member, a constant and a number that name one view all reach it. A view opened in a
+    /// higher layer, or later in the same layer, covers the views under it, unless it is a bar that
+    /// sits beside them: the view that was on top loses focus when another opens over it, and
+    /// gains it again when that view closes.
     /// </summary>
     public class ViewManager
     {
@@ -83,6 +86,7 @@ namespace Copper.Module.ViewManagerSystem
             }
             activeViews.Remove(key);
             openOrder.Remove(key);
+            BaseView covered = GetTopView();
 
             view = GetOrCreateView(key);
             if (view == null)
@@ -99,6 +103,10 @@ namespace Copper.Module.ViewManagerSystem
 
             view.UpdateView(data);
             view.TransitionIn(delegate { });
+            if (covered != null && GetTopView() == view)
+            {
+                covered.ViewLostFocus();
+            }
         }
 
         /// <summary>
@@ -128,6 +136,7 @@ namespace Copper.Module.ViewManagerSystem
             {
                 return;
             }
+            bool wasTop = view != null && GetTopView() == view;
             activeViews.Remove(key);
             openOrder.Remove(key);
 
@@ -165,6 +174,11 @@ namespace Copper.Module.ViewManagerSystem
                 // screen; the failure is reported as the engine reports a failing script.
                 Debug.LogException(exception);
                 finish();
+            }
+            BaseView uncovered = wasTop ? GetTopView() : null;
+            if (uncovered != null)
+            {
+                uncovered.ViewGainedFocus();
             }
         }
 
@@ -299,6 +313,28 @@ namespace Copper.Module.ViewManagerSystem
             return null;
         }
 
+        /// <summary>
+        /// The open view on top of the others: the last opened in the highest layer, among the
+        /// views that cover; null when none is open.
+        /// </summary>
+        private BaseView GetTopView()
+        {
+            BaseView top = null;
+            int topLayer = -1;
+            foreach (int key in openOrder)
+            {
+                BaseView view;
+                ViewRegistry.Entry entry = ViewRegistry.Get(key);
+                int layer = Array.IndexOf(layerOrder, entry.layer);
+                if (activeViews.TryGetValue(key, out view) && view != null && entry.covers && layer >= topLayer)
+                {
+                    top = view;
+                    topLayer = layer;
+                }
+            }
+            return top;
+        }
+
         private BaseView GetOrCreateView(int key)
         {
             BaseView view;
@@ -377,6 +413,9 @@ namespace Copper.Module.ViewManagerSystem
                 return;
             }
             canvas = new GameObject(CANVAS_NAME, typeof(RectTransform), typeof(Canvas));
+            // Centred on the screen, as the engine places a screen-space canvas, so that a view's
+            // position is its screen point.
+            canvas.transform.position = new Vector3(Screen.width / 2f, Screen.height / 2f, 0f);
             UnityEngine.Object.DontDestroyOnLoad(canvas);
             layers.Clear();
             foreach (string layerName in layerOrder)

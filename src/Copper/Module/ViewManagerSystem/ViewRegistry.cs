@@ -88,14 +88,20 @@ namespace Copper.Module.ViewManagerSystem
             /// wakes; null for a prefab that holds nothing more.
             /// </summary>
             public readonly Action<BaseView> buildPrefab;
+            /// <summary>
+            /// Whether the view covers the views under it (see ViewManager); false for a bar that
+            /// sits beside them.
+            /// </summary>
+            public readonly bool covers;
 
-            public Entry(Type viewType, string prefabName, string layer, bool stayAlive = false, Action<BaseView> buildPrefab = null)
+            public Entry(Type viewType, string prefabName, string layer, bool stayAlive = false, Action<BaseView> buildPrefab = null, bool covers = true)
             {
                 this.viewType = viewType;
                 objectName = prefabName + "(Clone)";
                 this.layer = layer;
                 this.stayAlive = stayAlive;
                 this.buildPrefab = buildPrefab;
+                this.covers = covers;
             }
         }
 
@@ -110,7 +116,7 @@ namespace Copper.Module.ViewManagerSystem
         private static readonly Dictionary<int, Entry> entries = new Dictionary<int, Entry>()
         {
             { MAIN_HUD,                 new Entry(typeof(MainHUDView),             "MainHUDView",             ViewManager.LAYER_MAIN, true, MainHUDViewPrefab.Build) },
-            { BUILD_BUTTON_HUD,         new Entry(typeof(ParkHUDView),             "BuildButtonHUDView",      ViewManager.LAYER_MAIN) },
+            { BUILD_BUTTON_HUD,         new Entry(typeof(ParkHUDView),             "BuildButtonHUDView",      ViewManager.LAYER_MAIN, covers: false) },
             { PARK_EDITOR_HUD,          new Entry(typeof(ParkEditorView),          "ParkEditorHUDView",       ViewManager.LAYER_MAIN) },
             { TERRAFORM_EDITOR,         new Entry(typeof(Evrivik.RCTM.Views.TerraformingView.TerraformEditorView), "TerraformToolSelectionHUDView", ViewManager.LAYER_MAIN) },
             { INFO_PANEL,               new Entry(typeof(InfoPanelView),           "InfoPanelView",           ViewManager.LAYER_MAIN) },
@@ -132,7 +138,7 @@ namespace Copper.Module.ViewManagerSystem
             { GAME_DIALOG,              new Entry(typeof(GameDialogView),          "GameDialogView",          ViewManager.LAYER_DIALOG2) },
             { TUTORIAL,                 new Entry(typeof(TutorialView),            "TutorialView",            ViewManager.LAYER_OVERLAY) },
             { MESSAGE_FEEDBACK,         new Entry(typeof(SimpleMessageWindowView), "SimpleMessageWindowView", ViewManager.LAYER_OVERLAY) },
-            { MAIN_MENU,                new Entry(typeof(MainMenuView),            "MainMenuView",            ViewManager.LAYER_MAIN) },
+            { MAIN_MENU,                new Entry(typeof(MainMenuView),            "MainMenuView",            ViewManager.LAYER_MAIN, covers: false) },
             { FRIEND_PROFILE,           new Entry(typeof(FriendProfileView),       "FriendProfileView",       ViewManager.LAYER_DIALOG) },
             { PLAYER_LEVEL_UP_CELEBRATION, new Entry(typeof(LevelUpView),          "LevelUpView",             ViewManager.LAYER_DIALOG) },
             { PROFILE_MERGE_OPTIONS,    new Entry(typeof(ProfileMergeOptionsView), "ProfileMergeOptionsView", ViewManager.LAYER_DIALOG) },
