@@ -20,28 +20,28 @@ namespace Game.Tests
         private static readonly string[] PickWoodenCoaster =
         {
             "call MainHUDView(Clone) UI_BuildButton", "frames 30",
-            "call ParkEntitySelectionView(Clone) SetFilter Coasters",
+            "call ParkEntitySelectionView(Clone) SetFilter Coaster",
             "call ParkEntitySelectionView(Clone) SetSubFilter Coaster_Wooden", "frames 10",
             "call peDataListElementPrefab_Wooden_BYO UI_BuildButtonClick", "frames 30"
         };
 
-        private static readonly string[] BuildWoodenCoaster =
+        internal static readonly string[] BuildWoodenCoaster =
             WithWoodenParts.Concat(PickWoodenCoaster).Concat(new[] { "call ParkEditorHUDView(Clone) UI_ConfirmButton", "frames 30" }).ToArray();
 
         // Drags of the track's end node (the camera follows it to the screen's centre) that lay a loop
         // back onto the station's first point.
-        private static readonly string[] LoopDrags =
+        internal static readonly string[] LoopDrags =
         {
             "1061 960", "723 960", "623 960", "590 960", "553 1276", "558 1132", "563 1009", "198 977", "125 977",
             "149 977", "125 977", "76 977", "466 977", "502 120", "522 909", "938 935", "690 960"
         };
 
-        private static IEnumerable<string> DragEndNode(string to)
+        internal static IEnumerable<string> DragEndNode(string to)
         {
             return new[] { "call CoasterBuilderHUDView(Clone) UI_SelectLastNodeButton", "frames 9", "drag 540 960 " + to };
         }
 
-        private static string[] Commands(params IEnumerable<string>[] parts)
+        internal static string[] Commands(params IEnumerable<string>[] parts)
         {
             return parts.SelectMany(p => p).ToArray();
         }
@@ -132,7 +132,7 @@ namespace Game.Tests
                 string reloaded = session.Run("frames 300", "touch 727 1007", "frames 30", "show");
 
                 Assert.Equal("5,000", PlayerSession.Shown(built, "MainHUDView", "softCashText"));
-                Assert.Equal("card__Wooden_BYO__name 1", PlayerSession.Shown(reloaded, "InfoPanelView", "titleText"));
+                Assert.Equal("Wooden coaster 1", PlayerSession.Shown(reloaded, "InfoPanelView", "titleText"));
                 Assert.DoesNotContain("Exception", reloaded);
             }
         }

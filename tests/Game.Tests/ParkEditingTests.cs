@@ -106,15 +106,43 @@ namespace Game.Tests
             string output = Play(Start, Do(
                 "call MainHUDView(Clone) UI_BuildButton",
                 "frames 30",
-                "call ParkEntitySelectionView(Clone) SetFilter Food",
-                "call ParkEntitySelectionView(Clone) SetSubFilter Food_Resto",
+                "call peMainFilterButtons_Food UI_ButtonTapped",
+                "frames 30",
+                "show",
+                "call peMainFilterButtons_Rides UI_ButtonTapped",
                 "frames 30",
                 "show"));
 
-            string[] menu = ViewBlock(output, "ParkEntitySelectionView");
-            Assert.Contains("  cardName: Burger stand", menu);
-            Assert.Contains("  cardName: Pizza stand", menu);
-            Assert.DoesNotContain("  cardName: Merry-go-round", menu);
+            string[] food = ViewBlock(output.Substring(0, output.LastIndexOf("[UIParkEditorView]")), "ParkEntitySelectionView");
+            Assert.Contains("  cardName: Burger stand", food);
+            Assert.Contains("  cardName: Pizza stand", food);
+            Assert.DoesNotContain("  cardName: Merry-go-round", food);
+            string[] rides = ViewBlock(output, "ParkEntitySelectionView");
+            Assert.Contains("  cardName: Merry-go-round", rides);
+            Assert.DoesNotContain("  cardName: Burger stand", rides);
+        }
+
+        // The coaster tutorial's parts granted: the wooden coaster category, the coaster filter's
+        // first, lists its nine cards, the parts after the coaster's own group too.
+        [Fact]
+        public void TheCoasterCategoryListsEveryPartOfItsType()
+        {
+            string output = Play(Do(
+                "frames 300",
+                "call TutorialView(Clone) GivePackTutorial07",
+                "call CardOpeningParent UI_NextCard", "call CardOpeningParent UI_NextCard", "call CardOpeningParent UI_NextCard",
+                "call CardOpeningParent UI_NextCard", "call CardOpeningParent UI_NextCard",
+                "call TutorialView(Clone) SkipButtonClick",
+                "call GameDialogView(Clone) UI_AcceptButton",
+                "frames 30",
+                "call MainHUDView(Clone) UI_BuildButton",
+                "frames 30",
+                "call peMainFilterButtons_Coaster UI_ButtonTapped",
+                "frames 30",
+                "show"));
+
+            Assert.Equal(9, ViewBlock(output, "ParkEntitySelectionView").Count(l => l.StartsWith("  cardName: ")));
+            Assert.DoesNotContain("Exception", output);
         }
 
         [Fact]
@@ -162,6 +190,51 @@ namespace Game.Tests
             Assert.Equal("Merry-go-round 1", PlayerSession.Shown(output, "InfoPanelView", "titleText"));
             Assert.Equal("0 / 8", PlayerSession.Shown(output, "InfoPanelView", "visitorsText"));
             Assert.DoesNotContain("Exception", output);
+        }
+
+        // The panel covers the HUD: back closes the panel alone, and the next back is the HUD's.
+        [Fact]
+        public void BackOnARidesPanelClosesOnlyThePanel()
+        {
+            string output = Play(Start, BuildMerryGoRound, Do(
+                "click confirmButton",
+                "frames 10",
+                "touch 662 1053",
+                "frames 5",
+                "back",
+                "frames 5",
+                "show",
+                "back",
+                "frames 5",
+                "show"));
+
+            string closed = output.Substring(0, output.LastIndexOf("[UIParkEditorView]"));
+            Assert.DoesNotContain("[InfoPanelView]", LastShownViews(closed));
+            Assert.DoesNotContain("[GameDialogView]", LastShownViews(closed));
+            Assert.Contains("[MainHUDView]", LastShownViews(closed));
+            Assert.Equal("Quit", PlayerSession.Shown(output, "GameDialogView", "titleText"));
+        }
+
+        [Fact]
+        public void DraggingACardOntoAFreeTileStartsItsPlacementThere()
+        {
+            string output = Play(Start, Do(
+                "call MainHUDView(Clone) UI_BuildButton",
+                "frames 30",
+                "drag @peDataListElementPrefab_Flat_MerryGoRound 700 1300",
+                "click confirmButton",
+                "frames 10",
+                "touch 662 1053",
+                "frames 5",
+                "show",
+                "touch 700 1300",
+                "frames 5",
+                "show"));
+
+            string atTheMiddle = output.Substring(0, output.LastIndexOf("[UIParkEditorView]"));
+            Assert.DoesNotContain("[InfoPanelView]", LastShownViews(atTheMiddle));
+            Assert.Equal("Merry-go-round 1", PlayerSession.Shown(output, "InfoPanelView", "titleText"));
+            Assert.Equal("4,700", PlayerSession.Shown(output, "MainHUDView", "softCashText"));
         }
 
         [Fact]
@@ -312,6 +385,41 @@ namespace Game.Tests
 
             Assert.Equal("4,000", PlayerSession.Shown(output, "MainHUDView", "softCashText"));
             Assert.Equal("You need a higher level to buy this land.", PlayerSession.Shown(output, "SimpleMessageWindowView", "messageText"));
+        }
+
+        // The camera zooms and turns about the screen's middle: spreading two fingers brings the
+        // ride under (900, 1053), closing them takes it away; a quarter turn takes the ride from
+        // under (662, 1053), turning back brings it.
+        [Fact]
+        public void PinchingZoomsAndTwistingTurnsTheViewAndBothGoBack()
+        {
+            string output = Play(Start, BuildMerryGoRound, Do(
+                "click confirmButton",
+                "frames 10",
+                "pinch 540 960 100 900",
+                "frames 30",
+                "touch 900 1053",
+                "frames 5",
+                "show",
+                "pinch 540 960 900 100",
+                "frames 30",
+                "touch 900 1053",
+                "frames 5",
+                "show",
+                "twist 540 960 90",
+                "frames 30",
+                "touch 662 1053",
+                "frames 5",
+                "show",
+                "twist 540 960 -90",
+                "frames 30",
+                "touch 662 1053",
+                "frames 5",
+                "show"));
+
+            string[] shows = output.Split(new[] { "[UIParkEditorView]" }, System.StringSplitOptions.None).Skip(1).ToArray();
+            Assert.Equal(new[] { "Merry-go-round 1", null, null, "Merry-go-round 1" }, shows.Select(l => PlayerSession.Shown(l, "InfoPanelView", "titleText")));
+            Assert.DoesNotContain("Exception", output);
         }
 
         [Fact]
