@@ -7,12 +7,12 @@ namespace Game.Tests
     // buttons, settings and info bubbles, played through the program from its start.
     public class EconomyAndHudTests
     {
-        // Enter the park and leave the first tutorial sequence, which hides the HUD's buttons.
+        // Enter the park and skip the first tutorial sequence, which hides the HUD's buttons.
         private static readonly string[] InPark =
         {
             "frames 300",
-            "call TutorialView(Clone) Next",
-            "call TutorialView(Clone) Next",
+            "call TutorialView(Clone) SkipButtonClick",
+            "call GameDialogView(Clone) UI_AcceptButton",
             "frames 30"
         };
 

@@ -11,14 +11,14 @@ namespace Game.Tests
     // column from the entrance's row up to the ride runs from (597, 1180) to (581, 1680).
     public class ParkEditingTests
     {
-        // The welcome tutorial read through, then the first daily claim: the tutorial pack
+        // The first tutorial skipped, then the first daily claim: the tutorial pack
         // (merry-go-round, burger stand, restrooms, one of each).
         private static readonly string[] Start =
         {
             "frames 300",
-            "call TutorialView(Clone) NextButtonClick",
+            "call TutorialView(Clone) SkipButtonClick",
             "frames 5",
-            "call TutorialView(Clone) NextButtonClick",
+            "call GameDialogView(Clone) UI_AcceptButton",
             "frames 5",
             "call dailyRewardButton UI_DailyRewardButton",
             "frames 400"

@@ -1,3 +1,4 @@
+using System.Linq;
 using Xunit;
 
 namespace Game.Tests
@@ -10,21 +11,59 @@ namespace Game.Tests
         private const string SkipTutorial = "call TutorialView(Clone) Skip x";
         private const string OpenMissions = "call missionGroup OpenCloseBubble";
 
+        // The first sequence walked by doing what each step asks. Screen points are those of the
+        // host's camera: after the gift step the camera is back over the entrance, where the spot
+        // marked for the merry-go-round is seen at (160, 1470); once the ride is built the camera
+        // looks at it, and the path from it to the entrance's path runs from (737, 910) to
+        // (999, 910), the spots beside it for the burger stand and the restrooms at (727, 1008)
+        // and (852, 1008).
         [Fact]
-        public void TutorialStartsAtTheFirstStartAndNextWalksThroughItsSteps()
+        public void TheFirstTutorialIsWalkedThroughByDoingWhatEachStepAsks()
         {
-            using (PlayerSession firstSession = new PlayerSession())
-            using (PlayerSession secondSession = new PlayerSession())
-            using (PlayerSession endSession = new PlayerSession())
+            string[] drags = { "drag 540 400 540 1500", "drag 540 400 540 1500", "drag 540 400 540 1500", "drag 540 400 540 1500" };
+            System.Collections.Generic.List<string> commands = new System.Collections.Generic.List<string> { Start, "show", "call TutorialView(Clone) NextButtonClick", "frames 10", "show" };
+            commands.AddRange(drags);
+            commands.AddRange(new[] { "frames 10", "show", "pinch 540 960 200 600", "pinch 540 960 600 200", "pinch 540 960 200 600", "pinch 540 960 600 200", "frames 10", "show",
+                "twist 540 960 90", "twist 540 960 -90", "twist 540 960 90", "twist 540 960 -90", "frames 10", "show",
+                "click dailyRewardButton", "call dailyRewardButton UI_DailyRewardButton", "frames 10", "show",
+                "call CardOpeningParent UI_NextCard", "call CardOpeningParent UI_NextCard", "call CardOpeningParent UI_NextCard", "frames 10", "show",
+                "click buildMenuButton", "call MainHUDView(Clone) UI_BuildButton", "frames 30", "show",
+                "drag @peDataListElementPrefab_Flat_MerryGoRound 160 1470", "frames 10", "show", "drag 265 1522 160 1470", "frames 60", "show",
+                "click confirmButton", "frames 30", "show", "call TutorialView(Clone) NextButtonClick", "frames 10", "show",
+                "click missionButton1", "call missionGroup Mission1Pressed", "frames 30", "show",
+                "click terraformButton", "call MainHUDView(Clone) UI_TerraformButton", "frames 30", "show" });
+            commands.AddRange(drags);
+            commands.AddRange(new[] { "frames 30", "show", "drag 737 910 999 910", "frames 30", "show", "click closeButton", "frames 30", "show",
+                "call TutorialView(Clone) NextButtonClick", "frames 10", "show", "touch 540 960", "frames 30", "show",
+                "click buildMenuButton", "call MainHUDView(Clone) UI_BuildButton", "frames 30",
+                "call ParkEntitySelectionView(Clone) SetFilter Food", "call ParkEntitySelectionView(Clone) SetSubFilter Food_Resto", "frames 30", "show",
+                "drag @peDataListElementPrefab_Resto_Burger 727 1008", "frames 60", "show", "click confirmButton", "frames 30", "show",
+                "click buildMenuButton", "call MainHUDView(Clone) UI_BuildButton", "frames 30",
+                "call ParkEntitySelectionView(Clone) SetFilter Utilities", "call ParkEntitySelectionView(Clone) SetSubFilter Utilities_Services", "frames 30", "show",
+                "drag @peDataListElementPrefab_Utilities_Toilet 852 1008", "frames 60", "show", "click confirmButton", "frames 30", "show",
+                "call TutorialView(Clone) NextButtonClick", "frames 30", "show" });
+            using (PlayerSession session = new PlayerSession())
             {
-                string first = firstSession.Run(Start, "show");
-                string second = secondSession.Run(Start, "call TutorialView(Clone) NextButtonClick", "frames 10", "show");
-                string end = endSession.Run(Start, "call TutorialView(Clone) NextButtonClick", "frames 10", "call TutorialView(Clone) NextButtonClick", "frames 10", "show");
+                string output = session.Run(commands.ToArray());
+                string[] shows = output.Split(new[] { "[UIParkEditorView]" }, System.StringSplitOptions.None).Skip(1).ToArray();
 
-                Assert.Equal("Welcome to your park! Let's build it together.", PlayerSession.Shown(first, "TutorialView", "TutoText"));
-                Assert.Equal("Tap the build button to choose a ride for your park.", PlayerSession.Shown(second, "TutorialView", "TutoText"));
-                Assert.DoesNotContain("[TutorialView]", end);
-                Assert.DoesNotContain("Exception", first + second + end);
+                Assert.Equal(new[] { "Welcome to your park! Let's build it together.", "Drag a finger to look around your park.",
+                    "Pinch with two fingers to zoom in and out.", "Twist with two fingers to turn the view.", "Tap the gift to get your first cards.",
+                    "Tap to see your new cards.", "Tap the build button to choose a ride for your park.", "Drag the merry-go-round into your park.",
+                    "Move it onto the marked spot.", "Tap the check mark to build it.", "Missions give you rewards. You just finished one!",
+                    "Tap the mission to claim your reward.", "Tap here to paint paths.", "Drag to move the camera to your merry-go-round.",
+                    "Paint a path from the entrance to the merry-go-round.", "Tap here when you are done.",
+                    "Visitors are riding! Your merry-go-round earned coins.", "Tap the merry-go-round to collect them.",
+                    "Visitors get hungry. Tap here to build the burger stand.", "Drag the burger stand into your park.",
+                    "Place it beside a path and tap the check mark.", "Visitors need restrooms too. Tap here.", "Drag the restrooms into your park.",
+                    "Place them beside a path and tap the check mark.", "Well done! Your park is ready for visitors.", null },
+                    shows.Select(l => PlayerSession.Shown(l, "TutorialView", "TutoText")));
+                // The daily pack's button comes once the camera steps are done.
+                Assert.Null(PlayerSession.Shown(shows[3], "MainHUDView", "counter"));
+                Assert.Equal("Open!", PlayerSession.Shown(shows[4], "MainHUDView", "counter"));
+                Assert.Equal("4,750", PlayerSession.Shown(shows[shows.Length - 1], "MainHUDView", "softCashText"));
+                Assert.DoesNotContain("\n! ", output);
+                Assert.DoesNotContain("Exception", output);
             }
         }
 

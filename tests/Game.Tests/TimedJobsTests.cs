@@ -15,15 +15,15 @@ namespace Game.Tests
     // 36000 about 4 hours (the video pack comes after an hour, the next daily pack after a day).
     public class TimedJobsTests
     {
-        // The welcome tutorial read through, the first daily claim (the tutorial pack), the
+        // The first tutorial skipped, the first daily claim (the tutorial pack), the
         // merry-go-round built and confirmed, and a path painted from the entrance to it (see
         // ParkEditingTests): visitors come, and the ride, seen at (618, 1736), earns 120 an hour.
         private static readonly string[] RideWithVisitors =
         {
             "frames 300",
-            "call TutorialView(Clone) NextButtonClick",
+            "call TutorialView(Clone) SkipButtonClick",
             "frames 5",
-            "call TutorialView(Clone) NextButtonClick",
+            "call GameDialogView(Clone) UI_AcceptButton",
             "frames 5",
             "call dailyRewardButton UI_DailyRewardButton",
             "frames 400",
@@ -115,12 +115,13 @@ namespace Game.Tests
             Assert.DoesNotContain("Exception", output);
         }
 
-        // A broken ride's store, full to its storage, is collected by the first tap; the next tap
-        // sends the mechanic, and the ride takes visitors again.
+        // A broken ride's store, full to its storage, is collected by the first tap, made while the
+        // tutorial step asks for it; the next tap sends the mechanic, and the ride takes visitors
+        // again.
         [Fact]
         public void ARideThatBrokeDownIsRepairedWithATapAndRunsAgain()
         {
-            string output = Play(RideWithVisitors, Do(TapRide, "frames 5"), RideBreaksDown, ReadTutorialStep, Do(
+            string output = Play(RideWithVisitors, Do(TapRide, "frames 5"), RideBreaksDown, Do(
                 TapRide,
                 "frames 40",
                 "show",
@@ -136,6 +137,7 @@ namespace Game.Tests
             Assert.Equal("200 / 200", PlayerSession.Shown(shows[0], "InfoPanelView", "storageText"));
             Assert.Equal(4900, Coins(shows[1]));
             Assert.Contains("building_repair repairedBuildingId=Flat_MerryGoRound", shows[1]);
+            Assert.DoesNotContain("[TutorialView]", shows[1]);
             Assert.Equal("120", PlayerSession.Shown(shows[2], "InfoPanelView", "cashFlowText"));
             Assert.Equal(4900, Coins(shows[2]));
             Assert.DoesNotContain("Exception", output);
