@@ -222,8 +222,12 @@ namespace Game.Tests
         {
             using (PlayerSession session = new PlayerSession())
             {
-                string output = session.Run(ReachLevel2(OpenMissions, "frames 60", "call LevelUpView(Clone) UI_Close", "frames 1900", "show",
-                    "call AnnouncementView(Clone) UI_CloseButton", "frames 10", OpenMissions, "frames 5", "call missionGroup SelectTab 1", "frames 10", "show"));
+                // A mission's ticket reward may have started the ticket-pack tutorial: it is skipped.
+                // The land tutorial that the level brings is read before the challenge is announced,
+                // and the challenge's tutorial opens its tab.
+                string output = session.Run(ReachLevel2(SkipTutorial, OpenMissions, "frames 60", "call LevelUpView(Clone) UI_Close", "frames 1900",
+                    "call TutorialView(Clone) NextButtonClick", "frames 10", "show", "call AnnouncementView(Clone) UI_CloseButton", "frames 10",
+                    "call TutorialView(Clone) NextButtonClick", "frames 10", "show"));
                 string announced = output.Substring(0, output.LastIndexOf("[UIParkEditorView]"));
                 string tab = output.Substring(output.LastIndexOf("[UIParkEditorView]"));
 
@@ -233,6 +237,7 @@ namespace Game.Tests
                 Assert.Matches(@"^\dd \d+h$", PlayerSession.Shown(tab, "MainHUDView", "remaining"));
                 Assert.Contains("  xpText: +50\n", tab);
                 Assert.Null(PlayerSession.Shown(tab, "MainHUDView", "lvlRequired"));
+                Assert.Equal("Build a coaster that meets these goals before the time runs out.", PlayerSession.Shown(tab, "TutorialView", "TutoText"));
                 Assert.DoesNotContain("Exception", output);
             }
         }
