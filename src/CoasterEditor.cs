@@ -1232,7 +1232,6 @@ public class CoasterEditor : IDisposable, IEventObserver {
       }
     }
 
-    coasterComponent.UpdateBonusStats();
     if (param.isValidCoaster) {
       var renderer = param.coasterEntity.gameObject.GetComponentInChildren<ExtrudeMesh>().GetComponent<MeshRenderer>();
       renderer.shadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.On;
@@ -1262,6 +1261,7 @@ public class CoasterEditor : IDisposable, IEventObserver {
 
     coasterComponent.LoadStationModifier(param.savedData.coasterStationModifierDataIDName);
     coasterComponent.LoadTrainModifier(param.savedData.coasterTrainModifierDataIDName);
+    coasterComponent.UpdateBonusStats();
 
     coasterTrain = coasterComponent.GetTrainIDToUse();
 
@@ -1433,6 +1433,7 @@ public class CoasterEditor : IDisposable, IEventObserver {
       }
       else {
         RemoveLastControlNode();
+        UpdateCoasterLengthUIText();
       }
     }
   }

@@ -11,8 +11,8 @@ public class TrackMeshCombiner : MonoBehaviour
 {
 	/// <summary>
 	/// Combines the meshes of the rail (the ExtrudeMesh object) and of the supports (the
-	/// CoasterSupportsManager object) under visualComponentsObject, and puts this object, with
-	/// the combined meshes, under it.
+	/// CoasterSupportsManager object, and a wooden coaster's WoodenSupports object beside it) under
+	/// visualComponentsObject, and puts this object, with the combined meshes, under it.
 	/// </summary>
 	public void MeshCombineTracks(GameObject visualComponentsObject)
 	{
@@ -26,6 +26,11 @@ public class TrackMeshCombiner : MonoBehaviour
 		if (supports != null)
 		{
 			sources.AddRange(supports.GetComponentsInChildren<MeshFilter>());
+		}
+		WoodenSupportBuilder woodenSupports = visualComponentsObject.GetComponentInChildren<WoodenSupportBuilder>();
+		if (woodenSupports != null)
+		{
+			sources.AddRange(woodenSupports.GetComponentsInChildren<MeshFilter>());
 		}
 
 		// One combined mesh per material, as the engine combines them.

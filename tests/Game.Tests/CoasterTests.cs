@@ -1,5 +1,7 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Text.Json.Nodes;
 using Xunit;
 
 namespace Game.Tests
@@ -35,6 +37,11 @@ namespace Game.Tests
             "1061 960", "723 960", "623 960", "590 960", "553 1276", "558 1132", "563 1009", "198 977", "125 977",
             "149 977", "125 977", "76 977", "466 977", "502 120", "522 909", "938 935", "690 960"
         };
+
+        private static readonly string[] Validate = { "call CoasterBuilderHUDView(Clone) UI_ValidateButton", "frames 200" };
+
+        // A tap on the coaster's station opens its info panel, whose edit button opens the builder.
+        private static readonly string[] EditFromItsInfoPanel = { "touch 727 1007", "frames 30", "call InfoPanelView(Clone) UI_EditButton", "frames 30" };
 
         private static IEnumerable<string> DragEndNode(string to)
         {
@@ -134,6 +141,60 @@ namespace Game.Tests
                 Assert.Equal("5,000", PlayerSession.Shown(built, "MainHUDView", "softCashText"));
                 Assert.Equal("card__Wooden_BYO__name 1", PlayerSession.Shown(reloaded, "InfoPanelView", "titleText"));
                 Assert.DoesNotContain("Exception", reloaded);
+            }
+        }
+
+        [Fact]
+        public void StationModifierKeepsItsStorageAfterARestart()
+        {
+            using (PlayerSession session = new PlayerSession())
+            {
+                session.Run(WithWoodenParts);
+                // No pack gives a chosen card for sure, so the saved inventory is given the wooden
+                // station modifier; the later runs use a server of their own, whose save does not
+                // replace the device's.
+                string prefs = Path.Combine(session.saveDirectory, "playerprefs.json");
+                JsonNode saves = JsonNode.Parse(File.ReadAllText(prefs));
+                saves["CardInventorySaveData.gd"]["value"] = "{\"parkIDs\":[\"Wooden_BYO\",\"Metallic_BYO\",\"Wooden_BaseSet\",\"Wooden_ChainAndBrake\",\"Wooden_Station\",\"Wooden_BasicTrain\",\"Wooden_DeluxeStation\"],"
+                    + "\"amounts\":[1,1,1,1,1,1,1],\"levels\":[1,1,1,1,1,1,1]}";
+                File.WriteAllText(prefs, saves.ToJsonString());
+                string server = Path.Combine(session.saveDirectory, "other-server");
+
+                PlayerSession.RunAs(null, null, session.saveDirectory, server, Commands(new[] { "frames 300" }, PickWoodenCoaster,
+                    new[] { "call ParkEditorHUDView(Clone) UI_ConfirmButton", "frames 30", "call CoasterBuilderHUDView(Clone) UI_StationModifierButton", "frames 30",
+                        "call cardButtonPrefab_Wooden_DeluxeStation UI_BuildButtonClick", "frames 30" }, Validate));
+                string reloaded = PlayerSession.RunAs(null, null, session.saveDirectory, server, "frames 300", "touch 727 1007", "frames 30", "show");
+
+                // The station's 500 and the modifier's 200.
+                Assert.Equal("0 / 700", PlayerSession.Shown(reloaded, "InfoPanelView", "storageText"));
+                Assert.DoesNotContain("Exception", reloaded);
+            }
+        }
+
+        [Fact]
+        public void BuiltCoasterIsEditedAgainAndKeepsItsNewLength()
+        {
+            using (PlayerSession session = new PlayerSession())
+            {
+                session.Run(Commands(BuildWoodenCoaster, Validate));
+                session.Run(Commands(new[] { "frames 300" }, EditFromItsInfoPanel, DragEndNode(LoopDrags[0]), Validate));
+                string reloaded = session.Run(Commands(new[] { "frames 300" }, EditFromItsInfoPanel, new[] { "show" }));
+
+                Assert.Equal("72 / 400 m", PlayerSession.Shown(reloaded, "CoasterBuildingView", "CompletionText"));
+                Assert.DoesNotContain("Exception", reloaded);
+            }
+        }
+
+        [Fact]
+        public void WoodenCoastersTrainPickerListsOnlyWoodenTrains()
+        {
+            using (PlayerSession session = new PlayerSession())
+            {
+                string output = session.Run(Commands(BuildWoodenCoaster, new[] { "call CoasterBuilderHUDView(Clone) UI_TrainModifierButton", "frames 30", "show" }));
+
+                // Its own train and the wooden long train; not the metal long train.
+                string[] picker = output.Split('\n').SkipWhile(l => l != "[SpecialInsertSelectionView]").Skip(1).TakeWhile(l => l.StartsWith("  ")).ToArray();
+                Assert.Equal(new[] { "  cardName: card__Wooden_BasicTrain__name", "  cardName: card__Wooden_LongTrain__name" }, picker.Where(l => l.StartsWith("  cardName: ")));
             }
         }
     }

@@ -5,7 +5,8 @@ namespace Evrivik.RCTM.Database
     /// <summary>
     /// A row of the CoasterLimitations table, one per coaster type: the editor's limits (bank in
     /// degrees, height in blocks), the train's minimum speed, and for each layout measure the
-    /// target and the band around it that counts as average.
+    /// target and the band around it that counts as average (heights in blocks too, as the train
+    /// measures them).
     /// </summary>
     [System.Serializable]
     public class CoasterLimitations

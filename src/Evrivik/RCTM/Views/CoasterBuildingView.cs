@@ -513,7 +513,7 @@ namespace Evrivik.RCTM.Views
                 l.GetLocalizedString("view__stats__name__coaster_result__duration") + ": " + Mathf.RoundToInt(parameters.duration) + " s\n" +
                 l.GetLocalizedString("view__stats__name__coaster_result__max_speed") + ": " + Mathf.RoundToInt(parameters.maxSpeed) + " " + speedUnits + "\n" +
                 l.GetLocalizedString("view__stats__name__coaster_result__average_speed") + ": " + Mathf.RoundToInt(parameters.averageSpeed) + " " + speedUnits + "\n" +
-                l.GetLocalizedString("view__stats__name__coaster_result__max_height") + ": " + Mathf.RoundToInt(parameters.maxHeight) + " " + units + "\n" +
+                l.GetLocalizedString("view__stats__name__coaster_result__max_height") + ": " + Mathf.RoundToInt(parameters.maxHeight * Train.potentialEnergyGain) + " " + units + "\n" +
                 l.GetLocalizedString("view__stats__name__coaster_result__drop_count") + ": " + parameters.drops + "\n" +
                 l.GetLocalizedString("view__stats__name__coaster_result__air_time_count") + ": " + parameters.airTime.ToString("0.#");
 

@@ -9,8 +9,9 @@ namespace Evrivik.RCTM.Views
 {
 	/// <summary>
 	/// The panel about the selected entity (its name, level, visitors, earnings, satisfaction and
-	/// store, with buttons to move it or collect its coins), or about the park entrance (visitors
-	/// in the park, hourly revenue, its store and its ticket price, which the player sets).
+	/// store, with buttons to move it or collect its coins, and a coaster's to edit it), or about
+	/// the park entrance (visitors in the park, hourly revenue, its store and its ticket price,
+	/// which the player sets).
 	/// </summary>
 	public class InfoPanelView : BaseView
 	{
@@ -40,6 +41,7 @@ namespace Evrivik.RCTM.Views
 		[SerializeField] private Text storageText;
 		[SerializeField] private Text priceText;
 		[SerializeField] private Button moveButton;
+		[SerializeField] private Button editButton;
 		[SerializeField] private Button collectButton;
 		[SerializeField] private Button closeButton;
 		[SerializeField] private Button priceUpButton;
@@ -52,6 +54,7 @@ namespace Evrivik.RCTM.Views
 		void Awake()
 		{
 			moveButton.onClick.AddListener(UI_MoveButton);
+			editButton.onClick.AddListener(UI_EditButton);
 			collectButton.onClick.AddListener(UI_CollectButton);
 			closeButton.onClick.AddListener(UI_CloseButton);
 			priceUpButton.onClick.AddListener(UI_IncreasePriceButton);
@@ -119,7 +122,7 @@ namespace Evrivik.RCTM.Views
 				satisfactionText.text = localization.StringFormatPercentage(AI.SimulationManager.Instance.GetPeepsSatisfactionOnEnterPark());
 				storageText.text = localization.StringFormatGameCurrency(Mathf.FloorToInt(parkEntrance.Cash)) + " / " + localization.StringFormatGameCurrency(parkEntrance.GetStorageAmount());
 				priceText.text = localization.StringFormatGameCurrency(parkEntrance.CurrentPrice);
-				SetButtons(false, parkEntrance.IsFilledToCollect(), true);
+				SetButtons(false, false, parkEntrance.IsFilledToCollect(), true);
 				return;
 			}
 
@@ -142,12 +145,13 @@ namespace Evrivik.RCTM.Views
 				? localization.StringFormatGameCurrency(Mathf.FloorToInt(collectableBrick.Cash)) + " / " + localization.StringFormatGameCurrency(collectableBrick.GetStorageAmount())
 				: string.Empty;
 			priceText.text = string.Empty;
-			SetButtons(true, collectableBrick != null && collectableBrick.IsFilledToCollect() > 0, false);
+			SetButtons(true, parkEntity.construction.GetBrick<CoasterBrick>() != null, collectableBrick != null && collectableBrick.IsFilledToCollect() > 0, false);
 		}
 
-		private void SetButtons(bool canMove, bool canCollect, bool canSetPrice)
+		private void SetButtons(bool canMove, bool canEdit, bool canCollect, bool canSetPrice)
 		{
 			moveButton.gameObject.SetActive(canMove);
+			editButton.gameObject.SetActive(canEdit);
 			collectButton.gameObject.SetActive(canCollect);
 			priceUpButton.gameObject.SetActive(canSetPrice);
 			priceDownButton.gameObject.SetActive(canSetPrice);
@@ -165,6 +169,19 @@ namespace Evrivik.RCTM.Views
 			ParkEntity entityToMove = parkEntity;
 			UI_CloseButton();
 			EventSystem.Dispatch(ParkEditorEvent.BeginConstructionOnParkEntity, entityToMove);
+		}
+
+		/// <summary>
+		/// Opens the coaster builder on the coaster, the park editor's selected entity.
+		/// </summary>
+		public void UI_EditButton()
+		{
+			if (parkEntity == null || parkEntity.IsDisposed)
+			{
+				return;
+			}
+			UI_CloseButton();
+			EventSystem.Dispatch(ParkEditorEvent.CoasterBuilderEnter);
 		}
 
 		public void UI_CollectButton()

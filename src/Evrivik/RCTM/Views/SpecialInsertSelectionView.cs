@@ -161,8 +161,9 @@ namespace Evrivik.RCTM.Views
         }
 
         /// <summary>
-        /// The inserts of the coaster's type, or its own station or train and the modifiers, in
-        /// card database order; cards out of the game are left out.
+        /// The inserts of the coaster's type, or its own station or train and the modifiers of its
+        /// type (the same build menu sub-filter), in card database order; cards out of the game
+        /// are left out.
         /// </summary>
         private List<BaseCardData> GetCards()
         {
@@ -190,7 +191,7 @@ namespace Evrivik.RCTM.Views
                     }
                     foreach (CoasterStationModifierData modifier in CardDatabase.CoasterStationModifierDatabase)
                     {
-                        if (modifier.isIn)
+                        if (modifier.isIn && modifier.filter == coasterBrick.baseCoasterData.filter)
                         {
                             cards.Add(modifier);
                         }
@@ -204,7 +205,7 @@ namespace Evrivik.RCTM.Views
                     }
                     foreach (CoasterTrainModifierData modifier in CardDatabase.CoasterTrainModifierDatabase)
                     {
-                        if (modifier.isIn)
+                        if (modifier.isIn && modifier.filter == coasterBrick.baseCoasterData.filter)
                         {
                             cards.Add(modifier);
                         }
