@@ -274,9 +274,10 @@ public class Park : MonoBehaviour
 	}
 
 	/// <summary>
-	/// The park is loaded: day and night follow the player's level and the game enters the park.
-	/// Gifts that friends sent meanwhile wait in the player's server inventory: then the gifts
-	/// view opens with that inventory (announcements wait for it to close).
+	/// The park is loaded: day and night follow the player's level, the leaderboards start from
+	/// the park's value and the game enters the park. Gifts that friends sent meanwhile wait in
+	/// the player's server inventory: then the gifts view opens with that inventory
+	/// (announcements wait for it to close).
 	/// </summary>
 	public void EnterPark()
 	{
@@ -284,6 +285,7 @@ public class Park : MonoBehaviour
 		{
 			SetDayNightCyclesEnabled(true);
 		}
+		LeaderboardsManager.Instance.Initialize();
 		EventSystem.Dispatch(GameStateEvent.ParkBeingEntered);
 		EventSystem.Dispatch(GameStateEvent.ParkEntered);
 		SocialInventoryManager.Instance.GetUserInventory(ShowWaitingGifts);

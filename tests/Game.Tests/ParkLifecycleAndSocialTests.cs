@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -6,8 +7,8 @@ using Xunit;
 namespace Game.Tests
 {
     // Start and park (restart, quit, exit, reload, auto-save and cloud save) and social (sign-in,
-    // the choice of local or server save, friends, the leaderboards' level lock), played through
-    // the program; a second device or player shares the first one's server folder.
+    // the choice of local or server save, friends, the leaderboards and their level lock), played
+    // through the program; a second device or player shares the first one's server folder.
     public class ParkLifecycleAndSocialTests
     {
         // The park is entered and the first tutorial step is skipped (the back key, then yes).
@@ -31,6 +32,50 @@ namespace Game.Tests
         private static string[] Commands(params string[][] parts)
         {
             return parts.SelectMany(p => p).ToArray();
+        }
+
+        // Game days pass (the game's own time hook). Each day the free pack is claimed, on the
+        // first days a pack is bought with coins, and the missions are claimed, or skipped for
+        // tickets and claimed, twice over; a pack's cards and a level-up screen are tapped
+        // through. The first day also builds the tutorial mission's merry-go-round.
+        private static string[] PlayDays(int days)
+        {
+            string[] openCards = Enumerable.Repeat("call CardOpeningParent UI_NextCard", 14).ToArray();
+            List<string> commands = new List<string>();
+            for (int day = 0; day < days; day++)
+            {
+                commands.AddRange(new[] { "call TimeManager SetTimeFactor 100000000", "frames 30", "call TimeManager SetTimeFactor 1", "frames 30", "call dailyRewardButton UI_DailyRewardButton", "frames 60" });
+                commands.AddRange(openCards);
+                if (day == 0)
+                {
+                    commands.AddRange(new[]
+                    {
+                        "call MainHUDView(Clone) UI_BuildButton", "frames 30", "call peDataListElementPrefab_Flat_MerryGoRound UI_ButtonTapped", "frames 30",
+                        "call ParkEntityInfoView(Clone) UI_BuildButtonClick", "frames 30", "click confirmButton", "frames 10"
+                    });
+                }
+                if (day < 7)
+                {
+                    commands.AddRange(new[] { "call MainHUDView(Clone) UI_OpenShop", "frames 30", "click shopButtonPrefab_CardPack_Small", "frames 5", "call ShopDialogView(Clone) UI_AcceptButton", "frames 60" });
+                    commands.AddRange(openCards);
+                    commands.AddRange(new[] { "call ShopView(Clone) CloseUi", "frames 10" });
+                }
+                for (int round = 0; round < 2; round++)
+                {
+                    for (int slot = 1; slot <= 3; slot++)
+                    {
+                        commands.AddRange(new[] { "call missionGroup Mission" + slot + "Pressed", "frames 5" });
+                        commands.AddRange(openCards);
+                    }
+                    for (int slot = 1; slot <= 3; slot++)
+                    {
+                        commands.AddRange(new[] { "call missionGroup Recycle" + slot + "Pressed", "frames 5", "call missionGroup Mission" + slot + "Pressed", "frames 5" });
+                        commands.AddRange(openCards);
+                    }
+                }
+                commands.AddRange(new[] { "frames 60", "call LevelUpView(Clone) UI_Close", "frames 5" });
+            }
+            return commands.ToArray();
         }
 
         private static int Count(string output, string line)
@@ -194,10 +239,11 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void FacebookFriendsShowEachOthersParkAndLeaderboardsWaitForLevel5()
+        public void FacebookFriendsShowEachOthersParkAndFromLevel5EachOtherOnTheLeaderboards()
         {
             using (PlayerSession alice = new PlayerSession())
             using (PlayerSession bob = new PlayerSession())
+            using (PlayerSession carol = new PlayerSession())
             {
                 string server = Path.Combine(alice.saveDirectory, "server");
                 PlayerSession.RunAs("alice", "Alice", alice.saveDirectory, server, Commands(EnterAndSkipTutorial, SignInWithFacebook, new[] { "call SettingsView(Clone) UI_CloseView" }, BuyFirstPlot));
@@ -221,6 +267,32 @@ namespace Game.Tests
                 string afterTab = output.Substring(output.LastIndexOf("[SocialView]"));
                 Assert.DoesNotContain("[FriendProfileView]", afterTab);
                 Assert.Equal("Alice", PlayerSession.Shown(afterTab, "SocialView", "nameText"));
+
+                // Alice plays on to level 5 or more. Carol then takes over her phone and signs in
+                // with a Facebook account of her own, which gets the phone's progress: the two are
+                // at one level.
+                string played = PlayerSession.RunAs("alice", "Alice", alice.saveDirectory, server, Commands(new[] { "frames 300" }, PlayDays(24), new[] { "frames 30", "show" }));
+                string level = PlayerSession.Shown(played, "MainHUDView", "level");
+                Assert.True(int.Parse(level) >= 5);
+                Directory.CreateDirectory(carol.saveDirectory);
+                foreach (string file in Directory.GetFiles(alice.saveDirectory))
+                {
+                    File.Copy(file, Path.Combine(carol.saveDirectory, Path.GetFileName(file)));
+                }
+
+                string boards = PlayerSession.RunAs("carol", "Carol", carol.saveDirectory, server, "frames 300",
+                    "call MainHUDView(Clone) UI_ShowFacebookFriends", "frames 100",
+                    "call SocialView(Clone) UI_OnFilterSelected 1", "frames 200", "show",
+                    "call SocialView(Clone) UI_OnFilterSelected 2", "frames 200", "show");
+
+                string global = boards.Substring(0, boards.LastIndexOf("[SocialView]")).Replace("\r\n", "\n");
+                string friends = boards.Substring(boards.LastIndexOf("[SocialView]")).Replace("\r\n", "\n");
+                // Alice's park is worth less than the 10,000 the leaderboards count in.
+                string alicesRow = "  nameText: Alice\n  levelNumberText: " + level + "\n  parkValueText: 0\n";
+                Assert.Contains(alicesRow, global);
+                Assert.Contains(alicesRow, friends);
+                Assert.Equal("Carol", PlayerSession.Shown(friends, "SocialView", "nameText"));
+                Assert.DoesNotContain("Exception", played + boards);
             }
         }
     }

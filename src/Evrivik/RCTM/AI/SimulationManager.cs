@@ -17,7 +17,7 @@ namespace Evrivik.RCTM.AI
 	/// From those come the visitors arriving per hour (PeepGeneration), how they spread over the
 	/// attractions (each one's visitors per hour, load and cash flow, stored in its BasicBrick),
 	/// the entrance's storage and the park's value. It is worked out again when the park changes
-	/// and every few seconds.
+	/// and every few seconds, and each time SimulationCalculationFinished is sent.
 	/// </summary>
 	public class SimulationManager : IEventObserver
 	{
@@ -210,6 +210,7 @@ namespace Evrivik.RCTM.AI
 					Simulate();
 					isSimulationDone = true;
 					isLoaded = true;
+					EventSystem.Dispatch(ParkEditorEvent.SimulationCalculationFinished);
 				}
 				yield return null;
 			}

@@ -256,6 +256,7 @@ namespace Evrivik.RCTM.Player
         for (; this.playerXP >= Evrivik.RCTM.Player.PlayerLevel.GetXpNeeded(0) && this.playerLevel < Evrivik.RCTM.Player.PlayerLevel.GetMaxPlayerLevel(); ++this.playerLevel)
           this.playerXP -= Evrivik.RCTM.Player.PlayerLevel.GetXpNeeded(0);
         EventSystem.Dispatch<UIEvent>(UIEvent.AddLevelEvent, (object[]) null);
+        Evrivik.RCTM.Social.LeaderboardsManager.Instance.UpdateAllUserStatistics(Evrivik.RCTM.Player.PlayerLevel.lastPlayerLevel);
         AnalyticsWrapper.SendEvent(AnalyticsConstants.PlayerLevelUpEventName, new Dictionary<string, object>()
         {
           {
