@@ -217,9 +217,11 @@ namespace Game.Tests
             using (PlayerSession firstDevice = new PlayerSession())
             {
                 // Signed in with Facebook on the first device, the plot is bought into the Facebook
-                // account, which the next start uploads whole.
+                // account, which the next start uploads whole (with no error shown).
                 firstDevice.Run(Commands(EnterAndSkipTutorial, SignInWithFacebook, new[] { "call SettingsView(Clone) UI_CloseView" }, BuyFirstPlot));
-                firstDevice.Run("frames 300");
+                string restart = firstDevice.Run("frames 300", "show");
+                Assert.Contains("[MainHUDView]", restart);
+                Assert.DoesNotContain("[GameDialogView]", restart);
 
                 using (PlayerSession secondDevice = SecondDevice(firstDevice))
                 {

@@ -71,7 +71,11 @@ namespace Evrivik.RCTM.Social
 		/// </summary>
 		public int Tickets;
 		private string playerName = string.Empty;
-		public string PlayerName { get { return playerName; } set { playerName = value; Save(); } }
+		/// <summary>
+		/// Set while the game loads (the Facebook name comes at each start), it is saved with the rest
+		/// once the park is entered.
+		/// </summary>
+		public string PlayerName { get { return playerName; } set { playerName = value; if (!SocialPlatformsManager.Instance.IsInLoadingScreen) Save(); } }
 
 		/// <summary>
 		/// Initializes a new instance of the <see cref="Evrivik.RCTM.Social.PlayerBasicInfo"/> class.
