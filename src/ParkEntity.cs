@@ -165,6 +165,7 @@ public class ParkEntity
 		if (parkEntityData is BYOCoasterData)
 		{
 			CoasterModelPrefab.Build(parkEntityModels);
+			WoodenSupportPrefab.Build();
 		}
 		if (callback != null)
 		{
