@@ -84,6 +84,9 @@ public static class Program
             case "frames":
                 Frames(int.Parse(words[1]));
                 break;
+            case "wait":
+                Wait(double.Parse(words[1], CultureInfo.InvariantCulture));
+                break;
             case "touch":
                 Finger(Point(words, 1), Point(words, 1), 1);
                 break;
@@ -116,6 +119,16 @@ public static class Program
     private static void Frames(int count)
     {
         for (int i = 0; i < count && !EngineHost.quitRequested; i++)
+        {
+            EngineHost.RunFrame(FrameSeconds);
+        }
+    }
+
+    // Frames run for a span of the machine's clock, which the game's clock follows (times its factor).
+    private static void Wait(double seconds)
+    {
+        System.Diagnostics.Stopwatch clock = System.Diagnostics.Stopwatch.StartNew();
+        while (clock.Elapsed.TotalSeconds < seconds && !EngineHost.quitRequested)
         {
             EngineHost.RunFrame(FrameSeconds);
         }

@@ -46,7 +46,7 @@ public class ParkEntrance : MonoBehaviour
     {
         CurrentPrice = SimulationParameters.GetDefaultStartingPriceValue();
         ParkEntitiesIconMarkerManager.Instance.AddParkEntranceIconMarker();
-        LastCashCollectDateTime = TimeManager.Instance.GetDateTime();
+        lastCashAddDateTime = LastCashCollectDateTime = TimeManager.Instance.GetDateTime();
     }
 
     public void InitializeParkEntrance(ParkEntranceSaveData parkEntranceSaveData)

@@ -29,11 +29,11 @@ namespace Game.Tests
             "click SocialFriendData(Clone)/socialFriendButtonGroup/socialFriendButtonParent/socialFriendButton", "frames 5"
         };
 
-        // The game's own clock (TimeManager, its time travel) runs a hundred million times as fast
-        // for 30 frames: well over a day passes.
+        // The game's own clock (TimeManager, its time travel) runs a day a second for a second and
+        // a half of the machine's clock: a day and a half or more passes.
         private static readonly string[] ADayOrMorePasses =
         {
-            "call TimeManager SetTimeFactor 100000000", "frames 30", "call TimeManager SetTimeFactor 1", "frames 30"
+            "call TimeManager SetTimeFactor 86400", "wait 1.5", "call TimeManager SetTimeFactor 1", "frames 30"
         };
 
         private static string[] Commands(params string[][] parts)

@@ -3,16 +3,17 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // The jobs that wait on the game's clock: tap to collect a ride's earnings, repair a ride that
-    // broke down, and the video pack after the daily free pack. The clock is sped up with the
-    // game's own time-management hook (TimeManager.SetTimeFactor) and set back to real time before
-    // the player taps, since a sped-up clock also speeds the engine's time and turns a tap into a
-    // hold. The clock counts real time, and the program runs frames as fast as it can, so the
-    // frames spent at a factor give a game time that depends on the machine. Measured on four
-    // cores (six sessions at once take about 2.5 times longer a frame): 2500 frames at 3600 give
-    // about 40 minutes (a store of 200 fills in 100, the tap collects from 20 coins); 3000 frames
-    // at 86400 about 16 hours (a ride breaks 120 minutes after its store is full); 2400 frames at
-    // 36000 about 4 hours (the video pack comes after an hour, the next daily pack after a day).
+    // The jobs that wait on the game's clock: tap to collect a ride's or the entrance's earnings,
+    // repair a ride that broke down, the daily free pack once a day and the video pack after it.
+    // The clock is sped up with the game's own time-management hook (TimeManager.SetTimeFactor)
+    // and set back to real time before the player taps, since a sped-up clock also speeds the
+    // engine's time and turns a tap into a hold. The clock counts the machine's time, so the
+    // program waits a span of it (`wait`): at least factor x span of game time passes, a little
+    // more on a slow machine. Each span is chosen well clear of the next thing the clock brings:
+    // 0.5 s at 3600 is 30 minutes (a ride's store of 200 fills in 100 at 120 an hour, the tap
+    // collects from 20 coins, and the ride breaks 120 minutes after its store is full); 1 s at
+    // 36000 is 10 hours; 1 s at 7200 is 2 hours (the video pack comes after an hour, the next
+    // daily pack after a day).
     public class TimedJobsTests
     {
         // The welcome tutorial read through, the first daily claim (the tutorial pack), the
@@ -47,8 +48,8 @@ namespace Game.Tests
         // tutorial step that tells of it is read through.
         private static readonly string[] RideBreaksDown =
         {
-            "call TimeManager SetTimeFactor 86400",
-            "frames 3000",
+            "call TimeManager SetTimeFactor 36000",
+            "wait 1",
             "call TimeManager SetTimeFactor 1",
             "frames 40",
             "show"
@@ -61,6 +62,7 @@ namespace Game.Tests
         };
 
         private const string TapRide = "touch 618 1736";
+        private const string TapEntrance = "touch 602 1011";
 
         private static string Play(params string[][] parts)
         {
@@ -94,7 +96,7 @@ namespace Game.Tests
                 "frames 5",
                 "show",
                 "call TimeManager SetTimeFactor 3600",
-                "frames 2500",
+                "wait 0.5",
                 "call TimeManager SetTimeFactor 1",
                 "frames 130",
                 "show",
@@ -105,13 +107,41 @@ namespace Game.Tests
             string[] shows = Listings(output);
             // An empty store collects nothing: the tap selects the ride instead. The store is read
             // after the ride has credited its earnings at real time (every 3 seconds) and the panel
-            // has shown them (every second), so the tap collects what was read.
+            // has shown them (every second), so the tap collects what was read (a credit at real
+            // time in between may add a coin). 30 minutes or more at 120 an hour stored 60 or more.
             Assert.Equal("0 / 200", PlayerSession.Shown(shows[0], "InfoPanelView", "storageText"));
             Assert.Equal(4700, Coins(shows[0]));
             int stored = int.Parse(PlayerSession.Shown(shows[1], "InfoPanelView", "storageText").Split(' ')[0]);
-            Assert.InRange(stored, 20, 200);
-            Assert.Equal(4700 + stored, Coins(shows[2]));
+            Assert.InRange(stored, 60, 200);
+            Assert.InRange(Coins(shows[2]), 4700 + stored, 4701 + stored);
             Assert.DoesNotContain("[InfoPanelView]", shows[2]);
+            Assert.DoesNotContain("Exception", output);
+        }
+
+        // A new park's entrance earns from its first session: an hour or more of the clock stores at
+        // least its hourly flow, and a tap collects it (read as the ride's store above).
+        [Fact]
+        public void ANewParksEntranceFillsInItsFirstSessionAndATapCollectsIt()
+        {
+            string output = Play(RideWithVisitors, Do(
+                TapEntrance,
+                "frames 5",
+                "show",
+                "call TimeManager SetTimeFactor 3600",
+                "wait 1",
+                "call TimeManager SetTimeFactor 1",
+                "frames 130",
+                "show",
+                TapEntrance,
+                "frames 40",
+                "show"));
+
+            string[] shows = Listings(output);
+            Assert.Equal("Park Entrance", PlayerSession.Shown(shows[0], "InfoPanelView", "titleText"));
+            Assert.StartsWith("0 / ", PlayerSession.Shown(shows[0], "InfoPanelView", "storageText"));
+            int[] store = PlayerSession.Shown(shows[1], "InfoPanelView", "storageText").Split(" / ").Select(int.Parse).ToArray();
+            Assert.InRange(store[0], int.Parse(PlayerSession.Shown(shows[1], "InfoPanelView", "cashFlowText")), store[1]);
+            Assert.InRange(Coins(shows[2]), 4700 + store[0], 4701 + store[0]);
             Assert.DoesNotContain("Exception", output);
         }
 
@@ -150,14 +180,14 @@ namespace Game.Tests
                 TapRide,
                 "frames 40",
                 "call TimeManager SetTimeFactor 36000",
-                "frames 1500",
+                "wait 0.5",
                 "call TimeManager SetTimeFactor 1",
                 "frames 40",
                 TapRide,
                 "frames 40",
                 "show",
                 "call TimeManager SetTimeFactor 3600",
-                "frames 2500",
+                "wait 0.5",
                 "call TimeManager SetTimeFactor 1",
                 "frames 40",
                 TapRide,
@@ -189,6 +219,33 @@ namespace Game.Tests
             }
         }
 
+        // The daily pack is claimed once a day: a second press while the button counts down is
+        // refused and gives nothing; a day later the button opens the next daily pack.
+        [Fact]
+        public void ASecondDailyPressOnTheSameDayIsRefusedAndTheNextDaysClaimWorks()
+        {
+            string output = Play(RideWithVisitors.Take(7).ToArray(), Do(
+                "call dailyRewardButton UI_DailyRewardButton",
+                "frames 40",
+                "show",
+                "call TimeManager SetTimeFactor 86400",
+                "wait 1.5",
+                "call TimeManager SetTimeFactor 1",
+                "frames 40",
+                "show",
+                "call dailyRewardButton UI_DailyRewardButton",
+                "frames 400",
+                "show"));
+
+            string[] shows = Listings(output);
+            Assert.Contains("! call: dailyRewardButton is not interactable", output);
+            Assert.DoesNotContain("[GameDialogView]", shows[0]);
+            Assert.Equal("Open!", PlayerSession.Shown(shows[1], "MainHUDView", "counter"));
+            Assert.Single(output.Split('\n'), l => l.Contains("cardPackOpeningType=Pack_Daily"));
+            Assert.Contains("cardPackOpeningType=Pack_Daily", shows[1]);
+            Assert.DoesNotContain("Exception", output);
+        }
+
         // The video pack is offered an hour after the daily claim; once watched, the button counts
         // down to the next daily pack instead.
         [Fact]
@@ -197,8 +254,8 @@ namespace Game.Tests
             string output = Play(RideWithVisitors.Take(7).ToArray(), Do(
                 "frames 40",
                 "show",
-                "call TimeManager SetTimeFactor 36000",
-                "frames 2400",
+                "call TimeManager SetTimeFactor 7200",
+                "wait 1",
                 "call TimeManager SetTimeFactor 1",
                 "frames 40",
                 "show",
