@@ -12,8 +12,8 @@ namespace Game.Tests
     // more on a slow machine. Each span is chosen well clear of the next thing the clock brings:
     // 0.5 s at 3600 is 30 minutes (a ride's store of 200 fills in 100 at 120 an hour, the tap
     // collects from 20 coins, and the ride breaks 120 minutes after its store is full); 1 s at
-    // 36000 is 10 hours; 1 s at 7200 is 2 hours (the video pack comes after an hour, the next
-    // daily pack after a day).
+    // 36000 is 10 hours (the ride has broken down); 1 s at 7200 is 2 hours (the video pack comes
+    // after an hour, the next daily pack after a day).
     public class TimedJobsTests
     {
         // The welcome tutorial read through, the first daily claim (the tutorial pack), the
