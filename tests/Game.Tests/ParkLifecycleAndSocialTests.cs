@@ -34,17 +34,18 @@ namespace Game.Tests
             return parts.SelectMany(p => p).ToArray();
         }
 
-        // Game days pass (the game's own time hook). Each day the free pack is claimed, on the
-        // first days a pack is bought with coins, and the missions are claimed, or skipped for
-        // tickets and claimed, twice over; a pack's cards and a level-up screen are tapped
-        // through. The first day also builds the tutorial mission's merry-go-round.
+        // Game days pass (the game's own time hook: a day or more a millisecond). Each day the
+        // free pack is claimed, on the first days a pack is bought with coins, and the missions
+        // are claimed, or skipped for tickets and claimed, twice over; a pack's cards and a
+        // level-up screen are tapped through. The first day also builds the tutorial mission's
+        // merry-go-round.
         private static string[] PlayDays(int days)
         {
             string[] openCards = Enumerable.Repeat("call CardOpeningParent UI_NextCard", 14).ToArray();
             List<string> commands = new List<string>();
             for (int day = 0; day < days; day++)
             {
-                commands.AddRange(new[] { "call TimeManager SetTimeFactor 100000000", "frames 30", "call TimeManager SetTimeFactor 1", "frames 30", "call dailyRewardButton UI_DailyRewardButton", "frames 60" });
+                commands.AddRange(new[] { "call TimeManager SetTimeFactor 100000000", "wait 0.001", "call TimeManager SetTimeFactor 1", "frames 30", "call dailyRewardButton UI_DailyRewardButton", "frames 60" });
                 commands.AddRange(openCards);
                 if (day == 0)
                 {

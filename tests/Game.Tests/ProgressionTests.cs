@@ -85,7 +85,10 @@ namespace Game.Tests
                 Assert.Null(PlayerSession.Shown(skipped, "MainHUDView", "missionRecyclePrice2"));
                 Assert.Matches(@"^(\S+) / \1$", PlayerSession.Shown(skipped, "MainHUDView", "barText2"));
                 Assert.Equal("XP " + xp + "/50", PlayerSession.Shown(output, "MainHUDView", "xpText"));
-                Assert.Equal("Complete for 5", PlayerSession.Shown(output, "MainHUDView", "missionRecyclePrice2"));
+                // The next mission is offered for a skip, unless the claimed reward (a pack) has
+                // already completed it.
+                Assert.True(PlayerSession.Shown(output, "MainHUDView", "missionRecyclePrice2") == "Complete for 5"
+                    || System.Text.RegularExpressions.Regex.IsMatch(PlayerSession.Shown(output, "MainHUDView", "barText2"), @"^(\S+) / \1$"));
                 Assert.DoesNotContain("Exception", output);
             }
         }
