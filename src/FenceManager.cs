@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using Evrivik.RCTM.Database;
 
 /// <summary>
 /// The fence around the owned land. The park is a 4 by 4 grid of plots; a fence piece stands on
@@ -42,21 +41,21 @@ public class FenceManager
 		verticalFences = new ParkFence[PLOTS_PER_SIDE + 1, PLOTS_PER_SIDE];
 		connectors = new ParkFenceConnector[PLOTS_PER_SIDE + 1, PLOTS_PER_SIDE + 1];
 
-		float plotSize = GetPlotSize();
-		float origin = -PLOTS_PER_SIDE * plotSize / 2f;
+		WorldBounds land = ParkManager.currentParkManager.GetWorld().GetWorldBounds();
+		float plotSize = (land.maxX - land.minX) / PLOTS_PER_SIDE;
 
 		for (int x = 0; x <= PLOTS_PER_SIDE; x++)
 		{
 			for (int y = 0; y <= PLOTS_PER_SIDE; y++)
 			{
-				connectors[x, y] = CreateConnector(new Vector3(origin + x * plotSize, 0f, origin + y * plotSize));
+				connectors[x, y] = CreateConnector(new Vector3(land.minX + x * plotSize, 0f, land.minZ + y * plotSize));
 			}
 		}
 		for (int x = 0; x < PLOTS_PER_SIDE; x++)
 		{
 			for (int y = 0; y <= PLOTS_PER_SIDE; y++)
 			{
-				horizontalFences[x, y] = CreateFence(new Vector3(origin + (x + 0.5f) * plotSize, 0f, origin + y * plotSize), 0f);
+				horizontalFences[x, y] = CreateFence(new Vector3(land.minX + (x + 0.5f) * plotSize, 0f, land.minZ + y * plotSize), 0f);
 				connectors[x, y].AddParkFence(horizontalFences[x, y]);
 				connectors[x + 1, y].AddParkFence(horizontalFences[x, y]);
 			}
@@ -65,7 +64,7 @@ public class FenceManager
 		{
 			for (int y = 0; y < PLOTS_PER_SIDE; y++)
 			{
-				verticalFences[x, y] = CreateFence(new Vector3(origin + x * plotSize, 0f, origin + (y + 0.5f) * plotSize), 90f);
+				verticalFences[x, y] = CreateFence(new Vector3(land.minX + x * plotSize, 0f, land.minZ + (y + 0.5f) * plotSize), 90f);
 				connectors[x, y].AddParkFence(verticalFences[x, y]);
 				connectors[x, y + 1].AddParkFence(verticalFences[x, y]);
 			}
@@ -75,12 +74,6 @@ public class FenceManager
 		{
 			ToggleFences(startingPlots[i]);
 		}
-	}
-
-	private static float GetPlotSize()
-	{
-		int worldSize = ParkDatabase.levelWidth > 0 ? ParkDatabase.levelWidth : 40;
-		return worldSize * Tile.width / (float)PLOTS_PER_SIDE;
 	}
 
 	private ParkFence CreateFence(Vector3 position, float angle)

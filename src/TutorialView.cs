@@ -870,7 +870,7 @@ public partial class TutorialView: BaseView
         MovingTiles.SetActive(true);
 
         yield return new WaitForSeconds(1.0f);
-        Vector3 needPosition = new Vector3(-40.0f, 0.0f, -190.0f);
+        Vector3 needPosition = new Vector3(-25.0f, 0.0f, -275.0f);
         // This compares Vector3 with ==, which allows for float error. The loop never ends unless
         // the exact target tile is reported.
         while (LastDestinationPosition != needPosition)

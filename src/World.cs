@@ -8,11 +8,12 @@ using Evrivik.RCTM.ParkEditor;
 /// The park's grid of blocks (WorldSize by WorldSize, 10 world units each, centred on the origin):
 /// which entity stands where, the ground painted on each block (path or grass), fences, and which
 /// path blocks are reached from the park entrance. The entrance stands just below row 0, across
-/// the columns around the middle.
+/// the columns around the middle. The park's land is the rectangle that the land plots span; the
+/// blocks around it belong to no park and stay locked.
 /// </summary>
 public class World
 {
-	private const int DEFAULT_WORLD_SIZE = 40;
+	private const int DEFAULT_WORLD_SIZE = 58;
 
 	/// <summary>
 	/// The entrance gives onto row 0, across this many columns each side of the middle.
@@ -20,7 +21,9 @@ public class World
 	private const int ENTRANCE_HALF_WIDTH = 4;
 
 	/// <summary>
-	/// A new park starts with a path this many blocks long from the entrance, two blocks wide.
+	/// A new park starts with a path this many blocks long from the entrance, two blocks wide: the
+	/// middle column and the next to its right, a tile away from the spot left of the middle where
+	/// the first tutorial has the merry-go-round built, so that its path step has a path to paint.
 	/// </summary>
 	private const int STARTING_PATH_LENGTH = 4;
 
@@ -79,12 +82,36 @@ public class World
 		}
 		worldSize = WorldSize;
 		blocks = new WorldBlock[worldSize, worldSize];
+		int minX, minY, maxX, maxY;
+		GetParkArea(out minX, out minY, out maxX, out maxY);
 		for (int x = 0; x < worldSize; x++)
 		{
 			for (int y = 0; y < worldSize; y++)
 			{
 				blocks[x, y] = new WorldBlock(this, x, y);
+				if (x < minX || x > maxX || y < minY || y > maxY)
+				{
+					blocks[x, y].Lock();
+				}
 			}
+		}
+	}
+
+	/// <summary>
+	/// The grid cells of the park's land: the rectangle that the land plots span. The part of it
+	/// in no plot is the starting land.
+	/// </summary>
+	private static void GetParkArea(out int minX, out int minY, out int maxX, out int maxY)
+	{
+		minX = minY = int.MaxValue;
+		maxX = maxY = int.MinValue;
+		for (int i = 0; i < ParkDatabase.parkExpansions.Count; i++)
+		{
+			ParkExpansionData plot = ParkDatabase.parkExpansions[i];
+			minX = Mathf.Min(minX, plot.bottomLeftXIndex);
+			minY = Mathf.Min(minY, plot.bottomLeftYIndex);
+			maxX = Mathf.Max(maxX, plot.topRightXIndex);
+			maxY = Mathf.Max(maxY, plot.topRightYIndex);
 		}
 	}
 
@@ -106,7 +133,7 @@ public class World
 			int middle = worldSize / 2;
 			for (int y = 0; y < STARTING_PATH_LENGTH && y < worldSize; y++)
 			{
-				blocks[middle - 1, y].SetTileTextureType(ParkConstants.TileTextureType.Path);
+				blocks[middle + 1, y].SetTileTextureType(ParkConstants.TileTextureType.Path);
 				blocks[middle, y].SetTileTextureType(ParkConstants.TileTextureType.Path);
 			}
 		}
@@ -164,12 +191,14 @@ public class World
 	}
 
 	/// <summary>
-	/// The ground area of the grid, which entities and the camera keep within.
+	/// The ground of the park's land, which entities and the camera keep within.
 	/// </summary>
 	public WorldBounds GetWorldBounds()
 	{
-		float half = WorldSize * Tile.width / 2f;
-		return new WorldBounds(-half, half, -half, half);
+		int minX, minY, maxX, maxY;
+		GetParkArea(out minX, out minY, out maxX, out maxY);
+		int half = WorldSize / 2;
+		return new WorldBounds((minX - half) * Tile.width, (maxX + 1 - half) * Tile.width, (minY - half) * Tile.width, (maxY + 1 - half) * Tile.width);
 	}
 
 	#endregion

@@ -94,7 +94,7 @@ namespace Game.Tests
         public void SelectedNodeIsRaisedByItsHeightHandleAndThenRemoved()
         {
             string[] raise = Commands(BuildWoodenCoaster, DragEndNode(LoopDrags[0]),
-                new[] { "call CoasterBuilderHUDView(Clone) UI_DeselectButton", "frames 30", "touch 454 960", "frames 20", "drag 494 1030 494 1230", "show" });
+                new[] { "call CoasterBuilderHUDView(Clone) UI_DeselectButton", "frames 30", "touch 454 960", "frames 20", "drag 494 1000 494 1175", "show" });
             using (PlayerSession raising = new PlayerSession(), removing = new PlayerSession())
             {
                 string raised = raising.Run(raise);

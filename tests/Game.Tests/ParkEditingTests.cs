@@ -6,9 +6,11 @@ namespace Game.Tests
     // Park editing through the running program: the build menu and its cards, placing, moving,
     // selling, terraforming, the entrance, land plots and the camera. Screen points are those of
     // the park's tiles through the host's camera: the merry-go-round built from the menu stands
-    // at the screen's middle tiles, seen at (662, 1053). After the drag (540, 400)-(540, 1500)
-    // pans the camera, the ride is seen at (618, 1736), the entrance at (602, 1011), and the
-    // column from the entrance's row up to the ride runs from (597, 1180) to (581, 1680).
+    // at the screen's middle tiles, seen at (662, 1053); dragged from there to (1020, 1053), it
+    // moves three tiles to the right, clear of where it stood, and is seen at (906, 1053). After
+    // the drag (540, 400)-(540, 1500) pans the camera, the ride is seen at (618, 1736), the
+    // entrance at (602, 1011), and the column from the entrance's row up to the ride runs from
+    // (597, 1180) to (581, 1680).
     public class ParkEditingTests
     {
         // The first tutorial skipped, then the first daily claim: the tutorial pack
@@ -244,7 +246,7 @@ namespace Game.Tests
                 "click confirmButton",
                 "frames 10",
                 "show",
-                "drag 662 1053 962 1053",
+                "drag 662 1053 1020 1053",
                 "click confirmButton",
                 "frames 10",
                 "show"));
@@ -279,7 +281,7 @@ namespace Game.Tests
                 "click confirmButton",
                 "frames 10",
                 "hold 662 1053",
-                "drag 662 1053 962 1053",
+                "drag 662 1053 1020 1053",
                 "click rotateButton",
                 "click confirmButton",
                 "frames 10",

@@ -12,15 +12,18 @@ namespace Game.Tests
         private const string OpenMissions = "call missionGroup OpenCloseBubble";
 
         // The first sequence walked by doing what each step asks. Screen points are those of the
-        // host's camera: after the gift step the camera is back over the entrance, where the spot
-        // marked for the merry-go-round is seen at (160, 1470); once the ride is built the camera
+        // host's camera: after the gift step the camera is back over the entrance; the
+        // merry-go-round dragged from the menu to (160, 1470) is moved from (265, 1522) to
+        // (114, 743), onto the spot marked for it beside the entrance, whose middle is seen at
+        // (195, 801). At the path step the drags (620, 400)-(620, 1500) that move the camera
+        // paint the entrance's path on up, clear of the ride; once the ride is built the camera
         // looks at it, and the path from it to the entrance's path runs from (737, 910) to
-        // (999, 910), the spots beside it for the burger stand and the restrooms at (727, 1008)
-        // and (852, 1008).
+        // (999, 910), the spots beside the paths for the burger stand and the restrooms at
+        // (784, 1053) and (1149, 1053).
         [Fact]
         public void TheFirstTutorialIsWalkedThroughByDoingWhatEachStepAsks()
         {
-            string[] drags = { "drag 540 400 540 1500", "drag 540 400 540 1500", "drag 540 400 540 1500", "drag 540 400 540 1500" };
+            string[] drags = { "drag 620 400 620 1500", "drag 620 400 620 1500", "drag 620 400 620 1500", "drag 620 400 620 1500" };
             System.Collections.Generic.List<string> commands = new System.Collections.Generic.List<string> { Start, "show", "call TutorialView(Clone) NextButtonClick", "frames 10", "show" };
             commands.AddRange(drags);
             commands.AddRange(new[] { "frames 10", "show", "pinch 540 960 200 600", "pinch 540 960 600 200", "pinch 540 960 200 600", "pinch 540 960 600 200", "frames 10", "show",
@@ -28,7 +31,7 @@ namespace Game.Tests
                 "click dailyRewardButton", "call dailyRewardButton UI_DailyRewardButton", "frames 10", "show",
                 "call CardOpeningParent UI_NextCard", "call CardOpeningParent UI_NextCard", "call CardOpeningParent UI_NextCard", "frames 10", "show",
                 "click buildMenuButton", "call MainHUDView(Clone) UI_BuildButton", "frames 30", "show",
-                "drag @peDataListElementPrefab_Flat_MerryGoRound 160 1470", "frames 10", "show", "drag 265 1522 160 1470", "frames 60", "show",
+                "drag @peDataListElementPrefab_Flat_MerryGoRound 160 1470", "frames 10", "show", "drag 265 1522 114 743", "frames 60", "show",
                 "click confirmButton", "frames 30", "show", "call TutorialView(Clone) NextButtonClick", "frames 10", "show",
                 "click missionButton1", "call missionGroup Mission1Pressed", "frames 30", "show",
                 "click terraformButton", "call MainHUDView(Clone) UI_TerraformButton", "frames 30", "show" });
@@ -37,10 +40,10 @@ namespace Game.Tests
                 "call TutorialView(Clone) NextButtonClick", "frames 10", "show", "touch 540 960", "frames 30", "show",
                 "click buildMenuButton", "call MainHUDView(Clone) UI_BuildButton", "frames 30",
                 "call ParkEntitySelectionView(Clone) SetFilter Food", "call ParkEntitySelectionView(Clone) SetSubFilter Food_Resto", "frames 30", "show",
-                "drag @peDataListElementPrefab_Resto_Burger 727 1008", "frames 60", "show", "click confirmButton", "frames 30", "show",
+                "drag @peDataListElementPrefab_Resto_Burger 784 1053", "frames 60", "show", "click confirmButton", "frames 30", "show",
                 "click buildMenuButton", "call MainHUDView(Clone) UI_BuildButton", "frames 30",
                 "call ParkEntitySelectionView(Clone) SetFilter Utilities", "call ParkEntitySelectionView(Clone) SetSubFilter Utilities_Services", "frames 30", "show",
-                "drag @peDataListElementPrefab_Utilities_Toilet 852 1008", "frames 60", "show", "click confirmButton", "frames 30", "show",
+                "drag @peDataListElementPrefab_Utilities_Toilet 1149 1053", "frames 60", "show", "click confirmButton", "frames 30", "show",
                 "call TutorialView(Clone) NextButtonClick", "frames 30", "show" });
             using (PlayerSession session = new PlayerSession())
             {
