@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text.Json.Nodes;
@@ -8,16 +10,83 @@ namespace Game.Tests
 {
     public class CoasterTests
     {
-        // The coaster tutorial's grant (the Pack_Tutorial_07 parts and the coaster's placing cost),
-        // the pack ceremony tapped through, the welcome tutorial skipped.
-        private static readonly string[] WithWoodenParts =
+        // The coaster tutorial comes at level 6, or at level 4 once packs have brought the wooden
+        // coaster's parts; it gives the parts the player lacks and the coins to place the coaster.
+        // It is reached once per test run from a fresh save, by looking at the screen after each
+        // move as a player does: days are played (those of PlayDays from the second on, so that no
+        // merry-go-round stands where a coaster is placed) until the tutorial comes; its intro and
+        // parts step are read on, the pack's cards tapped through and the rest of it skipped; any
+        // other tutorial is skipped and any other screen closed. Each test starts from a copy.
+        private static readonly Lazy<PlayerSession> played = new Lazy<PlayerSession>(PlayToTheCoasterParts);
+
+        private static PlayerSession PlayToTheCoasterParts()
         {
-            "frames 300",
-            "call TutorialView(Clone) GivePackTutorial07",
-            "call CardOpeningParent UI_NextCard", "call CardOpeningParent UI_NextCard", "call CardOpeningParent UI_NextCard",
-            "call CardOpeningParent UI_NextCard", "call CardOpeningParent UI_NextCard",
-            "call TutorialView(Clone) SkipButtonClick", "call GameDialogView(Clone) UI_AcceptButton", "frames 30"
-        };
+            PlayerSession session = new PlayerSession();
+            AppDomain.CurrentDomain.ProcessExit += (sender, e) => session.Dispose();
+            int days = 0, turns = 0;
+            bool given = false;
+            PlayerSession.RunTurns(session.saveDirectory, Path.Combine(session.saveDirectory, "server"), printed =>
+            {
+                string tutorial = PlayerSession.Shown(printed, "TutorialView", "TutoText");
+                string[] turn;
+                if (given)
+                {
+                    return null;
+                }
+                else if (++turns > 400)
+                {
+                    throw new InvalidOperationException("No coaster parts after " + days + " days:\n" + printed);
+                }
+                else if (printed == "")
+                {
+                    turn = new[] { "frames 300" };
+                }
+                else if (printed.Contains("[GameDialogView]"))
+                {
+                    turn = new[] { "call GameDialogView(Clone) UI_CloseButton" };
+                }
+                else if (printed.Contains("[LevelUpView]"))
+                {
+                    turn = new[] { "call LevelUpView(Clone) UI_Close" };
+                }
+                else if (tutorial == "You can build roller coasters now!")
+                {
+                    turn = new[] { "call TutorialView(Clone) NextButtonClick" };
+                }
+                else if (tutorial == "A coaster needs its parts: track, station, train and brakes. Here are the parts of a wooden coaster.")
+                {
+                    turn = new[] { "call TutorialView(Clone) NextButtonClick", "frames 30" }.Concat(Enumerable.Repeat("call CardOpeningParent UI_NextCard", 5)).ToArray();
+                }
+                else if (printed.Contains("[TutorialView]"))
+                {
+                    given = tutorial == "Tap the build button and find the wooden coaster.";
+                    turn = new[] { "call TutorialView(Clone) SkipButtonClick", "call GameDialogView(Clone) UI_AcceptButton" };
+                }
+                else if (printed.Contains("[AnnouncementView]"))
+                {
+                    turn = new[] { "call AnnouncementView(Clone) UI_CloseButton" };
+                }
+                else
+                {
+                    turn = PlayedDays.PlayDay(++days);
+                }
+                return turn.Concat(new[] { "frames 60", "show" }).ToArray();
+            });
+            return session;
+        }
+
+        // A player with the wooden coaster's parts: a session on a copy of the played save and server.
+        internal static PlayerSession WithWoodenParts()
+        {
+            PlayerSession session = new PlayerSession();
+            foreach (string file in Directory.GetFiles(played.Value.saveDirectory, "*", SearchOption.AllDirectories))
+            {
+                string copy = Path.Combine(session.saveDirectory, Path.GetRelativePath(played.Value.saveDirectory, file));
+                Directory.CreateDirectory(Path.GetDirectoryName(copy));
+                File.Copy(file, copy);
+            }
+            return session;
+        }
 
         private static readonly string[] PickWoodenCoaster =
         {
@@ -28,7 +97,7 @@ namespace Game.Tests
         };
 
         internal static readonly string[] BuildWoodenCoaster =
-            WithWoodenParts.Concat(PickWoodenCoaster).Concat(new[] { "call ParkEditorHUDView(Clone) UI_ConfirmButton", "frames 30" }).ToArray();
+            new[] { "frames 300" }.Concat(PickWoodenCoaster).Concat(new[] { "call ParkEditorHUDView(Clone) UI_ConfirmButton", "frames 30" }).ToArray();
 
         // Drags of the track's end node (the camera follows it to the screen's centre) that lay a loop
         // back onto the station's first point.
@@ -42,6 +111,12 @@ namespace Game.Tests
 
         // A tap on the coaster's station opens its info panel, whose edit button opens the builder.
         private static readonly string[] EditFromItsInfoPanel = { "touch 727 1007", "frames 30", "call InfoPanelView(Clone) UI_EditButton", "frames 30" };
+
+        // The coins that the last listing of the HUD shows.
+        private static int Coins(string output)
+        {
+            return int.Parse(PlayerSession.Shown(output, "MainHUDView", "softCashText"), NumberStyles.AllowThousands, CultureInfo.InvariantCulture);
+        }
 
         internal static IEnumerable<string> DragEndNode(string to)
         {
@@ -70,7 +145,7 @@ namespace Game.Tests
         [Fact]
         public void NewCoasterOpensTheBuilderOnItsStation()
         {
-            using (PlayerSession session = new PlayerSession())
+            using (PlayerSession session = WithWoodenParts())
             {
                 string output = session.Run(Commands(BuildWoodenCoaster, new[] { "show" }));
 
@@ -82,7 +157,7 @@ namespace Game.Tests
         [Fact]
         public void DraggingTheEndNodeExtendsTheTrack()
         {
-            using (PlayerSession session = new PlayerSession())
+            using (PlayerSession session = WithWoodenParts())
             {
                 string output = session.Run(Commands(BuildWoodenCoaster, DragEndNode(LoopDrags[0]), new[] { "show" }));
 
@@ -95,7 +170,7 @@ namespace Game.Tests
         {
             string[] raise = Commands(BuildWoodenCoaster, DragEndNode(LoopDrags[0]),
                 new[] { "call CoasterBuilderHUDView(Clone) UI_DeselectButton", "frames 30", "touch 454 960", "frames 20", "drag 494 1030 494 1230", "show" });
-            using (PlayerSession raising = new PlayerSession(), removing = new PlayerSession())
+            using (PlayerSession raising = WithWoodenParts(), removing = WithWoodenParts())
             {
                 string raised = raising.Run(raise);
                 string removed = removing.Run(Commands(raise, new[] { "call CoasterBuilderHUDView(Clone) UI_RemoveNodeButton", "frames 30", "show" }));
@@ -108,7 +183,7 @@ namespace Game.Tests
         [Fact]
         public void TheStationsFirstNodeCannotBeRemoved()
         {
-            using (PlayerSession session = new PlayerSession())
+            using (PlayerSession session = WithWoodenParts())
             {
                 string output = session.Run(Commands(BuildWoodenCoaster, new[] { "call CoasterBuilderHUDView(Clone) UI_RemoveNodeButton", "frames 30", "show" }));
 
@@ -119,7 +194,7 @@ namespace Game.Tests
         [Fact]
         public void ClosedLoopTestRunShowsTheLayoutAndItsRatings()
         {
-            using (PlayerSession session = new PlayerSession())
+            using (PlayerSession session = WithWoodenParts())
             {
                 string output = session.Run(Commands(BuildWoodenCoaster, LoopDrags.SelectMany(DragEndNode),
                     new[] { "call CoasterBuilderHUDView(Clone) UI_TestButton", "frames 300", "show" }));
@@ -132,13 +207,14 @@ namespace Game.Tests
         [Fact]
         public void ValidatedCoasterIsPaidForAndRebuiltOnTheNextStart()
         {
-            using (PlayerSession session = new PlayerSession())
+            using (PlayerSession session = WithWoodenParts())
             {
-                string built = session.Run(Commands(BuildWoodenCoaster, LoopDrags.SelectMany(DragEndNode),
+                string built = session.Run(Commands(new[] { "frames 300", "show" }, BuildWoodenCoaster, LoopDrags.SelectMany(DragEndNode),
                     new[] { "call CoasterBuilderHUDView(Clone) UI_ValidateButton", "frames 200", "show" }));
                 string reloaded = session.Run("frames 300", "touch 727 1007", "frames 30", "show");
 
-                Assert.Equal("5,000", PlayerSession.Shown(built, "MainHUDView", "softCashText"));
+                // The wooden coaster's 1,500.
+                Assert.Equal(1500, Coins(built.Substring(0, built.LastIndexOf("[MainHUDView]"))) - Coins(built));
                 Assert.Equal("Wooden coaster 1", PlayerSession.Shown(reloaded, "InfoPanelView", "titleText"));
                 Assert.DoesNotContain("Exception", reloaded);
             }
@@ -147,9 +223,8 @@ namespace Game.Tests
         [Fact]
         public void StationModifierKeepsItsStorageAfterARestart()
         {
-            using (PlayerSession session = new PlayerSession())
+            using (PlayerSession session = WithWoodenParts())
             {
-                session.Run(WithWoodenParts);
                 // No pack gives a chosen card for sure, so the saved inventory is given the wooden
                 // station modifier; the later runs use a server of their own, whose save does not
                 // replace the device's.
@@ -174,7 +249,7 @@ namespace Game.Tests
         [Fact]
         public void BuiltCoasterIsEditedAgainAndKeepsItsNewLength()
         {
-            using (PlayerSession session = new PlayerSession())
+            using (PlayerSession session = WithWoodenParts())
             {
                 session.Run(Commands(BuildWoodenCoaster, Validate));
                 session.Run(Commands(new[] { "frames 300" }, EditFromItsInfoPanel, DragEndNode(LoopDrags[0]), Validate));
@@ -188,7 +263,7 @@ namespace Game.Tests
         [Fact]
         public void WoodenCoastersTrainPickerListsOnlyWoodenTrains()
         {
-            using (PlayerSession session = new PlayerSession())
+            using (PlayerSession session = WithWoodenParts())
             {
                 string output = session.Run(Commands(BuildWoodenCoaster, new[] { "call CoasterBuilderHUDView(Clone) UI_TrainModifierButton", "frames 30", "show" }));
 

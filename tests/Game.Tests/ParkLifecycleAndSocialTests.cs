@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -32,51 +31,6 @@ namespace Game.Tests
         private static string[] Commands(params string[][] parts)
         {
             return parts.SelectMany(p => p).ToArray();
-        }
-
-        // Game days pass (the game's own time hook: a day or more a millisecond). Each day the
-        // free pack is claimed, on the first days a pack is bought with coins, and the missions
-        // are claimed, or skipped for tickets and claimed, twice over; a pack's cards and a
-        // level-up screen are tapped through. The first day also builds the tutorial mission's
-        // merry-go-round.
-        private static string[] PlayDays(int days)
-        {
-            string[] openCards = Enumerable.Repeat("call CardOpeningParent UI_NextCard", 14).ToArray();
-            List<string> commands = new List<string>();
-            for (int day = 0; day < days; day++)
-            {
-                commands.AddRange(new[] { "call TimeManager SetTimeFactor 100000000", "wait 0.001", "call TimeManager SetTimeFactor 1", "frames 30", "call dailyRewardButton UI_DailyRewardButton", "frames 60" });
-                commands.AddRange(openCards);
-                if (day == 0)
-                {
-                    commands.AddRange(new[]
-                    {
-                        "call MainHUDView(Clone) UI_BuildButton", "frames 30", "call peDataListElementPrefab_Flat_MerryGoRound UI_ButtonTapped", "frames 30",
-                        "call ParkEntityInfoView(Clone) UI_BuildButtonClick", "frames 30", "click confirmButton", "frames 10"
-                    });
-                }
-                if (day < 7)
-                {
-                    commands.AddRange(new[] { "call MainHUDView(Clone) UI_OpenShop", "frames 30", "click shopButtonPrefab_CardPack_Small", "frames 5", "call ShopDialogView(Clone) UI_AcceptButton", "frames 60" });
-                    commands.AddRange(openCards);
-                    commands.AddRange(new[] { "call ShopView(Clone) CloseUi", "frames 10" });
-                }
-                for (int round = 0; round < 2; round++)
-                {
-                    for (int slot = 1; slot <= 3; slot++)
-                    {
-                        commands.AddRange(new[] { "call missionGroup Mission" + slot + "Pressed", "frames 5" });
-                        commands.AddRange(openCards);
-                    }
-                    for (int slot = 1; slot <= 3; slot++)
-                    {
-                        commands.AddRange(new[] { "call missionGroup Recycle" + slot + "Pressed", "frames 5", "call missionGroup Mission" + slot + "Pressed", "frames 5" });
-                        commands.AddRange(openCards);
-                    }
-                }
-                commands.AddRange(new[] { "frames 60", "call LevelUpView(Clone) UI_Close", "frames 5" });
-            }
-            return commands.ToArray();
         }
 
         private static int Count(string output, string line)
@@ -274,7 +228,7 @@ namespace Game.Tests
                 // Alice plays on to level 5 or more. Carol then takes over her phone and signs in
                 // with a Facebook account of her own, which gets the phone's progress: the two are
                 // at one level.
-                string played = PlayerSession.RunAs("alice", "Alice", alice.saveDirectory, server, Commands(new[] { "frames 300" }, PlayDays(24), new[] { "frames 30", "show" }));
+                string played = PlayerSession.RunAs("alice", "Alice", alice.saveDirectory, server, Commands(new[] { "frames 300" }, PlayedDays.PlayDays(24), new[] { "frames 30", "show" }));
                 string level = PlayerSession.Shown(played, "MainHUDView", "level");
                 Assert.True(int.Parse(level) >= 5);
                 Directory.CreateDirectory(carol.saveDirectory);

@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Text;
 
 namespace Game.Tests
 {
@@ -20,6 +21,45 @@ namespace Game.Tests
         // null), with its save folder and the server folder that other players may use too.
         public static string RunAs(string playerId, string playerName, string saveDirectory, string serverDirectory, params string[] commands)
         {
+            using (Process process = Process.Start(StartInfo(playerId, playerName, saveDirectory, serverDirectory)))
+            {
+                process.StandardInput.Write(string.Join("\n", commands) + "\n");
+                process.StandardInput.Close();
+                var error = process.StandardError.ReadToEndAsync();
+                string output = process.StandardOutput.ReadToEnd();
+                process.WaitForExit();
+                return output + error.Result;
+            }
+        }
+
+        // One run of the program for the default player that is given its commands turn by turn, as
+        // a player looks at the screen before the next move: next gets what the last turn printed
+        // ("" before the first) and gives the next turn's commands, or null to end the run.
+        public static void RunTurns(string saveDirectory, string serverDirectory, Func<string, string[]> next)
+        {
+            using (Process process = Process.Start(StartInfo(null, null, saveDirectory, serverDirectory)))
+            {
+                process.BeginErrorReadLine();
+                string printed = "";
+                for (string[] commands = next(printed); commands != null; commands = next(printed))
+                {
+                    // The program answers a command it does not know with a line, which ends the turn's output.
+                    process.StandardInput.Write(string.Join("\n", commands) + "\nend-of-turn\n");
+                    StringBuilder lines = new StringBuilder();
+                    for (string line = process.StandardOutput.ReadLine(); line != "! unknown command end-of-turn"; line = process.StandardOutput.ReadLine())
+                    {
+                        lines.AppendLine(line ?? throw new InvalidOperationException("The program ended during a turn:\n" + lines));
+                    }
+                    printed = lines.ToString();
+                }
+                process.StandardInput.Close();
+                process.StandardOutput.ReadToEnd();
+                process.WaitForExit();
+            }
+        }
+
+        private static ProcessStartInfo StartInfo(string playerId, string playerName, string saveDirectory, string serverDirectory)
+        {
             ProcessStartInfo start = new ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "Player.dll") + "\"")
             {
                 RedirectStandardInput = true,
@@ -34,15 +74,7 @@ namespace Game.Tests
                 start.Environment["GAME_PLAYER_ID"] = playerId;
                 start.Environment["GAME_PLAYER_NAME"] = playerName;
             }
-            using (Process process = Process.Start(start))
-            {
-                process.StandardInput.Write(string.Join("\n", commands) + "\n");
-                process.StandardInput.Close();
-                var error = process.StandardError.ReadToEndAsync();
-                string output = process.StandardOutput.ReadToEnd();
-                process.WaitForExit();
-                return output + error.Result;
-            }
+            return start;
         }
 
         // The text shown by the element of that name in the last listing of that view by `show`.

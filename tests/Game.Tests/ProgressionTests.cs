@@ -172,7 +172,7 @@ namespace Game.Tests
         [Fact]
         public void TestedCoasterReachesTheExcitementAchievementAndUnlocksItsStatue()
         {
-            using (PlayerSession session = new PlayerSession())
+            using (PlayerSession session = CoasterTests.WithWoodenParts())
             {
                 string tested = session.Run(CoasterTests.Commands(CoasterTests.BuildWoodenCoaster, System.Linq.Enumerable.SelectMany(CoasterTests.LoopDrags, CoasterTests.DragEndNode),
                     new[] { "call CoasterBuilderHUDView(Clone) UI_TestButton", "frames 300", "call CoasterBuilderHUDView(Clone) UI_ExitRunTestButton", "frames 100" }));
