@@ -12,8 +12,9 @@ namespace Evrivik.RCTM.Achievements
 	/// The player's progress on the achievements of the Achievements table. Progress comes from
 	/// AchievementEvents.AchievementGoal events ({goal, amount}), the park's decoration and the
 	/// coasters' ratings. The tiers of one achievement are reached in order: only the first tier
-	/// not yet reached counts, and a tier starts from the count its previous tier ended with. Reaching a tier lights the HUD's check mark, unlocks the
-	/// statue card named after it, and updates the achievements view when it is open.
+	/// not yet reached counts, and a tier starts from the count its previous tier ended with.
+	/// Reaching a tier lights the HUD's check mark, unlocks the statue card named after it, and
+	/// updates the achievements view when it is open.
 	/// </summary>
 	public class AchievementManager : IEventObserver
 	{
