@@ -153,7 +153,7 @@ public class BreakableBrick : Brick
       duration += DurabilityBonusValue;
       hasDurability = true;
     }
-    timeToBreak = duration;
+    timeToBreak = hasDurability ? duration : int.MaxValue;
     return hasDurability;
   }
 
