@@ -289,8 +289,8 @@ public class CelebrationFXManager : MonoBehaviour
 
     private IEnumerator DoPlayTicketsGiftVFX(GiftFriendData giftData, GameObject canvasVFX)
     {
-        // The check is on ticketsVFX but the burst played is achievementTicketsVFX.
-        if (ticketsVFX != null && canvasVFX != null)
+        // The check is on achievementTicketsVFX, the burst that is played.
+        if (achievementTicketsVFX != null && canvasVFX != null)
         {
             // Same handoff as achievements: stop the previous gift or shop cleanup and wait for it
             // to clear before showing this canvas.
@@ -326,8 +326,8 @@ public class CelebrationFXManager : MonoBehaviour
 
     private IEnumerator DoPlayCoinsGiftVFX(GiftFriendData giftData, GameObject canvasVFX)
     {
-        // The check is on coinsVFX but the burst played is giftCoinsVFX.
-        if (coinsVFX != null && canvasVFX != null)
+        // The check is on giftCoinsVFX, the burst that is played.
+        if (giftCoinsVFX != null && canvasVFX != null)
         {
             shouldStopCurrentGiftAnimation = true;
             while (currentGiftAnimation != null)
@@ -366,7 +366,7 @@ public class CelebrationFXManager : MonoBehaviour
     {
         // Shares the gift handoff, so a shop purchase cuts a running gift effect short and
         // triggers that gift's finish callback.
-        if (coinsVFX != null && canvasVFX != null)
+        if (giftCoinsVFX != null && canvasVFX != null)
         {
             shouldStopCurrentGiftAnimation = true;
             while (currentGiftAnimation != null)
