@@ -72,8 +72,8 @@ public class CoasterStationVisuals : MonoBehaviour
         int totalStationDataInDatabase = CardDatabase.CoasterStationDatabase.Count;
         for (int i = 0; i < totalStationDataInDatabase; i++)
         {
-            // Every database entry with this coaster type starts a load; more than one match would
-            // attach more than one model, and only the last is kept for later destruction.
+            // Every database entry with this coaster type starts a load; with more than one match,
+            // each loaded model replaces the one before it.
             if (CardDatabase.CoasterStationDatabase[i].coasterType == coasterType)
             {
                 CoasterStationData coasterStationData = CardDatabase.CoasterStationDatabase[i];
@@ -118,6 +118,7 @@ public class CoasterStationVisuals : MonoBehaviour
             if (prefab != null)
             {
                 // Instantiate the original model to be used in this visual component
+                DestroyCurrentModel();
                 stationModel = Object.Instantiate(prefab);
 
                 // Set the parent
