@@ -355,6 +355,8 @@ public static class CoasterTools
 			return;
 		}
 		lastNode.ClearConnections();
+		nodes.RemoveAt(totalNodes - 1);
+		nodes.Add(lastNode);
 		GameObject.Destroy(lastNode.gameObject);
 		SplinePoint[] newPoints = new SplinePoint[orPoints.Length - 1];
 		int j = 0;
