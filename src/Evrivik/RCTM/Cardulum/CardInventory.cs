@@ -66,7 +66,7 @@ namespace Evrivik.RCTM.Cardulum {
 						cards.Add(new Card(loopData, 1));
 					}
 					else {
-						break;
+						continue;
 					}
 				}
 			}
