@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Diagnostics;
+using System.Globalization;
 using Copper.Utils;
 using Evrivik.RCTM.Events;
 using Evrivik.RCTM.GameState;
@@ -321,7 +322,7 @@ namespace Evrivik.RCTM.DeLorean
             
         public void ForceDateTime(string datetime)
         {
-            ForceDateTime(JsonUtilityX.DateTime2String(dateTime));
+            ForceDateTime(DateTime.Parse(datetime, CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind));
         }
 
         public void ForceDateTime(DateTime datetime)
@@ -468,9 +469,8 @@ namespace Evrivik.RCTM.DeLorean
 
         public DateTime? GetDateTimeForWaitTime(float waitTimeInMinute, DateTime? startTime)
         {
-            // A null start or a zero wait returns the current time, so the later branches for
-            // those cases are never reached.
-            if (startTime == null || waitTimeInMinute == 0 )
+            // A null start with a zero wait returns the current time.
+            if (startTime == null && waitTimeInMinute == 0 )
             {
                 return GetDateTime();
             }
