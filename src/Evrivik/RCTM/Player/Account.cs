@@ -265,7 +265,7 @@ namespace Evrivik.RCTM.Player
           },
           {
             "lvlUpPeepcount",
-            (object) ParkManager.currentPark.PeepSpawner.GetAmountOfPeeps()
+            (object) ((UnityEngine.Object) ParkManager.currentPark != (UnityEngine.Object) null ? ParkManager.currentPark.PeepSpawner.GetAmountOfPeeps() : 0)
           },
           {
             "lvlUpPeepHappiness",
