@@ -194,7 +194,7 @@ namespace Game.Tests
 
                 string[] shows = Listings(output);
                 Assert.Equal(new[] { "To next level", "Level locked", "To next level" }, shows.Select(l => PlayerSession.Shown(l, "MainHUDView", "title")));
-                Assert.Equal(new[] { "XP 0/50", "XP needed: 300", "XP 0/50" }, shows.Select(l => PlayerSession.Shown(l, "MainHUDView", "xpText")));
+                Assert.Equal(new[] { "XP 0/50", "XP needed: 150", "XP 0/50" }, shows.Select(l => PlayerSession.Shown(l, "MainHUDView", "xpText")));
             }
         }
 

@@ -315,7 +315,7 @@ namespace Evrivik.RCTM.Player {
 				if (xpText) {
 					// For a future level shows the total cumulative XP required to reach it, with
 					// no progress bar.
-					xpText.text = Localization.Instance.GetLocalizedString ("view__main_hud__tooltip__player_level__xp_needed") + " " + (GetPreviousXpNeeded(customLevel) + GetXpNeeded(customLevel)).ToString ();
+					xpText.text = Localization.Instance.GetLocalizedString ("view__main_hud__tooltip__player_level__xp_needed") + " " + (GetPreviousXpNeeded(customLevel - 1) + GetXpNeeded(customLevel - 1)).ToString ();
 					xpText.enabled = true;
 				}
 				
