@@ -359,11 +359,14 @@ namespace Evrivik.RCTM.Social
                     },
                     error =>
                     {
-
+                        leaderboardPlayersInfo.Clear();
+                        SocialEventManager.DispatchOnLeaderboardRetrieved();
                     });
             }
             catch (Exception e)
             {
+                leaderboardPlayersInfo.Clear();
+                SocialEventManager.DispatchOnLeaderboardRetrieved();
             }
         }
 
@@ -372,10 +375,12 @@ namespace Evrivik.RCTM.Social
             bool isRequestingPlayerInfo = false;
 
             leaderboardPlayersInfo.Clear();
+
+            var entries = new List<PlayerLeaderboardEntry>(playerEntries);
             
-            for (int i = 0; i < playerEntries.Count; i++)
+            for (int i = 0; i < entries.Count; i++)
             {
-                var playerEntry = playerEntries[i];
+                var playerEntry = entries[i];
                 
                 var request = new GetUserDataRequest()
                 {
