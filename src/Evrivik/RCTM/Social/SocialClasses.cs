@@ -311,7 +311,7 @@ namespace Evrivik.RCTM.Social
 					{
 						if (error.Error == PlayFabErrorCode.LinkedAccountAlreadyClaimed)
 						{	// This happen if player connected with the same Facebook account played the game previously.
-							UnlinkFacebookFromPreviousPlayfabAccount(SA_Singleton<SPFacebook>.Instance.AccessToken);
+							UnlinkFacebookFromPreviousPlayfabAccount(SA_Singleton<SPFacebook>.Instance.AccessToken, () => LinkFacebookAccountToPlayfab(), () => facebookLinkCompleted = true);
 						}
 						else if (error.Error == PlayFabErrorCode.AccountAlreadyLinked)
 						{	// This happen if player wants to connect with a different Facebook account for thir playfab account.
@@ -557,6 +557,7 @@ namespace Evrivik.RCTM.Social
 					}, (error) => 
 					{
 						SocialEventManager.DispatchFacebookStatusChangeInitiated(false);
+						facebookLinkCompleted = true;
 					});
 				}
 				catch (Exception)
@@ -578,7 +579,7 @@ namespace Evrivik.RCTM.Social
 						if(unlinkActionSuccess != null)
 							unlinkActionSuccess();
 	
-					}, (error) => { });
+					}, (error) => { gamingNetworkLinkCompleted = true; });
 				}
 				catch (Exception)
 				{
@@ -598,7 +599,7 @@ namespace Evrivik.RCTM.Social
 					{
 						if(unlinkActionSuccess != null)
 							unlinkActionSuccess();
-					}, (error) => { });
+					}, (error) => { googlePlayNetworkLinkCompleted = true; });
 				}
 				catch (Exception)
 				{
