@@ -788,6 +788,7 @@ namespace Evrivik.RCTM.Social
         {
             if (retries > 0)
             {
+                playfabPackage = new Dictionary<string, string>(playfabPackage);
                 Action retry = () =>
                 {
                     UploadDataWithRetries(playfabPackage, IsPrivate, retries -= 1);
@@ -1016,7 +1017,9 @@ namespace Evrivik.RCTM.Social
                     }
                 }, (error) =>
                 {
-                    
+                    SwitchPlayfabIDs = false;
+                    SocialEventManager.DispatchFacebookStatusChangeInitiated(false);
+                    ParkManager.currentParkManager.CloseGame(Localization.Instance.GetLocalizedString("error_title_data_problem"), "SocialPlatformsManager:GetPlayfabBasicUserInformaton");
                 }
                 );
             }
@@ -1736,7 +1739,7 @@ namespace Evrivik.RCTM.Social
                     pathString.Remove(pathStringBaseLength, pathString.Length - pathStringBaseLength);
                 }
 
-				SetPlayfabUserData (null, userSaveKeysToRemove);
+				CoroutineRunner.RunCoroutine(RemovePlayfabUserDataKeys(userSaveKeysToRemove));
 
 				SocialPlatformsUtil.RemovePublicKey(savePath);
 
@@ -1834,6 +1837,15 @@ namespace Evrivik.RCTM.Social
                 }
                 catch (Exception) { }
             }
+        }
+
+        private IEnumerator RemovePlayfabUserDataKeys(List<string> keysToRemove)
+        {
+            while (isUploadingData)
+            {
+                yield return null;
+            }
+            SetPlayfabUserData(null, keysToRemove);
         }
 
         private IEnumerator FinishTrackPlayfabIdChanges(string payload)
