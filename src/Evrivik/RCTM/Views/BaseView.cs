@@ -18,6 +18,11 @@ namespace Evrivik.RCTM.Views
         /// </summary>
         private bool backButtonRegistered;
 
+        /// <summary>
+        /// True while the view is in and has focus, so a handler assigned then is subscribed.
+        /// </summary>
+        private bool viewActive;
+
         #region IView Members
         public System.IComparable viewID
         {
@@ -37,9 +42,13 @@ namespace Evrivik.RCTM.Views
             {
                 // The old handler must be unsubscribed before it is replaced, or it would stay
                 // attached to the input event with no way to remove it.
+                bool reRegister = backButtonRegistered || viewActive;
                 UnregisterBackButtonAction();
                 onBackButtonPressed = value;
-                RegisterBackButtonAction();
+                if (reRegister)
+                {
+                    RegisterBackButtonAction();
+                }
             }
         }
 
@@ -73,6 +82,7 @@ namespace Evrivik.RCTM.Views
 
         public virtual void TransitionIn(ViewTransitionComplete onInComplete)
         {
+            viewActive = true;
             RegisterBackButtonAction();
             // The handler is registered before the completion callback, so the back button works
             // as soon as the view reports it is in.
@@ -83,6 +93,7 @@ namespace Evrivik.RCTM.Views
         {
             // Unsubscribed before completion so a view that is leaving never reacts to the back
             // button.
+            viewActive = false;
             UnregisterBackButtonAction();
             onOutComplete();
         }
@@ -94,11 +105,13 @@ namespace Evrivik.RCTM.Views
 
         public virtual void ViewLostFocus()
         {
+            viewActive = false;
             UnregisterBackButtonAction();
         }
 
         public virtual void ViewGainedFocus()
         {
+            viewActive = true;
             RegisterBackButtonAction();
         }
         #endregion
