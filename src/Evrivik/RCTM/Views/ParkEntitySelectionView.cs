@@ -338,6 +338,10 @@ namespace Evrivik.RCTM.Views
             //Update card buttons
             for(int i = currentCardButtons.Count - 1; i >= 0; i--)
             {
+                if(i >= currentCardButtons.Count)
+                {
+                    continue;
+                }
                 var button = currentCardButtons[i];
                 button.InitializePEButtonData(button.entity);
                 yield return null;
