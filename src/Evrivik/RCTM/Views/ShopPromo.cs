@@ -458,8 +458,8 @@ public class ShopPromo : MonoBehaviour
 			index = Mathf.Clamp(index, 0, childCount);
 			this.currentPromotionIndex = index;
 			this.currentPromotionStart = this.promotionScrollRect.horizontalScrollbar.value;
-			// With a single active banner, childCount is 0 and this divides 0 by 0, giving NaN.
-			this.currentPromotionEnd = (float)index / (float)childCount;
+			// With a single active banner, childCount is 0 and the target is position 0.
+			this.currentPromotionEnd = childCount > 0 ? (float)index / (float)childCount : 0f;
 			// Resetting lerp restarts the tween. Resetting cycling restarts the 5 s idle timer.
 			this.currentPromotionLerp = 0f;
 			this.currentPromotionCycling = 0f;
