@@ -68,7 +68,7 @@ namespace Evrivik.RCTM.Views {
 			if (shouldDisplayOfferWall) {
 				shopButtons.Add(InitializeOfferWallShopButton());
 			}
-			List<ShopPack> shopPacks = Shop.Instance.GetShopPacks(this.shopPromo.bannerNames);
+			List<ShopPack> shopPacks = Shop.Instance.GetShopPacks(this.shopPromo ? this.shopPromo.bannerNames : new string[0]);
 
 			for (int i = 0, l = shopPacks.Count; i < l; i++) {
 				ShopPack shopPack = shopPacks[i];
