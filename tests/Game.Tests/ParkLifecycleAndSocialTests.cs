@@ -237,11 +237,16 @@ namespace Game.Tests
                     File.Copy(file, Path.Combine(carol.saveDirectory, Path.GetFileName(file)));
                 }
 
+                // The global board is asked for, and the friends tab taken again before it comes.
                 string boards = PlayerSession.RunAs("carol", "Carol", carol.saveDirectory, server, "frames 300",
-                    "call MainHUDView(Clone) UI_ShowFacebookFriends", "frames 100",
+                    "call MainHUDView(Clone) UI_ShowFacebookFriends", "frames 100", "show",
+                    "call SocialView(Clone) UI_OnFilterSelected 1", "call SocialView(Clone) UI_OnFilterSelected 0", "frames 200", "show",
                     "call SocialView(Clone) UI_OnFilterSelected 1", "frames 200", "show",
                     "call SocialView(Clone) UI_OnFilterSelected 2", "frames 200", "show");
 
+                string[] friendsTab = boards.Replace("\r\n", "\n").Split(new[] { "[SocialView]\n" }, System.StringSplitOptions.None).Skip(1).Take(2)
+                    .Select(l => string.Join("\n", l.Split('\n').TakeWhile(x => x.StartsWith("  ")))).ToArray();
+                Assert.Equal(friendsTab[0], friendsTab[1]);
                 string global = boards.Substring(0, boards.LastIndexOf("[SocialView]")).Replace("\r\n", "\n");
                 string friends = boards.Substring(boards.LastIndexOf("[SocialView]")).Replace("\r\n", "\n");
                 // Alice's park is worth less than the 10,000 the leaderboards count in.

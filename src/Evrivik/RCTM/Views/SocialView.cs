@@ -23,6 +23,7 @@ namespace Evrivik.RCTM.Views
         private Dictionary<FriendInfo, SocialFriendData> mappingFriendInfoToGameObjectDisplayed = new Dictionary<FriendInfo, SocialFriendData>();
 		private bool isGlobalLeaderboardLoaded = false;
 		private bool isLocalLeaderboardLoaded = false;
+		private Queue<SocialViewFilters> pendingLeaderboardFilters = new Queue<SocialViewFilters>();
 		private int currentPlayerLevel;
 
 		private List<KeyValuePair<FriendInfo, SocialFriendData>> giftIcons = new List<KeyValuePair<FriendInfo, SocialFriendData>>();
@@ -393,6 +394,7 @@ namespace Evrivik.RCTM.Views
 		private void OnLeaderboardRetrieved()
 		{
 			var leaderInfoList = LeaderboardsManager.Instance.GetLeaderboardPlayersInfo();
+			var leaderboardFilter = pendingLeaderboardFilters.Count > 0 ? pendingLeaderboardFilters.Dequeue() : currentFilter;
 
 			for (int i = 0, ii = leaderInfoList.Count; i < ii; i++)
 			{
@@ -409,13 +411,14 @@ namespace Evrivik.RCTM.Views
 				leaderData.SetIsLeaderboardData(true, playerInfo.Rank);
 
 				leaderData.transform.SetParent(containerViewport, false);
-				leaderData.SetFilter(currentFilter.ToString());
+				leaderData.SetFilter(leaderboardFilter.ToString());
 
                 displayedFriends.Add(leaderData);
 			}
 
-            // Leaderboard entries are appended to displayedFriends and tagged with the current
-            // filter. SetItemsVisibility then shows only the entries that match the active tab.
+            // Leaderboard entries are appended to displayedFriends and tagged with the filter they
+            // were requested for. SetItemsVisibility then shows only the entries that match the active tab.
+            SetItemsVisibility(currentFilter);
             Copper.Module.ViewManagerSystem.ViewManager.Instance.RemoveView((byte)ViewType.Loader);
         }
 
@@ -601,6 +604,7 @@ namespace Evrivik.RCTM.Views
 							// the data arrives does not send a duplicate request.
 							isGlobalLeaderboardLoaded = true;
 							LeaderboardsManager.Instance.GetUserRank(LeaderboardsManager.ParkValueStatistic);
+							pendingLeaderboardFilters.Enqueue(SocialViewFilters.GlobalLeaderboard);
 							LeaderboardsManager.Instance.GetLeaderboard(LeaderboardsManager.ParkValueStatistic);
 						}
 						else
@@ -622,6 +626,7 @@ namespace Evrivik.RCTM.Views
 							// change only takes effect after CleanFriendsList resets the flag.
 							var parkValueStatistic = string.Format(LeaderboardsManager.LevelParkValueStatistic, Account.Instance.PlayerLevel);
 							LeaderboardsManager.Instance.GetUserRank(parkValueStatistic);
+							pendingLeaderboardFilters.Enqueue(SocialViewFilters.LocalLeaderboard);
 							LeaderboardsManager.Instance.GetLeaderboard(parkValueStatistic);
 						}
 						else
