@@ -969,15 +969,20 @@ public class InputSystem
 
                 if (touch.phase == TouchPhase.Began)
                 {
+                    hasStartedDrag = false;
                     GameObject touchTarget = IsPointerOverUIObject(inputPosition);
 
                     if (touchTarget != null)
                     {
                         inputStartedOnUI = true;
+                        touchStartPos = inputPosition;
+                        previousDragPos = touchStartPos;
+                        currentDragPos = touchStartPos;
                         SingleTouchBehindOnUI(touchTarget, inputPosition);
-                        // A touch that begins on UI returns immediately. No start time or start
-                        // position is recorded, so a later drag or end on this touch measures
-                        // against the previous touch's values.
+                        // A touch that begins on UI returns immediately after recording its start
+                        // position, so a later drag measures from this touch. Its end is still
+                        // timed from the previous touch's start, so a UI tap is not usually also
+                        // taken for a tap on the world.
                         return;
                     }
                     else
