@@ -242,12 +242,20 @@ public class ParkEntityComponent : MonoBehaviour
 			return;
 		}
 
-		// Only the outer length is compared. If the inner lengths change while the outer length
-		// stays the same, the old inner arrays are kept and can be shorter than availableTiles[i].
+		// Both the outer length and every inner length are compared; any change recreates the
+		// whole array.
 		if (movingTiles != null && availableTiles.Length != movingTiles.Length)
 		{
 			// The restriction of movement happened in destructive way. Recreate the whole array.
 			DestroyMovingTiles();
+		}
+		for (int i = 0; movingTiles != null && i < movingTiles.Length; i++)
+		{
+			if (movingTiles[i].Length != availableTiles[i].Length)
+			{
+				DestroyMovingTiles();
+				break;
+			}
 		}
 
 		if (movingTiles == null)
@@ -555,8 +563,9 @@ public class ParkEntityComponent : MonoBehaviour
 
 		if(foundAtLeastOneUpgradeVFX == true)
 		{
-			// Only one sound id is stored. A second upgrade while the first is running overwrites
-			// it, and each timed stop then stops the latest loop.
+			// Only one sound id is stored, so any earlier loop is stopped before a new one starts,
+			// and each timed stop then stops the latest loop.
+			SoundManager.Instance.StopLoopingSound3D(upgradeSoundId);
 			upgradeSoundId = SoundManager.Instance.PlayLoopingSound3D(SoundManager.Instance.SoundBank.CardUpgradeFireworks, this.transform.position, 100, 1f);
 		}
 	}
