@@ -185,7 +185,7 @@ public class ParkExpansionManager : IEventObserver
 
         for (int i = 0; i < parkExpansions.Length; i++)
         {
-            if (parkExpansions[i].ParkExpansionID == idNumber)
+            if (parkExpansions[i] != null && parkExpansions[i].ParkExpansionID == idNumber)
             {
                 return parkExpansions[i];
             }
@@ -306,7 +306,7 @@ public class ParkExpansionManager : IEventObserver
 
 		for(int i = 0; i < parkExpansions.Length; ++i)
 		{
-			if(!parkExpansions[i].IsLocked())
+			if(parkExpansions[i] != null && !parkExpansions[i].IsLocked())
 			{
 				cost += parkExpansions[i].CostToPurchase;
 			}
@@ -369,7 +369,7 @@ public class ParkExpansionManager : IEventObserver
 		float value = (ParkManager.currentPark != null && ParkManager.currentPark.IsNightTime()) ? 1f : 0f;
 		for (var i = 0; i < parkExpansions.Length; i++)
 		{
-			if (!parkExpansions[i].IsLocked())
+			if (parkExpansions[i] == null || !parkExpansions[i].IsLocked())
 			{
 				continue;
 			}
