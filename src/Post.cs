@@ -28,7 +28,7 @@ public class Post : System.IDisposable
     public readonly static string PostCornerPrefabWooden = "prefab_CoasterSupport_Wooden01_Corner";
 
     public readonly static string PostPrefabHyper = "prefab_CoasterSupport_Hyper01_Post";
-    public readonly static string PostBasePrefabHyper = "prefab_CoasterSupport_Hyper01_Post";
+    public readonly static string PostBasePrefabHyper = "prefab_CoasterSupport_Hyper01_Base";
     public readonly static string PostCornerPrefabHyper = "prefab_CoasterSupport_Hyper01_Corner";
 
     public readonly static string PostPrefabDive = "prefab_CoasterSupport_Dive01_Post";
@@ -250,13 +250,13 @@ public class Post : System.IDisposable
                 this.localCorner.SetActive(this.active);
                 // Forward is flattened so the corner turns only about the vertical axis.
                 forward.y = 0;
-                float angle = Vector3.Angle(this.localCorner.transform.right, forward);
+                float angle = Vector3.SignedAngle(this.localCorner.transform.right, forward, Vector3.up);
                 this.localCorner.transform.Rotate(Vector3.up, angle);
                 break;
             case PostType.Right:
                 this.localCorner.SetActive(this.active);
                 forward.y = 0;
-                float angle2 = Vector3.Angle(localCorner.transform.right, forward);
+                float angle2 = Vector3.SignedAngle(localCorner.transform.right, forward, Vector3.up);
                 // The extra 180 degrees turns the corner to face the opposite side from the Left
                 // case.
                 this.localCorner.transform.Rotate(Vector3.up, angle2 + 180);

@@ -102,6 +102,13 @@ namespace UnityEngine
             return (float)Math.Acos(dot) * Mathf.Rad2Deg;
         }
 
+        // Angle from 'from' to 'to' in degrees, -180..180, signed by the turn about axis.
+        public static float SignedAngle(Vector3 from, Vector3 to, Vector3 axis)
+        {
+            float angle = Angle(from, to);
+            return Dot(axis, Cross(from, to)) < 0f ? -angle : angle;
+        }
+
         // Linear interpolation with t clamped to 0..1.
         public static Vector3 Lerp(Vector3 a, Vector3 b, float t)
         {
