@@ -121,12 +121,14 @@ public class Train : MonoBehaviour
     private float nextTime;
 
     /// <summary>
-    /// Both sources are attached to the last wagon, so wagons must be filled in before Start runs.
+    /// Both sources are attached to the last wagon that is set, so wagons must be filled in before
+    /// Start runs.
     /// </summary>
     private void Start()
     {
+        GameObject lastWagon = Array.FindLast(wagons, w => w != null);
         railSound = SoundManager.Instance.AddSfxObject(true);
-        railSound.transform.SetParent(wagons[wagons.Length - 1].transform);
+        railSound.transform.SetParent(lastWagon.transform);
         railSound.transform.localPosition = Vector3.zero;
         railSound.spatialBlend = 1;
         railSound.rolloffMode = AudioRolloffMode.Linear;
@@ -135,7 +137,7 @@ public class Train : MonoBehaviour
         railSound.loop = true;
 
         screamSound = SoundManager.Instance.AddSfxObject(true);
-        screamSound.transform.SetParent(wagons[wagons.Length - 1].transform);
+        screamSound.transform.SetParent(lastWagon.transform);
         screamSound.transform.localPosition = Vector3.zero;
         screamSound.spatialBlend = 1;
         screamSound.rolloffMode = AudioRolloffMode.Linear;
@@ -391,13 +393,12 @@ public class Train : MonoBehaviour
 
             averageHeight += pointPos.y;
 
-            // Since this is an else-if, a point that sets the new minimum is never tested against
-            // the maximum in the same pass.
+            // Each point is tested against both the minimum and the maximum in the same pass.
             if (point.position.y < minHeight)
             {
                 minHeight = pointPos.y;
             }
-            else if (point.position.y > maxHeight)
+            if (point.position.y > maxHeight)
             {
                 maxHeight = pointPos.y;
             }
