@@ -129,6 +129,8 @@ public partial class TutorialView: BaseView
 
     private UnityAction<bool> needTapToggleListener;
 
+    private readonly Dictionary<RectTransform, Vector3> markerRestPositions = new Dictionary<RectTransform, Vector3>();
+
     //--------------------
 
     void Update()
@@ -1770,9 +1772,8 @@ public partial class TutorialView: BaseView
         Vector3 posMarker = MarkerDown.GetComponent<RectTransform>().localPosition;
         MarkerDown.GetComponent<MovingFeedback>().enabled = false;
 
-        // coasterTestCoaster is tested twice, and coasterExitCoaster is reset but never checked in
-        // this condition.
-        while (TutorialView.coasterTestCoaster == 0 && TutorialView.coasterValidateCoaster == 0 && TutorialView.coasterTestCoaster == 0)
+        // A test, a validate or an exit press ends the wait.
+        while (TutorialView.coasterTestCoaster == 0 && TutorialView.coasterValidateCoaster == 0 && TutorialView.coasterExitCoaster == 0)
         {
             DisableCoasterButtons(false, false, false, false);
             EnableInteractableButtons("CoasterBuilderHUDView_TestButton");
@@ -2390,7 +2391,7 @@ public partial class TutorialView: BaseView
                             RectTransform rt = MarkerLeft.GetComponent<RectTransform>();
                             // The arrow is pushed out by half the target's width so it sits at the
                             // target's edge. Example: a width of 90 puts it 45 units away.
-                            rt.localPosition = rt.localPosition + Vector3.right * 0.5f * width;
+                            rt.localPosition = MarkerRestPosition(rt) + Vector3.right * 0.5f * width;
                         }
                         break;
                     case "Right":
@@ -2414,7 +2415,7 @@ public partial class TutorialView: BaseView
                                 this.MarkerRight.enabled = true;
                             }
                             RectTransform rt = MarkerRight.GetComponent<RectTransform>();
-                            rt.localPosition = rt.localPosition - Vector3.right * 0.5f * width;
+                            rt.localPosition = MarkerRestPosition(rt) - Vector3.right * 0.5f * width;
                         }
                         break;
                     case "Down":
@@ -2438,7 +2439,7 @@ public partial class TutorialView: BaseView
                                 this.MarkerDown.enabled = true;
                             }
                             RectTransform rt = MarkerDown.GetComponent<RectTransform>();
-                            rt.localPosition = rt.localPosition + Vector3.up * 0.5f * height;
+                            rt.localPosition = MarkerRestPosition(rt) + Vector3.up * 0.5f * height;
                         }
                         break;
                     default:
@@ -2462,7 +2463,7 @@ public partial class TutorialView: BaseView
                                 this.MarkerTop.enabled = true;
                             }
                             RectTransform rt = MarkerTop.GetComponent<RectTransform>();
-                            rt.localPosition = rt.localPosition - Vector3.up * 0.5f * height;
+                            rt.localPosition = MarkerRestPosition(rt) - Vector3.up * 0.5f * height;
                         }
                         break;
                     }
@@ -2635,6 +2636,19 @@ public partial class TutorialView: BaseView
         }
     }
 
+    /// <summary>
+    /// An arrow's position before any target's offset, taken the first time it is placed, so the
+    /// offset is not added again on each refresh.
+    /// </summary>
+    private Vector3 MarkerRestPosition(RectTransform rt)
+    {
+        if (!markerRestPositions.ContainsKey(rt))
+        {
+            markerRestPositions[rt] = rt.localPosition;
+        }
+        return markerRestPositions[rt];
+    }
+
     public void NeedTapOnClick(bool z = true)
     {
         if (needTapButton != null && needTapButtonListener != null)
@@ -2706,6 +2720,14 @@ public partial class TutorialView: BaseView
         FullBlocker.gameObject.SetActive(false);
         EnableAllButtons();
         EnableCoasterButtons();
+        if (needTapButton != null && needTapButtonListener != null)
+        {
+            needTapButton.onClick.RemoveListener(needTapButtonListener);
+        }
+        if (needTapToggle != null && needTapToggleListener != null)
+        {
+            needTapToggle.onValueChanged.RemoveListener(needTapToggleListener);
+        }
         InputSystem.EnableAllDispatch();
         if (TutorialView.scrollRectList != null)
         {
