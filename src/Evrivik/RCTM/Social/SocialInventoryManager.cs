@@ -29,7 +29,7 @@ namespace Evrivik.RCTM.Social
         }
 
         private List<PlayFab.ClientModels.CatalogItem> catalogItems = null;
-        private static Action<PlayFab.ClientModels.ConsumeItemResult> bsr = null;
+        private static Action<PlayFab.ClientModels.ConsumeItemResult> consumeItemResultCallback = null;
 
         public PlayerGiftingInfo PlayerGiftingInfo = new PlayerGiftingInfo();
         public GiftingData giftingData = new GiftingData();
