@@ -503,7 +503,7 @@ public class CoasterEditor : IDisposable, IEventObserver {
     coasterNodes = controlNodes.GetComponentsInChildren<Node>().ToList<Node>();
 
     if (newCoaster) {
-      ParkCamera camerccomp = Camera.main.GetComponent<ParkCamera>();
+      ParkCamera parkCamera = Camera.main.GetComponent<ParkCamera>();
       // A new coaster starts with its last node selected, so the player can drag the track out at
       // once.
       InitializeNodeEditionCameraMode(coasterNodes[coasterNodes.Count - 1].gameObject);
