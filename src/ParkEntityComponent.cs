@@ -91,9 +91,9 @@ public class ParkEntityComponent : MonoBehaviour
             return;
         }
 
-		GameObject goType = Instantiate(prefab);
-		goType.transform.SetParent(gameObject.transform);
-		goType.name = prefab.name;
+		GameObject modelInstance = Instantiate(prefab);
+		modelInstance.transform.SetParent(gameObject.transform);
+		modelInstance.name = prefab.name;
 
         if (OnParkEntityComponentCreatedAction != null)
         {
