@@ -218,9 +218,9 @@ public class ParkEntrance : MonoBehaviour
     /// </summary>
     private void PlayCollectVFXRecursive(Transform currentTransform)
     {
-        for(int childCount = 0; childCount < currentTransform.childCount; ++childCount)
+        for(int childIndex = 0; childIndex < currentTransform.childCount; ++childIndex)
         {
-            Transform transform = currentTransform.GetChild(childCount);
+            Transform transform = currentTransform.GetChild(childIndex);
             if(transform.CompareTag(TAG_COLLECT_VFX))
             {
                 ParticleSystem particleSystem = transform.GetComponent<ParticleSystem>();
@@ -247,9 +247,9 @@ public class ParkEntrance : MonoBehaviour
 
     private void PlayLevelUpVFXRecursive(Transform currentTransform)
     {
-        for (int childCount = 0; childCount < currentTransform.childCount; ++childCount)
+        for (int childIndex = 0; childIndex < currentTransform.childCount; ++childIndex)
         {
-            Transform childTransform = currentTransform.GetChild(childCount);
+            Transform childTransform = currentTransform.GetChild(childIndex);
             if (childTransform.CompareTag(TAG_UPGRADE_VFX))
             {
                 ParticleSystem particleSystem = childTransform.GetComponent<ParticleSystem>();
