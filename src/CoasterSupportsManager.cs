@@ -166,18 +166,18 @@ public class CoasterSupportsManager : MonoBehaviour
 	/// unless the counts match exactly. A node with no connection leaves its post's index
 	/// unchanged.
 	/// </summary>
-	public bool RemapPostIndexes(ref Node[] point, int StartIndex)
+	public bool RemapPostIndexes(ref Node[] nodes, int StartIndex)
 	{
-		if (postList.Count != point.Length - StartIndex)
+		if (postList.Count != nodes.Length - StartIndex)
 		{
 			return false;
 		}
 		int index;
-		for (int count = 0; count < postList.Count; count++)
+		for (int i = 0; i < postList.Count; i++)
 		{
-			if( CoasterTools.GetPointIndexFromNode(point[count + StartIndex],out index))
+			if( CoasterTools.GetPointIndexFromNode(nodes[i + StartIndex],out index))
 			{
-				postList[count].pointIndex = index;
+				postList[i].pointIndex = index;
 			}
 		}
 		return true;
