@@ -52,7 +52,7 @@ public class SeasonalImageChange : MonoBehaviour, IEventObserver
 	private void EnableSeasonal()
 	{
 		// Unity's bool conversion also rejects a destroyed Image.
-		if ((bool)imageToChange)
+		if (imageToChange)
 		{
 			if (SeasonalManager.Instance.Seasonal != string.Empty && !SeasonalManager.Instance.IsSeasonalFXDisabled)
 			{
@@ -76,7 +76,7 @@ public class SeasonalImageChange : MonoBehaviour, IEventObserver
 
 	private void DisableSeasonal()
 	{
-		if ((bool)imageToChange)
+		if (imageToChange)
 		{
 			imageToChange.sprite = defaultSprite;
 		}
