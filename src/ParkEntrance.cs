@@ -375,7 +375,7 @@ public class ParkEntrance : MonoBehaviour
     {
         if (timePassed != null)
         {
-            float val = (float)((regularTimePercentage*actualCashFlow + boostedTimePercentage*boostedCashFlow) / 60.0f * (float)timePassed.Value.TotalMinutes);
+            float val = (regularTimePercentage*actualCashFlow + boostedTimePercentage*boostedCashFlow) / 60.0f * (float)timePassed.Value.TotalMinutes;
             if (val > 0.0f)
             {
                 cash += val;
