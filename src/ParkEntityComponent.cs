@@ -176,9 +176,9 @@ public class ParkEntityComponent : MonoBehaviour
 
 			var ArrowPositions = new Vector3[] 
 			{
-				new Vector3(0f,             2f, (float)ArrowOffsetZ),
+				new Vector3(0f,             2f, ArrowOffsetZ),
 				new Vector3(ArrowOffsetX,   2f, 0f),
-				new Vector3(0f,             2f, (float)-ArrowOffsetZ),
+				new Vector3(0f,             2f, -ArrowOffsetZ),
 				new Vector3(-ArrowOffsetX,  2f, 0f),
 			};
 
