@@ -1000,8 +1000,8 @@ public class CoasterEditor : IDisposable, IEventObserver {
     Vector3 outPosition;
     // Gives the cell centre with the grid centred on the origin. For example, with `gridSize` 30
     // and tile 3.333, i = 0 gives (-15 + 0.5) × 3.333 ≈ -48.3, and i = 29 gives ≈ +48.3.
-    outPosition.x = (-0.5f * (float)(gridSize) + 0.5f + (float)i) * CoasterGridTileSize;
-    outPosition.z = (-0.5f * (float)(gridSize) + 0.5f + (float)j) * CoasterGridTileSize;
+    outPosition.x = (-0.5f * gridSize + 0.5f + i) * CoasterGridTileSize;
+    outPosition.z = (-0.5f * gridSize + 0.5f + j) * CoasterGridTileSize;
     outPosition.y = 0;
     return outPosition;
   }
@@ -1778,7 +1778,7 @@ public class CoasterEditor : IDisposable, IEventObserver {
         }
 
         SetPointsToComputer(newPoints);
-        lenghtToLastNode = (float)curSplineComp.CalculateLength() - 17.5f;
+        lenghtToLastNode = curSplineComp.CalculateLength() - 17.5f;
         return;
       }
     }
