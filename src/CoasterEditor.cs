@@ -464,8 +464,7 @@ public class CoasterEditor : IDisposable, IEventObserver {
       var block = new GameObject(entity.parkEntityData.identificationName);
       var meshRenderer = block.AddComponent<MeshRenderer>();
       meshRenderer.shadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.Off;
-      Material material = buildingMaterialObj;
-      meshRenderer.material = material;
+      meshRenderer.material = buildingMaterialObj;
       block.AddComponent<MeshFilter>();
 
       int height = 0;
@@ -2350,8 +2349,7 @@ public class CoasterEditor : IDisposable, IEventObserver {
           if (controlSuperNode != null) {
             var viewCommand = new CoasterBuildingView.CoasterBuildingViewCommandStruct();
             viewCommand.command = CoasterBuildingView.COASTER_BUILDING_VIEW_COMMAND.SHOW_HEIGHT_INFO;
-            var pos = controlSuperNode.mainNode.transform.position;
-            viewCommand.value1 = Mathf.RoundToInt(pos.y);
+            viewCommand.value1 = Mathf.RoundToInt(controlSuperNode.mainNode.transform.position.y);
             ViewManager.Instance.UpdateView((int)ViewID.COASTER_BUILDING, viewCommand);
           }
           else if (specialtyPieceUnderEdition != null) {
@@ -2458,8 +2456,7 @@ public class CoasterEditor : IDisposable, IEventObserver {
           if (ViewManager.Instance.IsActiveView((int)ViewID.COASTER_BUILDING)) {
             var viewCommand = new CoasterBuildingView.CoasterBuildingViewCommandStruct();
             viewCommand.maxReached = maxReached;
-            var heightPos = Mathf.RoundToInt(currentHeight);
-            viewCommand.value1 = Mathf.RoundToInt(heightPos);
+            viewCommand.value1 = Mathf.RoundToInt(currentHeight);
             viewCommand.command = CoasterBuildingView.COASTER_BUILDING_VIEW_COMMAND.UPDATE_INFO;
             ViewManager.Instance.UpdateView((int)ViewID.COASTER_BUILDING, viewCommand);
           }
@@ -2477,8 +2474,7 @@ public class CoasterEditor : IDisposable, IEventObserver {
 
     case NodeEditionType.NodeAngle:
       //Index if the node being modified
-      bool nodeIndexResult = CoasterTools.GetPointIndexFromNode(controlSuperNode.mainNode.GetComponent<Node>(), out int nodeIndex);
-      if (nodeIndexResult) {
+      if (CoasterTools.GetPointIndexFromNode(controlSuperNode.mainNode.GetComponent<Node>(), out int nodeIndex)) {
         Vector2 direction = curDragPos - prevDragPos;
         // Banking comes from horizontal drag only, scaled by `TWIST_SPEED`. For example, a
         // 40-pixel drag banks by 10.
@@ -2797,9 +2793,8 @@ public class CoasterEditor : IDisposable, IEventObserver {
       this.OpenAndAttachNodeWidget(piece.Selector);
       this.specialtyPieceUnderEdition.ShowControlNodes(true);
 
-      var widgetScript = widgets.GetComponent<CoasterNodeWidgets>();
       // Piece widgets use insert mode.
-      widgetScript.SetMode(global::CoasterNodeWidgets.Mode.InsertEditing);
+      widgets.GetComponent<CoasterNodeWidgets>().SetMode(global::CoasterNodeWidgets.Mode.InsertEditing);
 
       CoasterBuildingView.UpdateViewSpecialNodeSelected(influenceType, specialtyPieceUnderEdition.GetSpecialtyPieceData().identificationName);
       return true;
@@ -3015,13 +3010,12 @@ public class CoasterEditor : IDisposable, IEventObserver {
     // Adds a node at `newIndex`, positioned halfway between points `indexA` and `indexB`. Its
     // normal comes from the spline at the middle of their projected positions.
     var points = this.curSplineComp.GetPoints();
-    SplinePoint newPoint = new SplinePoint();
     double pointsProjection1 = this.curSplineComp.Project(points[indexA].position);
     double pointsProjection2 = this.curSplineComp.Project(points[indexB].position);
     // The mean of the two spline positions. For example, 0.4 and 0.5 give 0.45.
     double value = (pointsProjection1) * 0.5 + 0.5 * (pointsProjection2);
     var result = this.curSplineComp.Evaluate(value);
-    var tmpPoint = new SplinePoint() {
+    var newPoint = new SplinePoint() {
       position = (points[indexA].position + points[indexB].position) * 0.5f,
       normal = result.normal,
       size = 1f
@@ -3029,10 +3023,8 @@ public class CoasterEditor : IDisposable, IEventObserver {
     Vector3 forwardVector = result.direction;
     forwardVector.y = 0;
     // The normal is tilted by the spline's pitch at that spot, so it follows the slope.
-    Quaternion quaternion = Quaternion.FromToRotation(forwardVector, result.direction);
-    tmpPoint.normal = quaternion * tmpPoint.normal;
+    newPoint.normal = Quaternion.FromToRotation(forwardVector, result.direction) * newPoint.normal;
 
-    newPoint = tmpPoint;
     CoasterTools.InsertNode(this.curSplineComp, newIndex, newPoint, this.supportsManager, piecesContainer, this.controlNodes, ref this.coasterNodes, OnNodeAdded);
   }
 
@@ -3283,9 +3275,7 @@ public class CoasterEditor : IDisposable, IEventObserver {
   }
 
   protected void ReturnCameraToGamePosition() {
-    Camera mainCamera = Camera.main;
-    ParkCamera cameraParkComponent = mainCamera.GetComponent<ParkCamera>();
-    cameraParkComponent.ReturnCameraToNormalPosition();
+    Camera.main.GetComponent<ParkCamera>().ReturnCameraToNormalPosition();
     Camera.main.GetComponent<ParkCamera>().LockTranslation(false);
   }
 
@@ -3334,13 +3324,11 @@ public class CoasterEditor : IDisposable, IEventObserver {
   }
 
   protected void ReCenterCameraPositionToNodeEditionMode(GameObject centerToThis) {
-    var cameraParkComponent = Camera.main.GetComponent<ParkCamera>();
-    cameraParkComponent.SetCameraPositionToNode(centerToThis, this.currentDistanceFromNode);
+    Camera.main.GetComponent<ParkCamera>().SetCameraPositionToNode(centerToThis, this.currentDistanceFromNode);
   }
 
   protected void ReCenterCameraPositionToNodeEditionModeFromAngle(GameObject centerToThis) {
-    var cameraParkComponent = Camera.main.GetComponent<ParkCamera>();
-    cameraParkComponent.SetCameraCenteredToPoint(centerToThis, this.preNodeMoveCameraOrientation, this.currentDistanceFromNode);
+    Camera.main.GetComponent<ParkCamera>().SetCameraCenteredToPoint(centerToThis, this.preNodeMoveCameraOrientation, this.currentDistanceFromNode);
   }
 
   /// <summary>
@@ -3415,8 +3403,7 @@ public class CoasterEditor : IDisposable, IEventObserver {
           if (ViewManager.Instance.IsActiveView((int)ViewID.COASTER_BUILDING)) {
             var viewCommand = new CoasterBuildingView.CoasterBuildingViewCommandStruct();
             viewCommand.maxReached = maxReached;
-            var heightPos = Mathf.RoundToInt(specialtyPieceUnderEdition.Selector.transform.position.y);
-            viewCommand.value1 = Mathf.RoundToInt(heightPos);
+            viewCommand.value1 = Mathf.RoundToInt(specialtyPieceUnderEdition.Selector.transform.position.y);
             viewCommand.command = CoasterBuildingView.COASTER_BUILDING_VIEW_COMMAND.UPDATE_INFO;
             ViewManager.Instance.UpdateView((int)ViewID.COASTER_BUILDING, viewCommand);
           }
