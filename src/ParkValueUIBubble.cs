@@ -24,12 +24,9 @@ public class ParkValueUIBubble : BasicUIBubble
 		// already open bubble keeps what it shows.
 		if (!bubble.gameObject.activeSelf)
 		{
-			float parkValue = SimulationManager.Instance.ParkValueFromItemsPlaced;
-			itemsPlacedValue.text = Localization.Instance.StringFormatGameCurrency(parkValue);
-			int cardsInDeckValue = CardInventory.Instance.UpgradedCardsTotalValue;
-			cardUpgradesValue.text = Localization.Instance.StringFormatGameCurrency(cardsInDeckValue);
-			int parkExpansion = ParkManager.currentParkManager.GetParkExpansionsValue();
-			parkExpansionsValue.text = Localization.Instance.StringFormatGameCurrency(parkExpansion);
+			itemsPlacedValue.text = Localization.Instance.StringFormatGameCurrency(SimulationManager.Instance.ParkValueFromItemsPlaced);
+			cardUpgradesValue.text = Localization.Instance.StringFormatGameCurrency(CardInventory.Instance.UpgradedCardsTotalValue);
+			parkExpansionsValue.text = Localization.Instance.StringFormatGameCurrency(ParkManager.currentParkManager.GetParkExpansionsValue());
 			float total = SimulationManager.Instance.ParkValue;
 			// A total of exactly 1 is displayed as 0.
 			totalValue.text = Localization.Instance.StringFormatGameCurrency((!(total == 1f)) ? total : 0f);
