@@ -97,8 +97,7 @@ namespace Evrivik.RCTM.Cardulum {
 					}
 				}
 			} else if (gameEvent is ParkEditorEvent) {
-				ParkEditorEvent eventType = (ParkEditorEvent)gameEvent;
-				switch (eventType) {
+				switch ((ParkEditorEvent)gameEvent) {
 					case ParkEditorEvent.CardUpgraded: {
 						if(data is Card.CardUpgradedEventCommandStruct) {
 						upgradedCardsTotalValue += ((Card.CardUpgradedEventCommandStruct)data).upgradeCost;
