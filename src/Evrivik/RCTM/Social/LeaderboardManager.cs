@@ -116,8 +116,7 @@ namespace Evrivik.RCTM.Social
         {
             if (gameEvent is ParkEditorEvent)
             {
-                var parkEditorEvent = (ParkEditorEvent) gameEvent;
-                switch (parkEditorEvent)
+                switch ((ParkEditorEvent) gameEvent)
                 {
                     case ParkEditorEvent.SimulationCalculationFinished:
                         if (oldParkValue != Mathf.RoundToInt(SimulationManager.Instance.ParkValue))
@@ -148,8 +147,7 @@ namespace Evrivik.RCTM.Social
             }
             else if (gameEvent is GameStateEvent)
             {
-                var state = (GameStateEvent) gameEvent;
-                switch (state)
+                switch ((GameStateEvent) gameEvent)
                 {
                     case GameStateEvent.ParkEntered:
                         int parkValue = GetFormatedParkValue(oldParkValue, true);
@@ -175,9 +173,7 @@ namespace Evrivik.RCTM.Social
                 }
             }else if (gameEvent is UIEvent)
             {
-                var uiEvent = (UIEvent) gameEvent;
-
-                switch (uiEvent)
+                switch ((UIEvent) gameEvent)
                 {
                     case UIEvent.AddLevelEvent:
                         statisticsToUpdate.Clear();
