@@ -930,7 +930,7 @@ public class CoasterEditor : IDisposable, IEventObserver {
       extrude.computer = param.computer;
       // The extruded rail is rotated by -90.
       extrude.rotation = -90;
-      extrude.repeat = (int)(param.computer.CalculateLength() / 5);
+      extrude.repeat = (int)(param.computer.CalculateLength() / RailPrefabLenght);
 
       LoadTrackPlaceholderParam loadTrackParam = new LoadTrackPlaceholderParam();
       loadTrackParam.mainParam = param.mainParam;
@@ -1684,7 +1684,7 @@ public class CoasterEditor : IDisposable, IEventObserver {
     lenghtToLastNode = curSplineComp.CalculateLength();
 
     lastNode = node;
-    coasterUnderConstruction.gameObject.GetComponentInChildren<ExtrudeMesh>().repeat = (int)(curSplineComp.CalculateLength() / 5);
+    coasterUnderConstruction.gameObject.GetComponentInChildren<ExtrudeMesh>().repeat = (int)(curSplineComp.CalculateLength() / RailPrefabLenght);
   }
   
   protected void CoasterEditorDrag(Vector2 prevDragPos, Vector2 curDragPos) {
@@ -1835,7 +1835,7 @@ public class CoasterEditor : IDisposable, IEventObserver {
     
     // The end node follows the drag on every frame, whether or not a node was added.
     lastNode.transform.position = position;
-    coasterUnderConstruction.gameObject.GetComponentInChildren<ExtrudeMesh>().repeat = (int)(lenghtToCheckPosition / 5);
+    coasterUnderConstruction.gameObject.GetComponentInChildren<ExtrudeMesh>().repeat = (int)(lenghtToCheckPosition / RailPrefabLenght);
     if (!curSplineComp.isClosed) {
       var r = Camera.main.ScreenPointToRay(curDragPos);
       // Closing uses twice the node hitbox here, so the first point is easier to hit at the end of
@@ -2412,7 +2412,7 @@ public class CoasterEditor : IDisposable, IEventObserver {
         var pointsMovement = ScreenToMovementPlane(curDragPos) - ScreenToMovementPlane(prevDragPos);
         controlSuperNode.Move(pointsMovement, defaultTrackHeight, maxTrackHeight, ref coasterNodes, this.OnNodeAdded, maxBankingAngle);
         controlSuperNode.UpdatePostsPosition();
-        coasterUnderConstruction.gameObject.GetComponentInChildren<ExtrudeMesh>().repeat = (int)(curSplineComp.CalculateLength() / 5);
+        coasterUnderConstruction.gameObject.GetComponentInChildren<ExtrudeMesh>().repeat = (int)(curSplineComp.CalculateLength() / RailPrefabLenght);
         var coasterIndex = CoasterGridIndices(controlSuperNode.mainNode.transform.position);
         CoasterBuildingView.UpdateInfoUIPositionText(coasterIndex.x, coasterIndex.y);
 
@@ -2451,7 +2451,7 @@ public class CoasterEditor : IDisposable, IEventObserver {
           controlSuperNode.UpdatePostsHeight();
 
           Camera.main.GetComponent<ParkCamera>().SetCameraPositionToNode(controlSuperNode.mainNode, currentDistanceFromNode);
-          coasterUnderConstruction.gameObject.GetComponentInChildren<ExtrudeMesh>().repeat = (int)(curSplineComp.CalculateLength() / 5);
+          coasterUnderConstruction.gameObject.GetComponentInChildren<ExtrudeMesh>().repeat = (int)(curSplineComp.CalculateLength() / RailPrefabLenght);
 
           if (ViewManager.Instance.IsActiveView((int)ViewID.COASTER_BUILDING)) {
             var viewCommand = new CoasterBuildingView.CoasterBuildingViewCommandStruct();
@@ -3381,7 +3381,7 @@ public class CoasterEditor : IDisposable, IEventObserver {
         if (nodeMovementsPlane != null) {
           var pointsMovement = ScreenToMovementPlane(curDragPos) - ScreenToMovementPlane(prevDragPos);
           specialtyPieceUnderEdition.Move(pointsMovement, curSplineComp, supportsManager, specialPieceContainer, ref coasterNodes, this.OnNodeAdded);
-          coasterUnderConstruction.gameObject.GetComponentInChildren<ExtrudeMesh>().repeat = (int)(curSplineComp.CalculateLength() / 5);
+          coasterUnderConstruction.gameObject.GetComponentInChildren<ExtrudeMesh>().repeat = (int)(curSplineComp.CalculateLength() / RailPrefabLenght);
           var coasterIndex = CoasterGridIndices(specialtyPieceUnderEdition.Selector.transform.position);
           CoasterBuildingView.UpdateInfoUIPositionText(coasterIndex.x, coasterIndex.y);
         }
@@ -3398,7 +3398,7 @@ public class CoasterEditor : IDisposable, IEventObserver {
           float initialHeight = specialtyPieceUnderEdition.Selector.transform.position.y;
           maxReached = ChangeSpecialInsertHeight(heightMovementVector.y);
           Camera.main.GetComponent<ParkCamera>().SetCameraPositionToNode(specialtyPieceUnderEdition.Selector, currentDistanceFromNode);
-          coasterUnderConstruction.gameObject.GetComponentInChildren<ExtrudeMesh>().repeat = (int)(curSplineComp.CalculateLength() / 5);
+          coasterUnderConstruction.gameObject.GetComponentInChildren<ExtrudeMesh>().repeat = (int)(curSplineComp.CalculateLength() / RailPrefabLenght);
 
           if (ViewManager.Instance.IsActiveView((int)ViewID.COASTER_BUILDING)) {
             var viewCommand = new CoasterBuildingView.CoasterBuildingViewCommandStruct();
