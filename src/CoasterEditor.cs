@@ -53,8 +53,7 @@ public class CoasterEditor : IDisposable, IEventObserver {
   public const int MinDistanceBetweenNodes = 25;
   public const int MaxDistanceBetweenNodes = 30;
   /// <summary>
-  /// Besides being the merge radius in a drag, this 10 also converts entity and coaster limit
-  /// heights into world units. For example, a building of height 3 blocks up to 30.
+  /// Merge radius in a drag: the dragged end merges into the previous point within this distance.
   /// </summary>
   public const int MinDistanceToMergeNodes = 10;
   public const float CoasterNodeHitboxSize = 4.0f;
@@ -444,7 +443,7 @@ public class CoasterEditor : IDisposable, IEventObserver {
             height = ((BaseParkEntityData)coasterGrid[i, j].worldBlock.ParkEntity.parkEntityData).height;
           }
 
-          coasterGrid[i, j].maxHeight = height * MinDistanceToMergeNodes;
+          coasterGrid[i, j].maxHeight = height * Tile.height;
         }
       }
     }
@@ -476,7 +475,7 @@ public class CoasterEditor : IDisposable, IEventObserver {
       }
 
       // Box sizes are in world units: footprint and height in blocks times 10.
-      block.AddComponent<block_mesh>().makeBlock(entity.GetCurrentSizing().x * MinDistanceToMergeNodes, height * MinDistanceToMergeNodes, entity.GetCurrentSizing().y * MinDistanceToMergeNodes);
+      block.AddComponent<block_mesh>().makeBlock(entity.GetCurrentSizing().x * Tile.width, height * Tile.height, entity.GetCurrentSizing().y * Tile.width);
       block.transform.position = entity.gameObject.transform.position; //This has to stay on top, since the makeBlock function checks for the previous position, not the new one
       block.transform.parent = buildingGuizmos.transform;
       blockMeshes.Add(block);
@@ -3207,7 +3206,7 @@ public class CoasterEditor : IDisposable, IEventObserver {
     var coasterLimits = CoasterDatabase.CoasterLimitationsDatabase[coasterType];
     maxBankingAngle = coasterLimits.maxBank;
     // The height limit is in blocks and is turned into world units. For example, 12 gives 120.
-    maxTrackHeight = (float)coasterLimits.maxHeight * MinDistanceToMergeNodes;
+    maxTrackHeight = (float)coasterLimits.maxHeight * Tile.height;
   }
 
   private int BankTrack(float horizontalInputDrag) {
