@@ -171,8 +171,8 @@ public class ParkEntityComponent : MonoBehaviour
 			// Arrow offsets are in world units at 10 per grid cell, placing each arrow half a cell
 			// beyond the edge. A 3-wide entity gives (1 + 3) / 2 * 10 = 20, so the arrow sits 20
 			// units from the centre.
-			int ArrowOffsetX = (int)(((1 + parkEntity.GetHorizontalSize()) / 2.0f) * 10f);
-			int ArrowOffsetZ = (int)(((1 + parkEntity.GetVerticalSize()) / 2.0f) * 10f);
+			int ArrowOffsetX = (int)(((1 + parkEntity.GetHorizontalSize()) / 2.0f) * Tile.width);
+			int ArrowOffsetZ = (int)(((1 + parkEntity.GetVerticalSize()) / 2.0f) * Tile.width);
 
 			var ArrowPositions = new Vector3[] 
 			{
@@ -642,8 +642,8 @@ public class ParkEntityComponent : MonoBehaviour
 		}
 
         Vector2 PotentialPosition = new Vector2(
-            this.gameObject.transform.position.x - GameObjectOffsetX - influenceRange * 10,
-            this.gameObject.transform.position.z - GameObjectOffsetZ - influenceRange * 10);
+            this.gameObject.transform.position.x - GameObjectOffsetX - influenceRange * Tile.width,
+            this.gameObject.transform.position.z - GameObjectOffsetZ - influenceRange * Tile.width);
 
         float firstPositionOffsetX = (parkEntity.GetHorizontalSize() % 2) != 0 ? 0f : TileSize;
 
