@@ -75,8 +75,7 @@ namespace Evrivik.RCTM.Social
 							PlayerBasicInfoSaveData serverData = new PlayerBasicInfoSaveData();
 
 							string jsonData = result.Data[this.basicInfoKey[0]].Value;
-							// Drops the first character before decompression. The length passed
-							// still counts it.
+							// Drops the first character before decompression.
 							jsonData = jsonData.Substring(1, jsonData.Length -1);
 
 							jsonData = Utils.SaveFileUtils.DecompressSaveFileString(jsonData);
