@@ -2612,7 +2612,7 @@ public class CoasterEditor : IDisposable, IEventObserver {
           bool isFree = !Mathf.Approximately(Mathf.Round(Vector3.Distance(resetPlane, Vector3.zero)), 0) && !Mathf.Approximately(Mathf.Round(Vector3.Distance(newPlane, Vector3.zero)), 0);
 
           if (Mathf.CeilToInt(Vector3.Angle(newPlane, resetPlane)) % 180 != 0 && newPlane != Vector3.zero) {
-            if (isFree) { //Not snapping on special track sections
+            if (isFree) {
               angleToReset = CoasterTools.ComputeAngleOfPoint(splinePoints[i].normal, danglingPointVector);
               float angleSign = Mathf.Sign(angleToReset);
               angleToReset = Mathf.Abs(angleToReset);
