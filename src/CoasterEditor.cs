@@ -53,8 +53,7 @@ public class CoasterEditor : IDisposable, IEventObserver {
   public const int MinDistanceBetweenNodes = 25;
   public const int MaxDistanceBetweenNodes = 30;
   /// <summary>
-  /// Besides being the merge radius in a drag, this 10 also converts entity and coaster limit
-  /// heights into world units. For example, a building of height 3 blocks up to 30.
+  /// Merge radius in a drag: the dragged end merges into the previous point within this distance.
   /// </summary>
   public const int MinDistanceToMergeNodes = 10;
   public const float CoasterNodeHitboxSize = 4.0f;
@@ -444,7 +443,7 @@ public class CoasterEditor : IDisposable, IEventObserver {
             height = ((BaseParkEntityData)coasterGrid[i, j].worldBlock.ParkEntity.parkEntityData).height;
           }
 
-          coasterGrid[i, j].maxHeight = height * MinDistanceToMergeNodes;
+          coasterGrid[i, j].maxHeight = height * Tile.height;
         }
       }
     }
@@ -464,8 +463,7 @@ public class CoasterEditor : IDisposable, IEventObserver {
       var block = new GameObject(entity.parkEntityData.identificationName);
       var meshRenderer = block.AddComponent<MeshRenderer>();
       meshRenderer.shadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.Off;
-      Material material = buildingMaterialObj;
-      meshRenderer.material = material;
+      meshRenderer.material = buildingMaterialObj;
       block.AddComponent<MeshFilter>();
 
       int height = 0;
@@ -477,7 +475,7 @@ public class CoasterEditor : IDisposable, IEventObserver {
       }
 
       // Box sizes are in world units: footprint and height in blocks times 10.
-      block.AddComponent<block_mesh>().makeBlock(entity.GetCurrentSizing().x * MinDistanceToMergeNodes, height * MinDistanceToMergeNodes, entity.GetCurrentSizing().y * MinDistanceToMergeNodes);
+      block.AddComponent<block_mesh>().makeBlock(entity.GetCurrentSizing().x * Tile.width, height * Tile.height, entity.GetCurrentSizing().y * Tile.width);
       block.transform.position = entity.gameObject.transform.position; //This has to stay on top, since the makeBlock function checks for the previous position, not the new one
       block.transform.parent = buildingGuizmos.transform;
       blockMeshes.Add(block);
@@ -503,7 +501,7 @@ public class CoasterEditor : IDisposable, IEventObserver {
     coasterNodes = controlNodes.GetComponentsInChildren<Node>().ToList<Node>();
 
     if (newCoaster) {
-      ParkCamera camerccomp = Camera.main.GetComponent<ParkCamera>();
+      ParkCamera parkCamera = Camera.main.GetComponent<ParkCamera>();
       // A new coaster starts with its last node selected, so the player can drag the track out at
       // once.
       InitializeNodeEditionCameraMode(coasterNodes[coasterNodes.Count - 1].gameObject);
@@ -931,7 +929,7 @@ public class CoasterEditor : IDisposable, IEventObserver {
       extrude.computer = param.computer;
       // The extruded rail is rotated by -90.
       extrude.rotation = -90;
-      extrude.repeat = (int)(param.computer.CalculateLength() / 5);
+      extrude.repeat = (int)(param.computer.CalculateLength() / RailPrefabLenght);
 
       LoadTrackPlaceholderParam loadTrackParam = new LoadTrackPlaceholderParam();
       loadTrackParam.mainParam = param.mainParam;
@@ -1000,8 +998,8 @@ public class CoasterEditor : IDisposable, IEventObserver {
     Vector3 outPosition;
     // Gives the cell centre with the grid centred on the origin. For example, with `gridSize` 30
     // and tile 3.333, i = 0 gives (-15 + 0.5) × 3.333 ≈ -48.3, and i = 29 gives ≈ +48.3.
-    outPosition.x = (-0.5f * (float)(gridSize) + 0.5f + (float)i) * CoasterGridTileSize;
-    outPosition.z = (-0.5f * (float)(gridSize) + 0.5f + (float)j) * CoasterGridTileSize;
+    outPosition.x = (-0.5f * gridSize + 0.5f + i) * CoasterGridTileSize;
+    outPosition.z = (-0.5f * gridSize + 0.5f + j) * CoasterGridTileSize;
     outPosition.y = 0;
     return outPosition;
   }
@@ -1685,7 +1683,7 @@ public class CoasterEditor : IDisposable, IEventObserver {
     lenghtToLastNode = curSplineComp.CalculateLength();
 
     lastNode = node;
-    coasterUnderConstruction.gameObject.GetComponentInChildren<ExtrudeMesh>().repeat = (int)(curSplineComp.CalculateLength() / 5);
+    coasterUnderConstruction.gameObject.GetComponentInChildren<ExtrudeMesh>().repeat = (int)(curSplineComp.CalculateLength() / RailPrefabLenght);
   }
   
   protected void CoasterEditorDrag(Vector2 prevDragPos, Vector2 curDragPos) {
@@ -1778,7 +1776,7 @@ public class CoasterEditor : IDisposable, IEventObserver {
         }
 
         SetPointsToComputer(newPoints);
-        lenghtToLastNode = (float)curSplineComp.CalculateLength() - 17.5f;
+        lenghtToLastNode = curSplineComp.CalculateLength() - 17.5f;
         return;
       }
     }
@@ -1836,7 +1834,7 @@ public class CoasterEditor : IDisposable, IEventObserver {
     
     // The end node follows the drag on every frame, whether or not a node was added.
     lastNode.transform.position = position;
-    coasterUnderConstruction.gameObject.GetComponentInChildren<ExtrudeMesh>().repeat = (int)(lenghtToCheckPosition / 5);
+    coasterUnderConstruction.gameObject.GetComponentInChildren<ExtrudeMesh>().repeat = (int)(lenghtToCheckPosition / RailPrefabLenght);
     if (!curSplineComp.isClosed) {
       var r = Camera.main.ScreenPointToRay(curDragPos);
       // Closing uses twice the node hitbox here, so the first point is easier to hit at the end of
@@ -2350,8 +2348,7 @@ public class CoasterEditor : IDisposable, IEventObserver {
           if (controlSuperNode != null) {
             var viewCommand = new CoasterBuildingView.CoasterBuildingViewCommandStruct();
             viewCommand.command = CoasterBuildingView.COASTER_BUILDING_VIEW_COMMAND.SHOW_HEIGHT_INFO;
-            var pos = controlSuperNode.mainNode.transform.position;
-            viewCommand.value1 = Mathf.RoundToInt(pos.y);
+            viewCommand.value1 = Mathf.RoundToInt(controlSuperNode.mainNode.transform.position.y);
             ViewManager.Instance.UpdateView((int)ViewID.COASTER_BUILDING, viewCommand);
           }
           else if (specialtyPieceUnderEdition != null) {
@@ -2414,7 +2411,7 @@ public class CoasterEditor : IDisposable, IEventObserver {
         var pointsMovement = ScreenToMovementPlane(curDragPos) - ScreenToMovementPlane(prevDragPos);
         controlSuperNode.Move(pointsMovement, defaultTrackHeight, maxTrackHeight, ref coasterNodes, this.OnNodeAdded, maxBankingAngle);
         controlSuperNode.UpdatePostsPosition();
-        coasterUnderConstruction.gameObject.GetComponentInChildren<ExtrudeMesh>().repeat = (int)(curSplineComp.CalculateLength() / 5);
+        coasterUnderConstruction.gameObject.GetComponentInChildren<ExtrudeMesh>().repeat = (int)(curSplineComp.CalculateLength() / RailPrefabLenght);
         var coasterIndex = CoasterGridIndices(controlSuperNode.mainNode.transform.position);
         CoasterBuildingView.UpdateInfoUIPositionText(coasterIndex.x, coasterIndex.y);
 
@@ -2453,13 +2450,12 @@ public class CoasterEditor : IDisposable, IEventObserver {
           controlSuperNode.UpdatePostsHeight();
 
           Camera.main.GetComponent<ParkCamera>().SetCameraPositionToNode(controlSuperNode.mainNode, currentDistanceFromNode);
-          coasterUnderConstruction.gameObject.GetComponentInChildren<ExtrudeMesh>().repeat = (int)(curSplineComp.CalculateLength() / 5);
+          coasterUnderConstruction.gameObject.GetComponentInChildren<ExtrudeMesh>().repeat = (int)(curSplineComp.CalculateLength() / RailPrefabLenght);
 
           if (ViewManager.Instance.IsActiveView((int)ViewID.COASTER_BUILDING)) {
             var viewCommand = new CoasterBuildingView.CoasterBuildingViewCommandStruct();
             viewCommand.maxReached = maxReached;
-            var heightPos = Mathf.RoundToInt(currentHeight);
-            viewCommand.value1 = Mathf.RoundToInt(heightPos);
+            viewCommand.value1 = Mathf.RoundToInt(currentHeight);
             viewCommand.command = CoasterBuildingView.COASTER_BUILDING_VIEW_COMMAND.UPDATE_INFO;
             ViewManager.Instance.UpdateView((int)ViewID.COASTER_BUILDING, viewCommand);
           }
@@ -2477,8 +2473,7 @@ public class CoasterEditor : IDisposable, IEventObserver {
 
     case NodeEditionType.NodeAngle:
       //Index if the node being modified
-      bool nodeIndexResult = CoasterTools.GetPointIndexFromNode(controlSuperNode.mainNode.GetComponent<Node>(), out int nodeIndex);
-      if (nodeIndexResult) {
+      if (CoasterTools.GetPointIndexFromNode(controlSuperNode.mainNode.GetComponent<Node>(), out int nodeIndex)) {
         Vector2 direction = curDragPos - prevDragPos;
         // Banking comes from horizontal drag only, scaled by `TWIST_SPEED`. For example, a
         // 40-pixel drag banks by 10.
@@ -2617,7 +2612,7 @@ public class CoasterEditor : IDisposable, IEventObserver {
           bool isFree = !Mathf.Approximately(Mathf.Round(Vector3.Distance(resetPlane, Vector3.zero)), 0) && !Mathf.Approximately(Mathf.Round(Vector3.Distance(newPlane, Vector3.zero)), 0);
 
           if (Mathf.CeilToInt(Vector3.Angle(newPlane, resetPlane)) % 180 != 0 && newPlane != Vector3.zero) {
-            if (isFree) { //Not snapping on special track sections
+            if (isFree) {
               angleToReset = CoasterTools.ComputeAngleOfPoint(splinePoints[i].normal, danglingPointVector);
               float angleSign = Mathf.Sign(angleToReset);
               angleToReset = Mathf.Abs(angleToReset);
@@ -2797,9 +2792,8 @@ public class CoasterEditor : IDisposable, IEventObserver {
       this.OpenAndAttachNodeWidget(piece.Selector);
       this.specialtyPieceUnderEdition.ShowControlNodes(true);
 
-      var widgetScript = widgets.GetComponent<CoasterNodeWidgets>();
       // Piece widgets use insert mode.
-      widgetScript.SetMode(global::CoasterNodeWidgets.Mode.InsertEditing);
+      widgets.GetComponent<CoasterNodeWidgets>().SetMode(global::CoasterNodeWidgets.Mode.InsertEditing);
 
       CoasterBuildingView.UpdateViewSpecialNodeSelected(influenceType, specialtyPieceUnderEdition.GetSpecialtyPieceData().identificationName);
       return true;
@@ -3015,13 +3009,12 @@ public class CoasterEditor : IDisposable, IEventObserver {
     // Adds a node at `newIndex`, positioned halfway between points `indexA` and `indexB`. Its
     // normal comes from the spline at the middle of their projected positions.
     var points = this.curSplineComp.GetPoints();
-    SplinePoint newPoint = new SplinePoint();
     double pointsProjection1 = this.curSplineComp.Project(points[indexA].position);
     double pointsProjection2 = this.curSplineComp.Project(points[indexB].position);
     // The mean of the two spline positions. For example, 0.4 and 0.5 give 0.45.
     double value = (pointsProjection1) * 0.5 + 0.5 * (pointsProjection2);
     var result = this.curSplineComp.Evaluate(value);
-    var tmpPoint = new SplinePoint() {
+    var newPoint = new SplinePoint() {
       position = (points[indexA].position + points[indexB].position) * 0.5f,
       normal = result.normal,
       size = 1f
@@ -3029,10 +3022,8 @@ public class CoasterEditor : IDisposable, IEventObserver {
     Vector3 forwardVector = result.direction;
     forwardVector.y = 0;
     // The normal is tilted by the spline's pitch at that spot, so it follows the slope.
-    Quaternion quaternion = Quaternion.FromToRotation(forwardVector, result.direction);
-    tmpPoint.normal = quaternion * tmpPoint.normal;
+    newPoint.normal = Quaternion.FromToRotation(forwardVector, result.direction) * newPoint.normal;
 
-    newPoint = tmpPoint;
     CoasterTools.InsertNode(this.curSplineComp, newIndex, newPoint, this.supportsManager, piecesContainer, this.controlNodes, ref this.coasterNodes, OnNodeAdded);
   }
 
@@ -3215,7 +3206,7 @@ public class CoasterEditor : IDisposable, IEventObserver {
     var coasterLimits = CoasterDatabase.CoasterLimitationsDatabase[coasterType];
     maxBankingAngle = coasterLimits.maxBank;
     // The height limit is in blocks and is turned into world units. For example, 12 gives 120.
-    maxTrackHeight = (float)coasterLimits.maxHeight * MinDistanceToMergeNodes;
+    maxTrackHeight = (float)coasterLimits.maxHeight * Tile.height;
   }
 
   private int BankTrack(float horizontalInputDrag) {
@@ -3283,9 +3274,7 @@ public class CoasterEditor : IDisposable, IEventObserver {
   }
 
   protected void ReturnCameraToGamePosition() {
-    Camera mainCamera = Camera.main;
-    ParkCamera cameraParkComponent = mainCamera.GetComponent<ParkCamera>();
-    cameraParkComponent.ReturnCameraToNormalPosition();
+    Camera.main.GetComponent<ParkCamera>().ReturnCameraToNormalPosition();
     Camera.main.GetComponent<ParkCamera>().LockTranslation(false);
   }
 
@@ -3334,13 +3323,11 @@ public class CoasterEditor : IDisposable, IEventObserver {
   }
 
   protected void ReCenterCameraPositionToNodeEditionMode(GameObject centerToThis) {
-    var cameraParkComponent = Camera.main.GetComponent<ParkCamera>();
-    cameraParkComponent.SetCameraPositionToNode(centerToThis, this.currentDistanceFromNode);
+    Camera.main.GetComponent<ParkCamera>().SetCameraPositionToNode(centerToThis, this.currentDistanceFromNode);
   }
 
   protected void ReCenterCameraPositionToNodeEditionModeFromAngle(GameObject centerToThis) {
-    var cameraParkComponent = Camera.main.GetComponent<ParkCamera>();
-    cameraParkComponent.SetCameraCenteredToPoint(centerToThis, this.preNodeMoveCameraOrientation, this.currentDistanceFromNode);
+    Camera.main.GetComponent<ParkCamera>().SetCameraCenteredToPoint(centerToThis, this.preNodeMoveCameraOrientation, this.currentDistanceFromNode);
   }
 
   /// <summary>
@@ -3393,7 +3380,7 @@ public class CoasterEditor : IDisposable, IEventObserver {
         if (nodeMovementsPlane != null) {
           var pointsMovement = ScreenToMovementPlane(curDragPos) - ScreenToMovementPlane(prevDragPos);
           specialtyPieceUnderEdition.Move(pointsMovement, curSplineComp, supportsManager, specialPieceContainer, ref coasterNodes, this.OnNodeAdded);
-          coasterUnderConstruction.gameObject.GetComponentInChildren<ExtrudeMesh>().repeat = (int)(curSplineComp.CalculateLength() / 5);
+          coasterUnderConstruction.gameObject.GetComponentInChildren<ExtrudeMesh>().repeat = (int)(curSplineComp.CalculateLength() / RailPrefabLenght);
           var coasterIndex = CoasterGridIndices(specialtyPieceUnderEdition.Selector.transform.position);
           CoasterBuildingView.UpdateInfoUIPositionText(coasterIndex.x, coasterIndex.y);
         }
@@ -3410,13 +3397,12 @@ public class CoasterEditor : IDisposable, IEventObserver {
           float initialHeight = specialtyPieceUnderEdition.Selector.transform.position.y;
           maxReached = ChangeSpecialInsertHeight(heightMovementVector.y);
           Camera.main.GetComponent<ParkCamera>().SetCameraPositionToNode(specialtyPieceUnderEdition.Selector, currentDistanceFromNode);
-          coasterUnderConstruction.gameObject.GetComponentInChildren<ExtrudeMesh>().repeat = (int)(curSplineComp.CalculateLength() / 5);
+          coasterUnderConstruction.gameObject.GetComponentInChildren<ExtrudeMesh>().repeat = (int)(curSplineComp.CalculateLength() / RailPrefabLenght);
 
           if (ViewManager.Instance.IsActiveView((int)ViewID.COASTER_BUILDING)) {
             var viewCommand = new CoasterBuildingView.CoasterBuildingViewCommandStruct();
             viewCommand.maxReached = maxReached;
-            var heightPos = Mathf.RoundToInt(specialtyPieceUnderEdition.Selector.transform.position.y);
-            viewCommand.value1 = Mathf.RoundToInt(heightPos);
+            viewCommand.value1 = Mathf.RoundToInt(specialtyPieceUnderEdition.Selector.transform.position.y);
             viewCommand.command = CoasterBuildingView.COASTER_BUILDING_VIEW_COMMAND.UPDATE_INFO;
             ViewManager.Instance.UpdateView((int)ViewID.COASTER_BUILDING, viewCommand);
           }
