@@ -174,19 +174,19 @@ public class CoasterStationVisuals : MonoBehaviour
     private void FindAndAssignCurrentModel()
     {
         // Search for the first child with a mesh renderer
-        List<Transform> childrallTransforms = new List<Transform>();
+        List<Transform> childTransforms = new List<Transform>();
         // Inactive children are included, and the root transform itself is in the list, so a
         // renderer on this object counts too.
-        gameObject.transform.GetComponentsInChildren(true, childrallTransforms);
-        if (childrallTransforms.Count > 0)
+        gameObject.transform.GetComponentsInChildren(true, childTransforms);
+        if (childTransforms.Count > 0)
         {
-            for (int i = 0; i < childrallTransforms.Count; i++)
+            for (int i = 0; i < childTransforms.Count; i++)
             {
-                if (childrallTransforms[i].GetComponent<MeshRenderer>() != null)
+                if (childTransforms[i].GetComponent<MeshRenderer>() != null)
                 {
                     // The first transform with a MeshRenderer, in hierarchy order, is taken as the
                     // model; any others stay untouched.
-                    stationModel = childrallTransforms[i].gameObject;
+                    stationModel = childTransforms[i].gameObject;
                     return;
                 }
             }
