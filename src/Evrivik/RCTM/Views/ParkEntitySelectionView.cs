@@ -405,8 +405,8 @@ namespace Evrivik.RCTM.Views
                     for(int j = 0, j_max = cards.Count; j < j_max; j++)
                     {
                         ParkEntityDataButton card   = cards[j];
-                        Card                 newCard = card.entity.GetCard();
-                        if(newCard != null && !newCard.IsNewCard())
+                        Card                 ownedCard = card.entity.GetCard();
+                        if(ownedCard != null && !ownedCard.IsNewCard())
                         {
                             selectedSubFilter = CardDatabase.buildMenuFilterDatabase[i].subFilter;
                             selectedSubFilterNeeded = true;
@@ -550,10 +550,10 @@ namespace Evrivik.RCTM.Views
                 if(button.filter == filter)
                 {
                     //Show back filter
-                    var backup = filterBack.transform.position;
+                    var filterBackPosition = filterBack.transform.position;
                     // The slide animation starts only when the highlight is not already level with
                     // this button.
-                    if(backup.y != button.transform.position.y)
+                    if(filterBackPosition.y != button.transform.position.y)
                     {
                         triggerShowBackFilter = button;
                     }
