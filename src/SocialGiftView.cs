@@ -58,7 +58,7 @@ public class SocialGiftView : BaseView
     {
         base.TransitionIn(onInComplete);
         // While this view is open, the main HUD shows info only and hides the shop buttons.
-        ViewManager.Instance.UpdateView(ViewIDs.MainHUP_View, MainHUDView.UpdateViewCommand.ChangeToOnlyInfoUIWithoutShopButtonsView);
+        ViewManager.Instance.UpdateView(ViewIDs.VIEW_ID_MAIN_HUD_VIEW, MainHUDView.UpdateViewCommand.ChangeToOnlyInfoUIWithoutShopButtonsView);
         SoundManager.Instance.PlaySoundFX(SoundManager.Instance.SoundBank.MenuOpen, 1.0f);
     }
 
