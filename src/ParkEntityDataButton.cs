@@ -354,7 +354,7 @@ public class ParkEntityDataButton : BaseView
                     {
                         modifierCanBeAdded = (bool)dataArray[3];
                     }
-                    InitializePEButtonData((BaseCardData)((object[])data)[1]);
+                    InitializePEButtonData((BaseCardData)dataArray[1]);
                     break;
             }
         }
@@ -384,7 +384,7 @@ public class ParkEntityDataButton : BaseView
         // GetPlacingLimitations reads the entity field, not the argument.
         int[] placingLimitation = GetPlacingLimitations();
 
-        Sprite icon = (Sprite)entityData.GetImage("Items/ItemImages/");
+        Sprite icon = entityData.GetImage("Items/ItemImages/");
         if (icon)
         {
             parkEntityIcon.sprite = icon;
@@ -545,14 +545,12 @@ public class ParkEntityDataButton : BaseView
                 var items = buildButton.GetComponentsInChildren<Image>();
                 for (int i = 0, max = items.Length; i < max; i++)
                 {
-                    Image image = items[i];
-                    image.color = lightGray;
+                    items[i].color = lightGray;
                 }
                 var texts = buildButton.GetComponentsInChildren<Text>();
                 for (int i = 0, max = texts.Length; i < max; i++)
                 {
-                    Text text = texts[i];
-                    text.color = lightGray;
+                    texts[i].color = lightGray;
                 }
             }
             else
@@ -561,14 +559,12 @@ public class ParkEntityDataButton : BaseView
                 var items = buildButton.GetComponentsInChildren<Image>();
                 for (int i = 0, max = items.Length; i < max; i++)
                 {
-                    Image image = items[i];
-                    image.color = Color.white;
+                    items[i].color = Color.white;
                 }
                 var texts = buildButton.GetComponentsInChildren<Text>();
                 for (int i = 0, max = texts.Length; i < max; i++)
                 {
-                    Text text = texts[i];
-                    text.color = Color.white;
+                    texts[i].color = Color.white;
                 }
             }
         }
@@ -1023,8 +1019,7 @@ public class ParkEntityDataButton : BaseView
                 var barComponents = bar.GetComponentsInChildren<Image>();
                 for (int i = 0, max = barComponents.Length; i < max; i++)
                 {
-                    var barComponent = barComponents[i];
-                    barComponent.enabled = false;
+                    barComponents[i].enabled = false;
                 }
 
                 // The inner handle image is turned off as well as the images already disabled in
@@ -1245,8 +1240,7 @@ public class ParkEntityDataButton : BaseView
                 var items = upgradeButton.GetComponentsInChildren<Image>();
                 for (int i = 0, max = items.Length; i < max; i++)
                 {
-                    var item = items[i];
-                    item.color = Color.white;
+                    items[i].color = Color.white;
                 }
 
                 if (miniUpgradeIcon)
@@ -1258,8 +1252,7 @@ public class ParkEntityDataButton : BaseView
                 var texts = upgradeButton.GetComponentsInChildren<Text>();
                 for (int i = 0, max = texts.Length; i < max; i++)
                 {
-                    var text = texts[i];
-                    text.color = Color.white;
+                    texts[i].color = Color.white;
                 }
 
                 if (xpAdd)
@@ -1286,8 +1279,7 @@ public class ParkEntityDataButton : BaseView
                 var items = upgradeButton.GetComponentsInChildren<Image>();
                 for (int i = 0, max = items.Length; i < max; i++)
                 {
-                    var item = items[i];
-                    item.color = lightGray;
+                    items[i].color = lightGray;
                 }
 
                 if (miniUpgradeIcon)
@@ -1299,8 +1291,7 @@ public class ParkEntityDataButton : BaseView
                 var texts = upgradeButton.GetComponentsInChildren<Text>();
                 for (int i = 0, max = texts.Length; i < max; i++)
                 {
-                    var text = texts[i];
-                    text.color = lightGray;
+                    texts[i].color = lightGray;
                 }
 
                 // On a disabled upgrade button the XP reward is still shown when it is positive,
@@ -2664,7 +2655,7 @@ public class ParkEntityDataButton : BaseView
         {
             if (entity is CoasterSpecialInsertData)
             {
-                EventSystem.Dispatch(CoasterBuildingEvent.AddSpecialInsert, (CoasterSpecialInsertData)entity);
+                EventSystem.Dispatch(CoasterBuildingEvent.AddSpecialInsert, entity);
             }
             else if (entity is CoasterTrainModifierData || entity is CoasterTrainData)
             {
