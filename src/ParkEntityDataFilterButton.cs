@@ -2,7 +2,6 @@ using Copper.Module.ViewManagerSystem;
 using Evrivik.RCTM.L10N;
 using Evrivik.RCTM.Sound;
 using Evrivik.RCTM.Views;
-using System;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -50,6 +49,6 @@ public class ParkEntityDataFilterButton : MonoBehaviour
     // The tab sound is skipped while any effect plays, so quick taps do not stack sounds.
     if (!SoundManager.Instance.IsSoundFXPlaying())
       SoundManager.Instance.PlaySoundFX(SoundManager.Instance.SoundBank.TabSelect, 1f);
-    ViewManager.Instance.UpdateView((IComparable) ParkEntitySelectionView.VIEW_ID, (object) ParkEntitySelectionView.SelectionViewUpdateType.SetFilter, (object) this.filter);
+    ViewManager.Instance.UpdateView(ParkEntitySelectionView.VIEW_ID, ParkEntitySelectionView.SelectionViewUpdateType.SetFilter, this.filter);
   }
 }
