@@ -369,7 +369,7 @@ public class ParkManager : IEventObserver
 		{
 			var coasterEntity = (ParkEntity)data;
 			var coasterSaveData = new CoasterSaveData(coasterEntity);
-			coasterSaveData.FillSaveDataObject((ParkEntity)data);
+			coasterSaveData.FillSaveDataObject(coasterEntity);
 			coasterSaveData.Save();	// this will only save the data if any value changed
 			SocialPlatformsManager.Instance.DoServerSave();
 		}
@@ -609,8 +609,7 @@ public class ParkManager : IEventObserver
 		// 0.02.
 		while (! asyncOperation.isDone)
 		{
-			var asyncProgress = asyncOperation.progress;
-			var currentProgressReported = asyncProgress * LOADING_BAR_UPDATE_SIZE_SMALL;
+			var currentProgressReported = asyncOperation.progress * LOADING_BAR_UPDATE_SIZE_SMALL;
 			ViewManager.Instance.UpdateView(Evrivik.RCTM.Views.ViewID.LoadingPark, currentProgressReported - previousProgressReported);
 			previousProgressReported = currentProgressReported;
 			yield return asyncOperation;
