@@ -346,8 +346,7 @@ public class CoasterBrick : Brick
     {
         if (entity.gameObject != null)
         {
-            var parkEntityComponent = entity.gameObject.GetComponent<ParkEntityComponent>();
-            parkEntityComponent.PlayTrackCloseVFX();
+            entity.gameObject.GetComponent<ParkEntityComponent>().PlayTrackCloseVFX();
         }
     }
 
@@ -539,7 +538,7 @@ public class CoasterBrick : Brick
             // Unlike the station path, this goes through ChangeTrainModifier with the field unset,
             // so the capacity bonus is added and a Place mission event is dispatched while
             // loading.
-            this.ChangeTrainModifier((CoasterTrainModifierData)data);
+            this.ChangeTrainModifier(data);
         }
     }
 
