@@ -73,7 +73,7 @@ namespace Evrivik.RCTM.Views {
 			for (int i = 0, l = shopPacks.Count; i < l; i++) {
 				ShopPack shopPack = shopPacks[i];
 				
-				GameObject shopObjectButton = Instantiate(shopButtonPrefab) as GameObject;
+				GameObject shopObjectButton = Instantiate(shopButtonPrefab);
 				shopObjectButton.transform.SetParent(shopListContent, false);
 				shopObjectButton.name = shopButtonPrefab.name + "_" + shopPack.identificationtName;
 				
@@ -84,8 +84,7 @@ namespace Evrivik.RCTM.Views {
 				shopButton.shopView = this;
 				shopButton.Refresh();
 				
-				Button shopButtonComponent = shopButton.GetComponent<Button>();
-				shopButtonComponent.onClick.AddListener(shopButton.ConfirmPurchaseUI);
+				shopButton.GetComponent<Button>().onClick.AddListener(shopButton.ConfirmPurchaseUI);
 				
 				shopButtons.Add(shopButton);
 			}
@@ -110,7 +109,7 @@ namespace Evrivik.RCTM.Views {
 						}
 						
 						if(!isEmpty) {
-							GameObject categoryObjectButton = Instantiate(categoryButtonPrefab) as GameObject;
+							GameObject categoryObjectButton = Instantiate(categoryButtonPrefab);
 							categoryObjectButton.transform.SetParent(categoryListContent, false);
 							
 							CategoryButton categoryButton = categoryObjectButton.GetComponent<CategoryButton>();
@@ -261,7 +260,7 @@ namespace Evrivik.RCTM.Views {
 
             articlePack = string.Empty                                                };
 
-			GameObject shopObjectButton = Instantiate(shopButtonPrefab) as GameObject;
+			GameObject shopObjectButton = Instantiate(shopButtonPrefab);
 			shopObjectButton.transform.SetParent(shopListContent, false);
 			shopObjectButton.name = shopButtonPrefab.name + "_" + tapJoyShopPack.identificationtName;
 			
