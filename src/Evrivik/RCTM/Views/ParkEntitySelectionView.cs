@@ -507,8 +507,7 @@ namespace Evrivik.RCTM.Views
             RefreshFilters();
             for(int i = 0, i_max = currentCardButtons.Count; i < i_max; i++)
             {
-                ParkEntityDataButton button              = currentCardButtons[i];
-                button.gameObject.SetActive(false);
+                currentCardButtons[i].gameObject.SetActive(false);
             }
 
             currentCardButtons.Clear();
