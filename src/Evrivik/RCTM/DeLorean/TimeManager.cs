@@ -491,8 +491,7 @@ namespace Evrivik.RCTM.DeLorean
             }
             else
             {
-                DateTime? time = new DateTime?(startTime.Value.AddMinutes(waitTimeInMinute));
-                return time;
+                return startTime.Value.AddMinutes(waitTimeInMinute);
             }
         }
 
