@@ -82,9 +82,7 @@ public class SocialGiftView : BaseView
         if (data is SocialGiftUpdateViewData)
         {
             SocialGiftUpdateViewData commandData = (SocialGiftUpdateViewData)data;
-            var command = commandData.command;
-
-            switch (command)
+            switch (commandData.command)
             {
                 case SocialGiftUpdateViewCommand.InitializeSocialGiftView:
                     // The lambda captures commandData so the inventory list passed with the
