@@ -2240,11 +2240,11 @@ public class ParkEntityDataButton : BaseView
                     // For parts that can take a modifier, the new view's "can be added" flag is
                     // true when the checkmark is present but hidden, meaning the part is not
                     // already in use.
-                    ViewManager.Instance.AddView(-1089172448, new object[] { ParkEntityDataButton.ViewCommand.InitializePEButtonData, entity, allowBuildCoasterPart, greenCheckmark && !greenCheckmark.gameObject.activeSelf });
+                    ViewManager.Instance.AddView(ViewRegistry.CARD_DETAILS, new object[] { ParkEntityDataButton.ViewCommand.InitializePEButtonData, entity, allowBuildCoasterPart, greenCheckmark && !greenCheckmark.gameObject.activeSelf });
                 }
                 else
                 {
-                    ViewManager.Instance.AddView(-1089172448, new object[] { ParkEntityDataButton.ViewCommand.InitializePEButtonData, entity, allowBuildCoasterPart });
+                    ViewManager.Instance.AddView(ViewRegistry.CARD_DETAILS, new object[] { ParkEntityDataButton.ViewCommand.InitializePEButtonData, entity, allowBuildCoasterPart });
                 }
             }
         }
@@ -2465,7 +2465,7 @@ public class ParkEntityDataButton : BaseView
                 query.command = InfoPanelView.INFO_PANEL_VIEW_COMMAND.REFRESH_VIEW;
                 ViewManager.Instance.UpdateView(InfoPanelView.INFO_PANEL_VIEW_ID, query);
             }
-            ViewManager.Instance.RemoveView(-1089172448);
+            ViewManager.Instance.RemoveView(ViewRegistry.CARD_DETAILS);
 
             if (reopenBuildMenuOnClose)
             {
@@ -2666,7 +2666,7 @@ public class ParkEntityDataButton : BaseView
                 EventSystem.Dispatch(CoasterBuildingEvent.ChangeStationModifier, entity);
             }
 
-            ViewManager.Instance.RemoveView(-1089172448);
+            ViewManager.Instance.RemoveView(ViewRegistry.CARD_DETAILS);
             ViewManager.Instance.RemoveView(SpecialInsertSelectionView.VIEW_ID);
             CoasterBuildingView.OpenButtonsPanel();
         }
@@ -2684,7 +2684,7 @@ public class ParkEntityDataButton : BaseView
         }
         else
         {
-            ViewManager.Instance.RemoveView(-1089172448);
+            ViewManager.Instance.RemoveView(ViewRegistry.CARD_DETAILS);
             EventSystem.Dispatch(GameStateEvent.ParkEditorState);
             EventSystem.Dispatch(ParkEditorEvent.BuildingNewParkEntity, entity);
         }
