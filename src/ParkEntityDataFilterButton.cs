@@ -8,8 +8,7 @@ using UnityEngine.UI;
 public class ParkEntityDataFilterButton : MonoBehaviour
 {
   /// <summary>
-  /// Darken uses a literal equal to this value instead of the constant, so changing the constant
-  /// alone leaves the tint unchanged.
+  /// Grey level (r, g and b) of the icon while Darken is applied.
   /// </summary>
   private const float DARKENED_RGB_COLOR = 0.45f;
 
@@ -36,7 +35,7 @@ public class ParkEntityDataFilterButton : MonoBehaviour
 
   public void Darken()
   {
-    this.filterIcon.color = new Color(0.45f, 0.45f, 0.45f);
+    this.filterIcon.color = new Color(DARKENED_RGB_COLOR, DARKENED_RGB_COLOR, DARKENED_RGB_COLOR);
   }
 
   public void LightUp()
