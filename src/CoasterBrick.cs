@@ -250,7 +250,7 @@ public class CoasterBrick : Brick
     }
 
     /// <summary>
-    /// Ordinal comparison by name. Only the first match is removed, and the loop stops there
+    /// Culture-sensitive comparison by name (string.Compare). Only the first match is removed, and the loop stops there
     /// because removing shifts the later indexes.
     /// </summary>
     public void RemoveSpecialInsert(string specialInsertId)
