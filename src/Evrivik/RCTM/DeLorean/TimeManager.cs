@@ -297,7 +297,7 @@ namespace Evrivik.RCTM.DeLorean
             else
             {
                 // Maps large factors onto a log scale, e.g. factor 60 gives about 1 +
-                // 100*ln60/ln86400 ≈ 36.9, and 86400 gives 101, clamped to 100.
+                // 100*ln60/ln86400 ≈ 37.0, and 86400 gives 101, clamped to 100.
                 Time.timeScale = Mathf.Clamp((Mathf.Log(timeFactor) / Mathf.Log(86400)) * 100 + 1, 0, 100);
             }
         }
