@@ -269,10 +269,9 @@ namespace Evrivik.RCTM.Views {
 			shopButton.shopView = this;
 			shopButton.Refresh();
 			
-			Button shopButtonComponent = shopObjectButton.GetComponent<Button>();
-			// Listener comes from the card object itself, unlike regular packs which use the
-			// ShopButton's Button.
-			shopButtonComponent.onClick.AddListener(shopButton.OpenOfferWallUI);
+			// Same Button as for the regular packs; only the listener differs: the offer wall instead
+			// of the purchase confirmation.
+			shopObjectButton.GetComponent<Button>().onClick.AddListener(shopButton.OpenOfferWallUI);
 
 			return shopButton;
 		}
