@@ -2,15 +2,13 @@ using Copper.Module.ViewManagerSystem;
 using Evrivik.RCTM.L10N;
 using Evrivik.RCTM.Sound;
 using Evrivik.RCTM.Views;
-using System;
 using UnityEngine;
 using UnityEngine.UI;
 
 public class ParkEntityDataFilterButton : MonoBehaviour
 {
   /// <summary>
-  /// Darken uses a literal equal to this value instead of the constant, so changing the constant
-  /// alone leaves the tint unchanged.
+  /// Grey level (r, g and b) of the icon while Darken is applied.
   /// </summary>
   private const float DARKENED_RGB_COLOR = 0.45f;
 
@@ -37,7 +35,7 @@ public class ParkEntityDataFilterButton : MonoBehaviour
 
   public void Darken()
   {
-    this.filterIcon.color = new Color(0.45f, 0.45f, 0.45f);
+    this.filterIcon.color = new Color(DARKENED_RGB_COLOR, DARKENED_RGB_COLOR, DARKENED_RGB_COLOR);
   }
 
   public void LightUp()
@@ -50,6 +48,6 @@ public class ParkEntityDataFilterButton : MonoBehaviour
     // The tab sound is skipped while any effect plays, so quick taps do not stack sounds.
     if (!SoundManager.Instance.IsSoundFXPlaying())
       SoundManager.Instance.PlaySoundFX(SoundManager.Instance.SoundBank.TabSelect, 1f);
-    ViewManager.Instance.UpdateView((IComparable) ParkEntitySelectionView.VIEW_ID, (object) ParkEntitySelectionView.SelectionViewUpdateType.SetFilter, (object) this.filter);
+    ViewManager.Instance.UpdateView(ParkEntitySelectionView.VIEW_ID, ParkEntitySelectionView.SelectionViewUpdateType.SetFilter, this.filter);
   }
 }

@@ -58,7 +58,7 @@ public class SocialGiftView : BaseView
     {
         base.TransitionIn(onInComplete);
         // While this view is open, the main HUD shows info only and hides the shop buttons.
-        ViewManager.Instance.UpdateView(ViewIDs.MainHUP_View, MainHUDView.UpdateViewCommand.ChangeToOnlyInfoUIWithoutShopButtonsView);
+        ViewManager.Instance.UpdateView(ViewIDs.VIEW_ID_MAIN_HUD_VIEW, MainHUDView.UpdateViewCommand.ChangeToOnlyInfoUIWithoutShopButtonsView);
         SoundManager.Instance.PlaySoundFX(SoundManager.Instance.SoundBank.MenuOpen, 1.0f);
     }
 
@@ -82,9 +82,7 @@ public class SocialGiftView : BaseView
         if (data is SocialGiftUpdateViewData)
         {
             SocialGiftUpdateViewData commandData = (SocialGiftUpdateViewData)data;
-            var command = commandData.command;
-
-            switch (command)
+            switch (commandData.command)
             {
                 case SocialGiftUpdateViewCommand.InitializeSocialGiftView:
                     // The lambda captures commandData so the inventory list passed with the
