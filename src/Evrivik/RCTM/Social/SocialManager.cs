@@ -38,9 +38,9 @@ namespace Evrivik.RCTM.Social
         /// <summary>
         /// Losing focus is handled as a pause, so the save runs on focus loss too.
         /// </summary>
-        void OnApplicationFocus(bool pauseStatus)
+        void OnApplicationFocus(bool hasFocus)
         {
-            OnApplicationPause(!pauseStatus);
+            OnApplicationPause(!hasFocus);
         }
 
         #endregion
