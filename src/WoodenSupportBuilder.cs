@@ -36,7 +36,7 @@ public class WoodenSupportBuilder : MonoBehaviour
 
         SplineComputer computer = follower.computer;
 
-        double totalPercent =computer.CalculateLength(0, 1, 1, null);
+        double totalLength =computer.CalculateLength(0, 1, 1, null);
 
         follower.SetPercent(0);
         follower.Restart();
