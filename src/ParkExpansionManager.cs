@@ -144,7 +144,7 @@ public class ParkExpansionManager : IEventObserver
     /// </summary>
     public bool BuyParkExpansion(int parkExpansionID)
 	{
-        ParkExpansion parkExpansion = GetParkExpansionDataByID(parkExpansionID);
+        ParkExpansion parkExpansion = GetParkExpansionByID(parkExpansionID);
 		if(parkExpansion.HasAdjacentUnlockedArea())
 		{
             parkExpansion.BuyParkExpansion();
@@ -176,7 +176,7 @@ public class ParkExpansionManager : IEventObserver
 		SocialPlatformsManager.Instance.DoServerSave();
 	}
 
-    private ParkExpansion GetParkExpansionDataByID(int idNumber)
+    private ParkExpansion GetParkExpansionByID(int idNumber)
     {
         if (parkExpansions == null)
         {
