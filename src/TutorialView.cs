@@ -2649,7 +2649,7 @@ public partial class TutorialView: BaseView
         return markerRestPositions[rt];
     }
 
-    public void NeedTapOnClick(bool z = true)
+    public void NeedTapOnClick(bool isOn = true)
     {
         if (needTapButton != null && needTapButtonListener != null)
         {
