@@ -347,8 +347,7 @@ namespace Evrivik.RCTM.Views
             }
             else if (gameEvent is WalletEvents)
             {
-                WalletEvents ev = (WalletEvents) gameEvent;
-                switch (ev)
+                switch ((WalletEvents) gameEvent)
                 {
                     case WalletEvents.HeartCurrencyUpdated:
                         CoroutineRunner.RunCoroutine(UpdateHeartCurrencyTextAndAnimate());
@@ -357,8 +356,7 @@ namespace Evrivik.RCTM.Views
             }
             else if (gameEvent is UIEvent)
             {
-                UIEvent ev = (UIEvent) gameEvent;
-                switch (ev)
+                switch ((UIEvent) gameEvent)
                 {
                     // Re-applies the current layout so that the heart bar appears as soon as the
                     // first heart arrives.
@@ -502,7 +500,7 @@ namespace Evrivik.RCTM.Views
                         List<ParkEntity> tempList = ParkManager.currentPark.GetParkEntitiesAsList();
                         for (int i = 0, l = tempList.Count; i < l; i++)
                         {
-                            ParkEntity parkEntity = (ParkEntity)tempList[i];
+                            ParkEntity parkEntity = tempList[i];
                             if (parkEntity != null && parkEntity.construction != null)
                             {
                                 //1st Check: Normal check
