@@ -159,8 +159,7 @@ public partial class TutorialView: BaseView
                     GameObject MarkerIndexed = OtherMarker[i];
                     if (MarkerIndexed != null)
                     {
-                        RectTransform MarkerIndexedRectTransform = MarkerIndexed.GetComponent<RectTransform>();
-                        MarkerIndexedRectTransform.position = GetPointOfInterestPosition(i+1);
+                        MarkerIndexed.GetComponent<RectTransform>().position = GetPointOfInterestPosition(i+1);
                     }
                 }
         }
@@ -1604,8 +1603,7 @@ public partial class TutorialView: BaseView
     {
         yield return StartCoroutine(CloseMissionBubble());
 
-        ViewManager viewManager = ViewManager.Instance;
-        if (viewManager.IsActiveView(ViewEnum.ThoughtBubblesDisplayView))
+        if (ViewManager.Instance.IsActiveView(ViewEnum.ThoughtBubblesDisplayView))
         {
             PeepsThoughtsDisplayManager.Instance.OnThoughtBubblesViewTapped();
         }
@@ -2371,7 +2369,7 @@ public partial class TutorialView: BaseView
                         {
                             // Extra targets get a copy of the whole marker group. Its arrow
                             // offsets are not adjusted like the main marker's.
-                            GameObject MarkerParent = Instantiate(this.Marker) as GameObject;						
+                            GameObject MarkerParent = Instantiate(this.Marker);						
                             MarkerParent.transform.parent = this.Marker.transform.parent;
                             MarkerParent.GetComponent<RectTransform>().localScale = Vector3.one;
                             MarkerParent.GetComponent<RectTransform>().position = GetPointOfInterestPosition(i);
@@ -2397,7 +2395,7 @@ public partial class TutorialView: BaseView
                     case "Right":
                         if (i > 0)
                         {
-                            GameObject MarkerParent = Instantiate(this.Marker) as GameObject;						
+                            GameObject MarkerParent = Instantiate(this.Marker);						
                             MarkerParent.transform.parent = this.Marker.transform.parent;
                             MarkerParent.GetComponent<RectTransform>().localScale = Vector3.one;
                             MarkerParent.GetComponent<RectTransform>().position = GetPointOfInterestPosition(i);
@@ -2421,7 +2419,7 @@ public partial class TutorialView: BaseView
                     case "Down":
                         if (i > 0)
                         {
-                            GameObject MarkerParent = Instantiate(this.Marker) as GameObject;						
+                            GameObject MarkerParent = Instantiate(this.Marker);						
                             MarkerParent.transform.parent = this.Marker.transform.parent;
                             MarkerParent.GetComponent<RectTransform>().localScale = Vector3.one;
                             MarkerParent.GetComponent<RectTransform>().position = GetPointOfInterestPosition(i);
@@ -2445,7 +2443,7 @@ public partial class TutorialView: BaseView
                     default:
                         if (i > 0)
                         {
-                            GameObject MarkerParent = Instantiate(this.Marker) as GameObject;						
+                            GameObject MarkerParent = Instantiate(this.Marker);						
                             MarkerParent.transform.parent = this.Marker.transform.parent;
                             MarkerParent.GetComponent<RectTransform>().localScale = Vector3.one;
                             MarkerParent.GetComponent<RectTransform>().position = GetPointOfInterestPosition(i);
