@@ -94,7 +94,7 @@ public class WoodenSupportBuilder : MonoBehaviour
 
         SplineComputer computer = follower.computer;
 
-        float totalDistance = (float)(computer.CalculateLength(0, 1, 1, null));
+        float totalDistance = computer.CalculateLength(0, 1, 1, null);
         int postCount = (int)(totalDistance / width);
 
         follower.SetPercent(0);
