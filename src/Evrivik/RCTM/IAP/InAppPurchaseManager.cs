@@ -222,7 +222,7 @@ namespace Evrivik.RCTM.IAP
                                 // Track transaction in analytics if validated
                                 AnalyticsWrapper.SendTransactionEvent(
                                     purchaseResult.product.id,
-                                    (double) purchaseResult.product.ActualPriceValue, 
+                                    purchaseResult.product.ActualPriceValue, 
                                     purchaseResult.product.CurrencyCode,
                                     receipt,
                                     null,
@@ -265,7 +265,7 @@ namespace Evrivik.RCTM.IAP
                                 // Track transaction in analytics if validated
                                 AnalyticsWrapper.SendTransactionEvent(
                                     purchaseResult.product.id,
-                                    (double) purchaseResult.product.ActualPriceValue, 
+                                    purchaseResult.product.ActualPriceValue, 
                                     purchaseResult.product.CurrencyCode,
                                     receipt,
                                     purchaseResult.Google_PurchaseInfo.Signature);
