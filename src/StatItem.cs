@@ -179,7 +179,7 @@ public class StatItem : MonoBehaviour {
 
 		// The gain text and its background are cleared first, so they only show when the integer
 		// values differ.
-		if (withAdd && (bool)add) {
+		if (withAdd && add) {
 			add.text = string.Empty;
 			addBack.enabled = false;
 			
@@ -214,15 +214,15 @@ public class StatItem : MonoBehaviour {
 
 	private IEnumerator DelayResizeAfterAnim() {
 		Animator animator = GetComponentInParent<Animator>();
-		if ((bool)animator) {
+		if (animator) {
 			// Skips one frame so the animator has entered its new state before it is polled.
 			yield return null;
-			while ((bool)animator && (animator.GetCurrentAnimatorStateInfo(0).normalizedTime <= 1f && animator.IsInTransition(0))) {
+			while (animator && (animator.GetCurrentAnimatorStateInfo(0).normalizedTime <= 1f && animator.IsInTransition(0))) {
 				yield return null;
 			}
-			if ((bool)add) {
+			if (add) {
 				LayoutMaxSize layoutMaxSize = add.GetComponent<LayoutMaxSize>();
-				if ((bool)layoutMaxSize) {
+				if (layoutMaxSize) {
 					// Toggling the component off and on makes it recompute the size for the new
 					// text.
 					layoutMaxSize.enabled = false;
