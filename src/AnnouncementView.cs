@@ -29,8 +29,7 @@ public class AnnouncementView : Evrivik.RCTM.Views.BaseView
     public override void TransitionIn(ViewTransitionComplete onInComplete)
     {
         OnBackButtonPressed = UI_CloseButton;
-        var viewManager = Copper.Module.ViewManagerSystem.ViewManager.Instance;
-        viewManager.UpdateView(ViewID.MainHUDView, Evrivik.RCTM.Views.MainHUDView.UpdateViewCommand.ChangeToFullView);
+        Copper.Module.ViewManagerSystem.ViewManager.Instance.UpdateView(ViewID.MainHUDView, Evrivik.RCTM.Views.MainHUDView.UpdateViewCommand.ChangeToFullView);
         base.TransitionIn(onInComplete);
     }
 
@@ -81,8 +80,7 @@ public class AnnouncementView : Evrivik.RCTM.Views.BaseView
         }
         else if (data is ViewCommand)
         {
-            ViewCommand command = (ViewCommand)data;
-            switch (command)
+            switch ((ViewCommand)data)
             {
                 case ViewCommand.CloseView:
                     CloseView();
