@@ -126,9 +126,7 @@ namespace Evrivik.RCTM.Social
         {
             if (gameEvent is GameStateEvent)
             {
-                GameStateEvent castedGameEvent = (GameStateEvent)gameEvent;
-
-                switch (castedGameEvent)
+                switch ((GameStateEvent)gameEvent)
                 {
                     case GameStateEvent.ParkEntered:
                         StartInternetCheckCoroutine();
