@@ -46,8 +46,7 @@ public class PrototypeStats : MonoBehaviour
 			// With deltaTime 0.02 s, this shows "20.0 ms (50 fps)". At the first frame deltaTime
 			// starts at zero and only approaches the true value over several frames.
 			float fps = 1.0f / deltaTime;
-			string text = String.Format ("{0:0.0} ms ({1:0.} fps)", msec, fps);
-			fpsText.text = text + " / VRAM: " + graphicsMemorySize + " Mb" + " / Sys mem: " + systemMemorySize + " Mb";
+			fpsText.text = String.Format ("{0:0.0} ms ({1:0.} fps)", msec, fps) + " / VRAM: " + graphicsMemorySize + " Mb" + " / Sys mem: " + systemMemorySize + " Mb";
 			timer = UPDATE_TIMER;
 		}
 	}
