@@ -413,7 +413,6 @@ public class Mission : MonoBehaviour, IEventObserver
 				{
 					continue;
 				}
-				MissionState? missionStateAtPos;
 				if (MissionManager.Instance.GetMissionStateAtPos(j) == MissionState.Created || MissionManager.Instance.GetMissionStateAtPos(j) == MissionState.InProgress)
 				{
 					// A running non-tutorial mission shows its skip price, taken from skipValue. A
@@ -430,8 +429,7 @@ public class Mission : MonoBehaviour, IEventObserver
 				}
 				else
 				{
-					missionStateAtPos = MissionManager.Instance.GetMissionStateAtPos(j);
-					if (missionStateAtPos == MissionState.Resolved)
+					if (MissionManager.Instance.GetMissionStateAtPos(j) == MissionState.Resolved)
 					{
 						hasResolvedMission = true;
 					}
