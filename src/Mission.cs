@@ -738,11 +738,11 @@ public class Mission : MonoBehaviour, IEventObserver
 		if (bubble && !isActive)
 		{
 			// Certain views are closed or dismissed first so they do not overlap the open bubble.
-			if (ViewManager.Instance.IsActiveView(-1073770026))
+			if (ViewManager.Instance.IsActiveView(ViewRegistry.INFO_PANEL))
 			{
-				ViewManager.Instance.RemoveView(-1073770026);
+				ViewManager.Instance.RemoveView(ViewRegistry.INFO_PANEL);
 			}
-			if (ViewManager.Instance.IsActiveView(132109381))
+			if (ViewManager.Instance.IsActiveView(ViewRegistry.THOUGHT_BUBBLES_DISPLAY))
 			{
 				PeepsThoughtsDisplayManager.Instance.OnThoughtBubblesViewTapped();
 			}
