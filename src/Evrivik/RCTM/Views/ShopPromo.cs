@@ -631,13 +631,13 @@ public class ShopPromo : MonoBehaviour
 			DateTime? curTime = TimeManager.Instance.GetDateTime();
 			if (curTime != null)
 			{
-				delta = ((DateTime)Shop.Instance.StarterPackStart).AddMinutes(60 * 24 * 2).Subtract((DateTime)curTime);
+				delta = ((DateTime)Shop.Instance.StarterPackStart).AddMinutes(Shop.STARTER_PACK_DURATION).Subtract((DateTime)curTime);
 				// More than 2880 minutes left means the start lies in the future compared with the
 				// clock. The start is reset to now, so the delta becomes exactly 2880 minutes.
-				if (delta.Value.TotalMinutes > 60 * 24 * 2)
+				if (delta.Value.TotalMinutes > Shop.STARTER_PACK_DURATION)
 				{
 					Shop.Instance.StarterPackStart = curTime;
-					delta = ((DateTime)Shop.Instance.StarterPackStart).AddMinutes(60 * 24 * 2).Subtract((DateTime)curTime);
+					delta = ((DateTime)Shop.Instance.StarterPackStart).AddMinutes(Shop.STARTER_PACK_DURATION).Subtract((DateTime)curTime);
 				}
 			}
 		}
