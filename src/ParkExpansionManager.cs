@@ -91,8 +91,8 @@ public class ParkExpansionManager : IEventObserver
 			int middleOfGrid = worldObject.WorldSize / 2;
 			int midddleOfExpansionX = (lastXIndex - firstXIndex) / 2;
 			int midddleOfExpansionY = (lastYIndex - firstYIndex) / 2;
-			int xPosition = ((lastXIndex - midddleOfExpansionX) - middleOfGrid) * 10;
-			int yPosition = ((lastYIndex - midddleOfExpansionY) - middleOfGrid) * 10;
+			int xPosition = ((lastXIndex - midddleOfExpansionX) - middleOfGrid) * Tile.width;
+			int yPosition = ((lastYIndex - midddleOfExpansionY) - middleOfGrid) * Tile.width;
 			parkExpansion.gameObject.transform.position = new Vector3(xPosition, 0, yPosition);
 			parkExpansions[i] = parkExpansion;
 
