@@ -593,7 +593,7 @@ namespace Evrivik.RCTM.Player {
 		{
 			// This is the level shown when the bubble opens
 			customLevel = Mathf.Clamp(Account.Instance.PlayerLevel + 1, 1, 100);
-			// the level is custom only when the player is not at the max level already
+			// the level is custom only when the player is already at the max level (the clamp changed it)
 			useCustomLevel = !(customLevel == (Account.Instance.PlayerLevel + 1));
 		}
 		
