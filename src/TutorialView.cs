@@ -690,8 +690,8 @@ public partial class TutorialView: BaseView
         EnableAllButtons();
         InputSystem.EnableAllDispatch();
         DisableAllButtons();
-        // Removing the last node is allowed here, and removeInsert=false below keeps that button's
-        // interactable state as it is.
+        // Removing the last node is allowed here, and DisableCoasterButtons below leaves removeNode
+        // at its default false, so that button's interactable state is kept as it is.
         EnableInteractableButtons("CoasterBuilderHUDView_RemoveLastNode");
 
         while (currentTuto != null && currentTuto.triggerId == "CloseTrack")
@@ -2612,8 +2612,8 @@ public partial class TutorialView: BaseView
 
 
     /// <summary>
-    /// The listeners are kept in fields so they can be removed after a single tap. They are static
-    /// fields, so only the latest target is tracked.
+    /// The listeners are kept in fields so they can be removed after a single tap. The target
+    /// controls are static fields, so only the latest target is tracked.
     /// </summary>
     public void NeedTap()
     {
