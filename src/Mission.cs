@@ -413,7 +413,6 @@ public class Mission : MonoBehaviour, IEventObserver
 				{
 					continue;
 				}
-				MissionState? missionStateAtPos;
 				if (MissionManager.Instance.GetMissionStateAtPos(j) == MissionState.Created || MissionManager.Instance.GetMissionStateAtPos(j) == MissionState.InProgress)
 				{
 					// A running non-tutorial mission shows its skip price, taken from skipValue. A
@@ -430,8 +429,7 @@ public class Mission : MonoBehaviour, IEventObserver
 				}
 				else
 				{
-					missionStateAtPos = MissionManager.Instance.GetMissionStateAtPos(j);
-					if (missionStateAtPos == MissionState.Resolved)
+					if (MissionManager.Instance.GetMissionStateAtPos(j) == MissionState.Resolved)
 					{
 						hasResolvedMission = true;
 					}
@@ -740,11 +738,11 @@ public class Mission : MonoBehaviour, IEventObserver
 		if (bubble && !isActive)
 		{
 			// Certain views are closed or dismissed first so they do not overlap the open bubble.
-			if (ViewManager.Instance.IsActiveView(-1073770026))
+			if (ViewManager.Instance.IsActiveView(ViewRegistry.INFO_PANEL))
 			{
-				ViewManager.Instance.RemoveView(-1073770026);
+				ViewManager.Instance.RemoveView(ViewRegistry.INFO_PANEL);
 			}
-			if (ViewManager.Instance.IsActiveView(132109381))
+			if (ViewManager.Instance.IsActiveView(ViewRegistry.THOUGHT_BUBBLES_DISPLAY))
 			{
 				PeepsThoughtsDisplayManager.Instance.OnThoughtBubblesViewTapped();
 			}

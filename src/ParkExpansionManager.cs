@@ -91,8 +91,8 @@ public class ParkExpansionManager : IEventObserver
 			int middleOfGrid = worldObject.WorldSize / 2;
 			int midddleOfExpansionX = (lastXIndex - firstXIndex) / 2;
 			int midddleOfExpansionY = (lastYIndex - firstYIndex) / 2;
-			int xPosition = ((lastXIndex - midddleOfExpansionX) - middleOfGrid) * 10;
-			int yPosition = ((lastYIndex - midddleOfExpansionY) - middleOfGrid) * 10;
+			int xPosition = ((lastXIndex - midddleOfExpansionX) - middleOfGrid) * Tile.width;
+			int yPosition = ((lastYIndex - midddleOfExpansionY) - middleOfGrid) * Tile.width;
 			parkExpansion.gameObject.transform.position = new Vector3(xPosition, 0, yPosition);
 			parkExpansions[i] = parkExpansion;
 
@@ -144,7 +144,7 @@ public class ParkExpansionManager : IEventObserver
     /// </summary>
     public bool BuyParkExpansion(int parkExpansionID)
 	{
-        ParkExpansion parkExpansion = GetParkExpansionDataByID(parkExpansionID);
+        ParkExpansion parkExpansion = GetParkExpansionByID(parkExpansionID);
 		if(parkExpansion.HasAdjacentUnlockedArea())
 		{
             parkExpansion.BuyParkExpansion();
@@ -176,7 +176,7 @@ public class ParkExpansionManager : IEventObserver
 		SocialPlatformsManager.Instance.DoServerSave();
 	}
 
-    private ParkExpansion GetParkExpansionDataByID(int idNumber)
+    private ParkExpansion GetParkExpansionByID(int idNumber)
     {
         if (parkExpansions == null)
         {

@@ -38,9 +38,9 @@ namespace Evrivik.RCTM.Social
         /// <summary>
         /// Losing focus is handled as a pause, so the save runs on focus loss too.
         /// </summary>
-        void OnApplicationFocus(bool pauseStatus)
+        void OnApplicationFocus(bool hasFocus)
         {
-            OnApplicationPause(!pauseStatus);
+            OnApplicationPause(!hasFocus);
         }
 
         #endregion
@@ -126,9 +126,7 @@ namespace Evrivik.RCTM.Social
         {
             if (gameEvent is GameStateEvent)
             {
-                GameStateEvent castedGameEvent = (GameStateEvent)gameEvent;
-
-                switch (castedGameEvent)
+                switch ((GameStateEvent)gameEvent)
                 {
                     case GameStateEvent.ParkEntered:
                         StartInternetCheckCoroutine();
