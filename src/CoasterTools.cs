@@ -117,9 +117,9 @@ public static class CoasterTools
 		Vector3 axis = Vector3.Cross(forward, Vector3.up);
 		axis.Normalize();
 		// Rotates up by the pitch, giving the zero-bank reference normal for this forward.
-		Vector3 r2 = Quaternion.AngleAxis(-finalAngle, axis) * Vector3.up;
-		float newAngle = Vector3.Angle(r2, currentNormal);
-		Vector3 cross = Vector3.Cross(r2, currentNormal);
+		Vector3 zeroBankNormal = Quaternion.AngleAxis(-finalAngle, axis) * Vector3.up;
+		float newAngle = Vector3.Angle(zeroBankNormal, currentNormal);
+		Vector3 cross = Vector3.Cross(zeroBankNormal, currentNormal);
 		float dot = Vector3.Dot(cross, forward);
 		if (dot < 0)
 		{
@@ -162,11 +162,11 @@ public static class CoasterTools
 			pointToCreate.normal = rot * pointToCreate.normal;
 			Vector3 projectedForward = res.direction;
 			projectedForward.y = 0;
-			Vector3 projectedNègodnomrla = pointToCreate.normal;
-			projectedNègodnomrla.y = 0;
+			Vector3 projectedNormal = pointToCreate.normal;
+			projectedNormal.y = 0;
 			// Clamps banking only when both horizontal projections are non-zero and not parallel.
 			// Otherwise the bank angle is undefined.
-			if ( Mathf.CeilToInt( Vector3.Angle(projectedNègodnomrla, projectedForward))%180!=0 && projectedNègodnomrla!=Vector3.zero && projectedForward!=Vector3.zero )
+			if ( Mathf.CeilToInt( Vector3.Angle(projectedNormal, projectedForward))%180!=0 && projectedNormal!=Vector3.zero && projectedForward!=Vector3.zero )
 			{
 				newAngle = ComputeAngleOfPoint(pointToCreate.normal, forward);
 				if (newAngle > maxBanking)
