@@ -25,7 +25,7 @@ public class CoasterSuperNode {
     CoasterSupportsManager supportsManager;
     SpecialtyPiecesContainer pieces;
     SplineComputer computer;
-    CoasterNodeWidgets snippets;
+    CoasterNodeWidgets nodeWidgets;
     ParkEntity coasterUnderConstruction;
     GameObject NodesParent;
 
@@ -68,8 +68,8 @@ public class CoasterSuperNode {
             neighborOneInitialPosition = neighborLow1 == null ? Vector3.zero : neighborLow1.transform.position;
             neighborTwoInitialPosition = neighborHigh1 == null ? Vector3.zero : neighborHigh1.transform.position;
             mainNode.GetComponent<FlashingAnimation>().StartHighlightAnimation();
-            if (snippets != null)
-                snippets.SetNodeToFollow(mainNode.gameObject);
+            if (nodeWidgets != null)
+                nodeWidgets.SetNodeToFollow(mainNode.gameObject);
         }
 
     }
@@ -89,12 +89,12 @@ public class CoasterSuperNode {
         // pulled along.
         Node neighborHigh1Light = mainNodeIndex + 1 >= nodes.Count - 1 ? null : nodes[mainNodeIndex + 1];
         int mainNodeIndexVisual = nodes[mainNodeIndex].GetConnection().pointIndex,
-        nodeIndexVisual = neighborLow1Light == null ? -1 : neighborLow1Light.GetConnection().pointIndex,
-        tipIndexVisual = neighborHigh1Light == null ? -1 : neighborHigh1Light.GetConnection().pointIndex;
+        lowNeighborIndexVisual = neighborLow1Light == null ? -1 : neighborLow1Light.GetConnection().pointIndex,
+        highNeighborIndexVisual = neighborHigh1Light == null ? -1 : neighborHigh1Light.GetConnection().pointIndex;
         // A list neighbor counts only if its spline point is directly next to the main point; a
         // gap in point indices drops it.
-        neighborLow1 = nodeIndexVisual != mainNodeIndexVisual - 1 ? null : neighborLow1Light.gameObject;
-        neighborHigh1 = tipIndexVisual != mainNodeIndexVisual + 1 ? null : neighborHigh1Light.gameObject;
+        neighborLow1 = lowNeighborIndexVisual != mainNodeIndexVisual - 1 ? null : neighborLow1Light.gameObject;
+        neighborHigh1 = highNeighborIndexVisual != mainNodeIndexVisual + 1 ? null : neighborHigh1Light.gameObject;
 
         // Posts depend on the neighbors just mapped, so they are found again each time nodes are
         // remapped.
@@ -136,18 +136,18 @@ public class CoasterSuperNode {
         // limit fails, the node is moved back.
         this.mainNode.transform.position = mainNode.transform.position + direction;
         //Check if length is larger than maximum
-        int maxCoasterLength = Mathf.CeilToInt(computer.CalculateLength(0.0, 1.0, 1.0)); // The current track length
+        int currentCoasterLength = Mathf.CeilToInt(computer.CalculateLength(0.0, 1.0, 1.0)); // The current track length
         // A hard limit: the move is undone. The brick's MaxLength below only shows a warning and
         // keeps the move.
         const int maxCoasterPhysRep = 2000; // The maximum track length as the physics engine sets it
-        if (maxCoasterLength > maxCoasterPhysRep) {
+        if (currentCoasterLength > maxCoasterPhysRep) {
             this.mainNode.transform.position = mainPreviousPosition;
 			CoasterEditor.ShowCoasterEditorMaxLengthWarningMessage();
             return;
         }
 
         // Check if we're near the coaster max length
-        if (maxCoasterLength > coasterUnderConstruction.construction.GetBrick<CoasterBrick>().MaxLength)
+        if (currentCoasterLength > coasterUnderConstruction.construction.GetBrick<CoasterBrick>().MaxLength)
         {
 			CoasterEditor.ShowMaxLengthWarningMessage();
         }
@@ -305,8 +305,8 @@ public class CoasterSuperNode {
                     mainNodeIndex++;
 
                     MapNodes(nodes);
-                    if (snippets != null)
-                        snippets.SetNodeToFollow(mainNode.gameObject);
+                    if (nodeWidgets != null)
+                        nodeWidgets.SetNodeToFollow(mainNode.gameObject);
                 }
             }
         }
@@ -324,8 +324,8 @@ public class CoasterSuperNode {
                 // Removing a point below the main node moves it down by one index.
                 mainNodeIndex--;
                 MapNodes(nodes);
-                if (snippets != null)
-                    snippets.SetNodeToFollow(mainNode.gameObject);
+                if (nodeWidgets != null)
+                    nodeWidgets.SetNodeToFollow(mainNode.gameObject);
             }
         }
         //Check if low 3 node is inside the minimum distance
@@ -345,8 +345,8 @@ public class CoasterSuperNode {
                         CoasterTools.InsertNode(computer, indexNode2Low1, fakeNodeLow, supportsManager, pieces, NodesParent, ref nodes, OnNodeAdded);
                         mainNodeIndex++;
                         MapNodes(nodes);
-                        if (snippets != null)
-                            snippets.SetNodeToFollow(mainNode.gameObject);
+                        if (nodeWidgets != null)
+                            nodeWidgets.SetNodeToFollow(mainNode.gameObject);
                     }
                 }
             }
@@ -361,8 +361,8 @@ public class CoasterSuperNode {
                     CoasterTools.RemoveNode(computer, indexNode3Low1, supportsManager, pieces, NodesParent, ref nodes);
                     mainNodeIndex--;
                     MapNodes(nodes);
-                    if (snippets != null)
-                        snippets.SetNodeToFollow(mainNode.gameObject);
+                    if (nodeWidgets != null)
+                        nodeWidgets.SetNodeToFollow(mainNode.gameObject);
                 }
             }
         }
@@ -623,8 +623,8 @@ public class CoasterSuperNode {
     public void AttachWidgets(CoasterNodeWidgets widgets) {
         // The widgets are stored only once a main node exists; otherwise the call has no effect.
         if (mainNode != null) {
-            this.snippets = widgets;
-            snippets.SetNodeToFollow(mainNode.gameObject);
+            this.nodeWidgets = widgets;
+            nodeWidgets.SetNodeToFollow(mainNode.gameObject);
         }
     }
 
