@@ -1292,8 +1292,8 @@ public class InputSystem
             Vector2 diffVector = (currentDragPos2 - currentDragPos1);
             // This is measured from the previous frame's positions, not from the touch start, so
             // each pinch event carries an incremental change rather than a total.
-            float touchStart = Vector2.Distance(previousDragPos1, previousDragPos2);
-            float pinchRatio = diffVector.magnitude - touchStart;
+            float previousDistance = Vector2.Distance(previousDragPos1, previousDragPos2);
+            float pinchRatio = diffVector.magnitude - previousDistance;
             // Pinch is the change in finger separation since the previous moved frame, divided by
             // the screen height, so it is independent of resolution. Example: 300 px apart growing
             // to 330 px on a 1080 px high screen gives 30 / 1080, about 0.028. Closing the fingers
