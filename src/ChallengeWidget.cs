@@ -797,19 +797,19 @@ public class ChallengeWidget : MonoBehaviour
 				}
 				// The same countdown block is repeated in Update. Both copies must change
 				// together, or the text will flip between formats every five seconds.
-				ColorSwapper component = remaining.GetComponent<ColorSwapper>();
-				if (component != null)
+				ColorSwapper colorSwapper = remaining.GetComponent<ColorSwapper>();
+				if (colorSwapper != null)
 				{
 					// The normal colour is captured only while the swapper is off. That way the
 					// colour that gets restored is never one the swapper set.
-					if (!component.enabled)
+					if (!colorSwapper.enabled)
 					{
 						remainingColor = remaining.color;
 					}
 					// The warning threshold is in hours. Example: with redWarning 12, 11.9 hours
 					// left turns the swapper on and 12.0 leaves it off.
-					component.enabled = delta.Value.TotalHours < ChallengeManager.challengeParameters.redWarning;
-					if (!component.enabled)
+					colorSwapper.enabled = delta.Value.TotalHours < ChallengeManager.challengeParameters.redWarning;
+					if (!colorSwapper.enabled)
 					{
 						remaining.color = remainingColor;
 					}
@@ -1769,16 +1769,16 @@ public class ChallengeWidget : MonoBehaviour
 			// entries each.
 			for (int i = 0; i < 3; i++)
 			{
-				string text = currentChallenge.requiredSpecialId[i];
-				int num = currentChallenge.requiredSpecialAmount[i];
+				string specialId = currentChallenge.requiredSpecialId[i];
+				int specialAmount = currentChallenge.requiredSpecialAmount[i];
 				// A slot shows only with a non-empty id and an amount above 0. Otherwise its row
 				// is hidden.
-				if (text != null && text != string.Empty && num > 0)
+				if (specialId != null && specialId != string.Empty && specialAmount > 0)
 				{
 					// The Dictionary indexer throws KeyNotFoundException when the id is not in
 					// AllCardDictionary, which stops the rest of this refresh.
-					requiredLabel[i].text = Localization.Instance.GetLocalizedString(CardDatabase.AllCardDictionary[text].locNameId);
-					requiredValue[i].text = num.ToString();
+					requiredLabel[i].text = Localization.Instance.GetLocalizedString(CardDatabase.AllCardDictionary[specialId].locNameId);
+					requiredValue[i].text = specialAmount.ToString();
 					if (isVerified)
 					{
 						requiredValue[i].text = new StringBuilder().Append(ChallengeManager.Instance.currentRequiredSpecialAmount[i]).Append(SLASH).Append(requiredValue[i].text).ToString();
@@ -2205,15 +2205,15 @@ public class ChallengeWidget : MonoBehaviour
 					{
 						remaining.text = string.Format(Localization.Instance.GetLocalizedString(HM), (int)value.TotalHours, value.Minutes);
 					}
-					ColorSwapper component = remaining.GetComponent<ColorSwapper>();
-					if (component != null)
+					ColorSwapper colorSwapper = remaining.GetComponent<ColorSwapper>();
+					if (colorSwapper != null)
 					{
-						if (!component.enabled)
+						if (!colorSwapper.enabled)
 						{
 							remainingColor = remaining.color;
 						}
-						component.enabled = delta.Value.TotalHours < ChallengeManager.challengeParameters.redWarning;
-						if (!component.enabled)
+						colorSwapper.enabled = delta.Value.TotalHours < ChallengeManager.challengeParameters.redWarning;
+						if (!colorSwapper.enabled)
 						{
 							remaining.color = remainingColor;
 						}
