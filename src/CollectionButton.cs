@@ -121,7 +121,7 @@ public class CollectionButton : MonoBehaviour {
 					if ((collectionButton.gameObject.activeSelf) && (!collectionButton.isOpenClose))
 						count ++;
 				}
-				int kount = 0;
+				int stackIndex = 0;
 				float sf = transform.root.GetComponent<Canvas>().scaleFactor;
 				for (int i = collectionButtons.Length - 1; i >= 0; i--) {
 					var collectionButton = collectionButtons[i];
@@ -129,8 +129,8 @@ public class CollectionButton : MonoBehaviour {
 						collectionButton.entity.transform.SetAsFirstSibling();
 						// Spreads entries across 185 scaled units starting 380 left of the toggle;
 						// with 5 entries and sf 1 the offsets are -380, -343, -306, -269, -232.
-						collectionButton.entity.GetComponent<RectTransform>().position = transform.GetComponent<RectTransform>().position + Vector3.right * ((kount * 185 * sf / count)  - (380 * sf));
-						kount++;
+						collectionButton.entity.GetComponent<RectTransform>().position = transform.GetComponent<RectTransform>().position + Vector3.right * ((stackIndex * 185 * sf / count)  - (380 * sf));
+						stackIndex++;
 					}
 				}
 			}
