@@ -643,24 +643,24 @@ public class ChallengeWidget : MonoBehaviour
 		}
 		// Visibility is set on every refresh, so a widget that was active earlier is hidden again
 		// when the challenge disappears or stops matching.
-		if ((bool)panel)
+		if (panel)
 		{
 			panel.SetActive(isActive);
 		}
 		// Hidden first and re-evaluated at the end of the method. If the method returns early
 		// because the widget is inactive, the background stays hidden.
-		if ((bool)detailBG)
+		if (detailBG)
 		{
 			detailBG.gameObject.SetActive(false);
 		}
 		// The locked panel replaces the main panel. It only appears when the widget is inactive
 		// and the manager reports the challenge as locked.
 		bool lockedActive = !isActive && ChallengeManager.Instance.IsLocked();
-		if ((bool)lockedPanel)
+		if (lockedPanel)
 		{
 			lockedPanel.SetActive(lockedActive);
 		}
-		if ((bool)lvlRequired)
+		if (lvlRequired)
 		{
 			// The localized string is a format string whose {0} receives the minimum level.
 			lvlRequired.text = string.Format(Localization.Instance.GetLocalizedString(requires_level_x), ChallengeManager.Instance.GetLevelMin());
@@ -669,45 +669,45 @@ public class ChallengeWidget : MonoBehaviour
 		// The footer (collection button and incomplete note) shows only while the player's coaster
 		// collection is incomplete for this challenge. It replaces the build button in that case.
 		bool footerVisible = isActive && coasterData != null && coasterData.IsCoasterIncompleted();
-		if ((bool)seeCollection)
+		if (seeCollection)
 		{
 			seeCollection.gameObject.SetActive(footerVisible);
 		}
-		if ((bool)incomplete)
+		if (incomplete)
 		{
 			incomplete.gameObject.SetActive(footerVisible);
 		}
-		if ((bool)buildOne)
+		if (buildOne)
 		{
 			// Build is offered only when there is no coaster yet and the footer is not taking its
 			// place.
 			buildOne.gameObject.SetActive(isActive && !footerVisible && coasterBrick == null);
 		}
-		if ((bool)seeCoaster)
+		if (seeCoaster)
 		{
 			// On Resolved, the see-coaster and claim buttons are exclusive: before verification
 			// the player sees the coaster, after verification the player can claim. The two
 			// conditions differ only in isVerified.
 			seeCoaster.gameObject.SetActive(isActive && coasterBrick != null && (ChallengeManager.Instance.CurrentChallengeState == ChallengeManager.ChallengeState.New || ChallengeManager.Instance.CurrentChallengeState == ChallengeManager.ChallengeState.InProgress || (ChallengeManager.Instance.CurrentChallengeState == ChallengeManager.ChallengeState.Resolved && !ChallengeManager.Instance.isVerified)));
 		}
-		if ((bool)claimIt)
+		if (claimIt)
 		{
 			claimIt.gameObject.SetActive(isActive && coasterBrick != null && ChallengeManager.Instance.CurrentChallengeState == ChallengeManager.ChallengeState.Resolved && ChallengeManager.Instance.isVerified);
 		}
 		// The claimed marker and its background share one condition, so they always appear and
 		// disappear together.
 		bool claimIsActive = isActive && coasterBrick != null && ChallengeManager.Instance.CurrentChallengeState == ChallengeManager.ChallengeState.Claimed;
-		if ((bool)rewardClaimed)
+		if (rewardClaimed)
 		{
 			rewardClaimed.gameObject.SetActive(claimIsActive);
 		}
-		if ((bool)rewardClaimedBack)
+		if (rewardClaimedBack)
 		{
 			rewardClaimedBack.gameObject.SetActive(claimIsActive);
 		}
 		// The shop card is handled even when the widget is inactive. It hides itself when no pack
 		// with this id exists, and the sticker is hidden in both branches.
-		if ((bool)shopCard)
+		if (shopCard)
 		{
 			ShopPack shopPackOfId = Shop.GetShopPackOfId(CardPack_Coasters);
 			if (shopPackOfId != null)
@@ -715,7 +715,7 @@ public class ChallengeWidget : MonoBehaviour
 				shopCard.gameObject.SetActive(value: true);
 				shopCard.shopPack = shopPackOfId;
 				shopCard.Refresh();
-				if ((bool)shopCardSticker)
+				if (shopCardSticker)
 				{
 					shopCardSticker.gameObject.SetActive(value: false);
 				}
@@ -723,7 +723,7 @@ public class ChallengeWidget : MonoBehaviour
 			else
 			{
 				shopCard.gameObject.SetActive(value: false);
-				if ((bool)shopCardSticker)
+				if (shopCardSticker)
 				{
 					shopCardSticker.gameObject.SetActive(value: false);
 				}
@@ -739,7 +739,7 @@ public class ChallengeWidget : MonoBehaviour
 		// buttons can be pressed.
 		bool isCompleted = ChallengeManager.Instance.CurrentChallengeState == ChallengeManager.ChallengeState.Resolved;
 		bool isVerified = ChallengeManager.Instance.isVerified;
-		if ((bool)title)
+		if (title)
 		{
 			string locId = currentChallenge.locId;
 			if (locId != null && locId != string.Empty)
@@ -758,7 +758,7 @@ public class ChallengeWidget : MonoBehaviour
 				title.gameObject.SetActive(value: false);
 			}
 		}
-		if ((bool)icon)
+		if (icon)
 		{
 			// Order of choice: the challenge's own sprite from Resources, then the inspector
 			// default, then no icon at all.
@@ -768,7 +768,7 @@ public class ChallengeWidget : MonoBehaviour
 				icon.sprite = sprite;
 				icon.gameObject.SetActive(value: true);
 			}
-			else if ((bool)defaultSprite)
+			else if (defaultSprite)
 			{
 				icon.sprite = defaultSprite;
 				icon.gameObject.SetActive(value: true);
@@ -778,7 +778,7 @@ public class ChallengeWidget : MonoBehaviour
 				icon.gameObject.SetActive(value: false);
 			}
 		}
-		if ((bool)remaining)
+		if (remaining)
 		{
 			TimeSpan? delta = ChallengeManager.Instance.GetDelta();
 			if (delta.HasValue)
@@ -821,11 +821,11 @@ public class ChallengeWidget : MonoBehaviour
 				remaining.gameObject.SetActive(value: false);
 			}
 		}
-		if ((bool)newBadge)
+		if (newBadge)
 		{
 			newBadge.SetActive(ChallengeManager.Instance.CurrentChallengeState == ChallengeManager.ChallengeState.New);
 		}
-		if ((bool)goals)
+		if (goals)
 		{
 			// The goals block sets label text on the row fields without null checks. Any prefab
 			// that assigns goals must also assign every row's label, value, icon and container.
@@ -1692,8 +1692,7 @@ public class ChallengeWidget : MonoBehaviour
 			{
 				insertCountGoal.SetActive(value: false);
 			}
-			bool stationModifier = currentChallenge.stationModifier;
-			if (stationModifier)
+			if (currentChallenge.stationModifier)
 			{
 				stationModifierLabel.text = Localization.Instance.GetLocalizedString(StationModifier);
 				// Modifier goals are yes/no. The target always reads "1", and once verified the
@@ -1729,8 +1728,7 @@ public class ChallengeWidget : MonoBehaviour
 			{
 				stationModifierGoal.SetActive(value: false);
 			}
-			bool trainModifier = currentChallenge.trainModifier;
-			if (trainModifier)
+			if (currentChallenge.trainModifier)
 			{
 				trainModifierLabel.text = Localization.Instance.GetLocalizedString(TrainModifier);
 				trainModifierValue.text = ChallengeWidget.ONE;
@@ -1815,7 +1813,7 @@ public class ChallengeWidget : MonoBehaviour
 		}
 		// Each reward shows text and icon together. A value of 0 or less hides both. The icons are
 		// used without null checks, so assigning a reward text requires assigning its icon.
-		if ((bool)xpText)
+		if (xpText)
 		{
 			int rewardXp = currentChallenge.rewardXp;
 			if (rewardXp > 0)
@@ -1832,7 +1830,7 @@ public class ChallengeWidget : MonoBehaviour
 				xpIcon.gameObject.SetActive(value: false);
 			}
 		}
-		if ((bool)packText)
+		if (packText)
 		{
 			string cardPack = currentChallenge.cardPack;
 			if (cardPack != null && cardPack != string.Empty)
@@ -1849,7 +1847,7 @@ public class ChallengeWidget : MonoBehaviour
 				packIcon.gameObject.SetActive(value: false);
 			}
 		}
-		if ((bool)coinText)
+		if (coinText)
 		{
 			int coins = currentChallenge.coins;
 			if (coins > 0)
@@ -1864,7 +1862,7 @@ public class ChallengeWidget : MonoBehaviour
 				coinIcon.gameObject.SetActive(value: false);
 			}
 		}
-		if ((bool)ticketText)
+		if (ticketText)
 		{
 			int tickets = currentChallenge.tickets;
 			if (tickets > 0)
@@ -1884,44 +1882,44 @@ public class ChallengeWidget : MonoBehaviour
 		// them back. Each group is recoloured only when its background object is assigned.
 		if (isCompleted)
 		{
-			if ((bool)completePanelBack)
+			if (completePanelBack)
 			{
 				completePanelBack.SetActive(value: true);
-				if ((bool)title)
+				if (title)
 				{
 					title.color = LIGHT;
 				}
-				if ((bool)description)
+				if (description)
 				{
 					description.color = LIGHT;
 				}
-				if ((bool)endsIn)
+				if (endsIn)
 				{
 					endsIn.color = LIGHT;
 				}
-				if ((bool)remaining)
+				if (remaining)
 				{
 					// This can override the colour the ColorSwapper flow set a few steps earlier,
 					// because here the colour depends only on completion.
 					remaining.color = LIGHT;
 				}
 			}
-			if ((bool)completeBack)
+			if (completeBack)
 			{
 				completeBack.SetActive(value: true);
-				if ((bool)xpText)
+				if (xpText)
 				{
 					xpText.color = DARK;
 				}
-				if ((bool)packText)
+				if (packText)
 				{
 					packText.color = DARK;
 				}
-				if ((bool)coinText)
+				if (coinText)
 				{
 					coinText.color = DARK;
 				}
-				if ((bool)ticketText)
+				if (ticketText)
 				{
 					ticketText.color = DARK;
 				}
@@ -1929,65 +1927,65 @@ public class ChallengeWidget : MonoBehaviour
 		}
 		else
 		{
-			if ((bool)completePanelBack)
+			if (completePanelBack)
 			{
 				completePanelBack.SetActive(value: false);
-				if ((bool)title)
+				if (title)
 				{
 					title.color = DARK;
 				}
-				if ((bool)description)
+				if (description)
 				{
 					description.color = DARK;
 				}
-				if ((bool)endsIn)
+				if (endsIn)
 				{
 					endsIn.color = DARK;
 				}
-				if ((bool)remaining)
+				if (remaining)
 				{
 					remaining.color = DARK;
 				}
 			}
-			if ((bool)completeBack)
+			if (completeBack)
 			{
 				completeBack.SetActive(value: false);
-				if ((bool)xpText)
+				if (xpText)
 				{
 					xpText.color = LIGHT;
 				}
-				if ((bool)packText)
+				if (packText)
 				{
 					packText.color = LIGHT;
 				}
-				if ((bool)coinText)
+				if (coinText)
 				{
 					coinText.color = LIGHT;
 				}
-				if ((bool)ticketText)
+				if (ticketText)
 				{
 					ticketText.color = LIGHT;
 				}
 			}
 		}
-		if ((bool)footerOutside)
+		if (footerOutside)
 		{
 			// Outside claim controls belong to the collapsed view and the inside claim button to
 			// the expanded view. None appear before verification. Pressing claim is only possible
 			// once the challenge is Resolved.
 			footerOutside.SetActive(isVerified && !detailed);
 		}
-		if ((bool)claimOutside)
+		if (claimOutside)
 		{
 			claimOutside.gameObject.SetActive(isVerified && !detailed);
 			claimOutside.interactable = isCompleted;
 		}
-		if ((bool)claimInside)
+		if (claimInside)
 		{
 			claimInside.gameObject.SetActive(isVerified && detailed);
 			claimInside.interactable = isCompleted;
 		}
-		if ((bool)detailBG)
+		if (detailBG)
 		{
 			// Shown if the goal list or the outside footer is visible. It reads goals and
 			// footerOutside directly, so both must be assigned whenever detailBG is.
@@ -2026,39 +2024,39 @@ public class ChallengeWidget : MonoBehaviour
 	/// </summary>
 	private void OpenCloseDetail()
 	{
-		if ((bool)coasterBuildingView)
+		if (coasterBuildingView)
 		{
 			detailed = !detailed;
-			if ((bool)goals)
+			if (goals)
 			{
 				goals.SetActive(detailed);
 			}
-			if ((bool)footerOutside)
+			if (footerOutside)
 			{
 				// These conditions must stay in line with the ones at the end of Refresh,
 				// otherwise toggling and refreshing will show different controls.
 				footerOutside.SetActive(ChallengeManager.Instance.isVerified && !detailed);
 			}
-			if ((bool)claimOutside)
+			if (claimOutside)
 			{
 				claimOutside.gameObject.SetActive(ChallengeManager.Instance.isVerified && !detailed);
 			}
-			if ((bool)claimInside)
+			if (claimInside)
 			{
 				claimInside.gameObject.SetActive(ChallengeManager.Instance.isVerified && detailed);
 			}
-			if ((bool)detailBG)
+			if (detailBG)
 			{
 				detailBG.gameObject.SetActive(goals.activeSelf || footerOutside.activeSelf);
 			}
 			// When the EIN results view is open and the coaster is verified, its more-info part is
 			// closed first. The results then show only while the challenge details are collapsed,
 			// so the two panels never cover each other.
-			if ((bool)coasterEditEINResultsView && coasterEditEINResultsView.gameObject.activeSelf && ChallengeManager.Instance.isVerified)
+			if (coasterEditEINResultsView && coasterEditEINResultsView.gameObject.activeSelf && ChallengeManager.Instance.isVerified)
 			{
 				coasterEditEINResultsView.UI_CloseEINResultsMoreInfoButton();
 			}
-			if ((bool)coasterEditEINResultsView && coasterEditEINResultsView.gameObject.activeSelf && ChallengeManager.Instance.isVerified)
+			if (coasterEditEINResultsView && coasterEditEINResultsView.gameObject.activeSelf && ChallengeManager.Instance.isVerified)
 			{
 				coasterEditEINResultsView.ShowEINResults(!detailed);
 			}
@@ -2098,7 +2096,7 @@ public class ChallengeWidget : MonoBehaviour
 		if (coasterData != null)
 		{
 			Mission mission = UnityEngine.Object.FindObjectOfType<Mission>();
-			if ((bool)mission)
+			if (mission)
 			{
 				// The mission bubble is closed so it doesn't cover the build menu.
 				mission.CloseBubble();
@@ -2112,7 +2110,7 @@ public class ChallengeWidget : MonoBehaviour
 			// FindObjectOfType looks for it.
 			yield return null;
 			ParkEntitySelectionView parkEntitySelectionView = UnityEngine.Object.FindObjectOfType<ParkEntitySelectionView>();
-			if ((bool)parkEntitySelectionView)
+			if (parkEntitySelectionView)
 			{
 				// The main coaster filter is set before the sub-filter, since the sub-filter is
 				// taken from the challenge's coaster data.
@@ -2139,7 +2137,7 @@ public class ChallengeWidget : MonoBehaviour
 		if (cb != null)
 		{
 			Mission mission = UnityEngine.Object.FindObjectOfType<Mission>();
-			if ((bool)mission)
+			if (mission)
 			{
 				mission.CloseBubble();
 			}
@@ -2191,7 +2189,7 @@ public class ChallengeWidget : MonoBehaviour
 	{
 		if (isActive && !(Time.time < nextTime))
 		{
-			if ((bool)remaining)
+			if (remaining)
 			{
 				TimeSpan? delta = ChallengeManager.Instance.GetDelta();
 				if (delta.HasValue)
