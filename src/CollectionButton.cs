@@ -44,10 +44,10 @@ public class CollectionButton : MonoBehaviour {
 			// The button follows its entity's visibility; a hidden entity hides the button too.
 			if (entity.gameObject.activeSelf) {
 				gameObject.SetActive(true);
-				if ((bool)equalImage) equalImage.enabled = ((isOpen) && (isEqual));
-				if ((bool)plusImage) plusImage.enabled = ((isOpen) && (isPlus));
-				if ((bool)openImage) openImage.gameObject.SetActive(((!isOpen) && (isOpenClose)));
-				if ((bool)closeImage) closeImage.gameObject.SetActive((isOpen) && (isOpenClose));
+				if (equalImage) equalImage.enabled = ((isOpen) && (isEqual));
+				if (plusImage) plusImage.enabled = ((isOpen) && (isPlus));
+				if (openImage) openImage.gameObject.SetActive(((!isOpen) && (isOpenClose)));
+				if (closeImage) closeImage.gameObject.SetActive((isOpen) && (isOpenClose));
 				if (isOpenClose) {
 					GetComponent<LayoutElement>().ignoreLayout = false;
 					// The toggle is narrower when open (100) than collapsed (300).
@@ -66,7 +66,7 @@ public class CollectionButton : MonoBehaviour {
 					}
 					// A toggle never needs the badge images, so they are destroyed once; later
 					// passes see them missing and skip this.
-					if ((bool)equalImage && (bool)plusImage) {
+					if (equalImage && plusImage) {
 						Destroy(equalImage.gameObject);
 						Destroy(plusImage.gameObject);
 					}
@@ -75,7 +75,7 @@ public class CollectionButton : MonoBehaviour {
 					GetComponent<LayoutElement>().ignoreLayout = true;
 					// Badge buttons ignore layout and are pinned over their entity instead.
 					RefreshPosition();
-					if ((bool)openImage && (bool)closeImage) {
+					if (openImage && closeImage) {
 						Destroy(openImage.gameObject);
 						Destroy(closeImage.gameObject);
 					}
@@ -106,7 +106,7 @@ public class CollectionButton : MonoBehaviour {
 			}
 			// Collapsed, the coaster entry goes first before the others are stacked; expanded, it
 			// is moved first last of all so it ends up at the front.
-			if ((bool)entityDataCoaster && (!isOpen)) entityDataCoaster.transform.SetAsFirstSibling();
+			if (entityDataCoaster && (!isOpen)) entityDataCoaster.transform.SetAsFirstSibling();
 			if (isOpen) {
 				foreach (var collectionButton in collectionButtons)
 					if (collectionButton.gameObject.activeSelf)
@@ -134,7 +134,7 @@ public class CollectionButton : MonoBehaviour {
 					}
 				}
 			}
-			if ((bool)entityDataCoaster && (isOpen)) entityDataCoaster.transform.SetAsFirstSibling();
+			if (entityDataCoaster && (isOpen)) entityDataCoaster.transform.SetAsFirstSibling();
 			Refresh(false, false, false, true);
 		}
 	}
