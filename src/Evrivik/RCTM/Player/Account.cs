@@ -206,7 +206,7 @@ namespace Evrivik.RCTM.Player
     /// </summary>
     public void Dispose()
     {
-      Account.instance = (Account) null;
+      Account.instance = null;
       Evrivik.RCTM.Player.PlayerLevel.isRefreshLerp = false;
       Evrivik.RCTM.Player.PlayerLevel.lastPlayerLevel = 0;
       Evrivik.RCTM.Player.PlayerLevel.lastPlayerXP = 0;
@@ -247,7 +247,7 @@ namespace Evrivik.RCTM.Player
       Evrivik.RCTM.Player.PlayerLevel.lastXpNeeded = Evrivik.RCTM.Player.PlayerLevel.GetXpNeeded(0);
       Evrivik.RCTM.Player.PlayerLevel.lastXpGiven = xp;
       this.playerXP += xp;
-      EventSystem.Dispatch<UIEvent>(UIEvent.AddXpEvent, (object[]) null);
+      EventSystem.Dispatch<UIEvent>(UIEvent.AddXpEvent, null);
       // The loop moves surplus XP into levels, e.g. 150 XP with 100 needed per level gives one
       // level and 50 XP left, and it stops at the max level with XP left uncapped.
       if (this.playerXP >= Evrivik.RCTM.Player.PlayerLevel.GetXpNeeded(0) && this.playerLevel < Evrivik.RCTM.Player.PlayerLevel.GetMaxPlayerLevel())
@@ -255,30 +255,30 @@ namespace Evrivik.RCTM.Player
         // GetXpNeeded is read again on each pass, so the threshold may change as the level rises.
         for (; this.playerXP >= Evrivik.RCTM.Player.PlayerLevel.GetXpNeeded(0) && this.playerLevel < Evrivik.RCTM.Player.PlayerLevel.GetMaxPlayerLevel(); ++this.playerLevel)
           this.playerXP -= Evrivik.RCTM.Player.PlayerLevel.GetXpNeeded(0);
-        EventSystem.Dispatch<UIEvent>(UIEvent.AddLevelEvent, (object[]) null);
+        EventSystem.Dispatch<UIEvent>(UIEvent.AddLevelEvent, null);
         Evrivik.RCTM.Social.LeaderboardsManager.Instance.UpdateAllUserStatistics(Evrivik.RCTM.Player.PlayerLevel.lastPlayerLevel);
         AnalyticsWrapper.SendEvent(AnalyticsConstants.PlayerLevelUpEventName, new Dictionary<string, object>()
         {
           {
             "playerLevelUpLevel",
-            (object) Account.Instance.PlayerLevel
+            Account.Instance.PlayerLevel
           },
           {
             "lvlUpPeepcount",
-            (object) ((UnityEngine.Object) ParkManager.currentPark != (UnityEngine.Object) null ? ParkManager.currentPark.PeepSpawner.GetAmountOfPeeps() : 0)
+            ParkManager.currentPark != null ? ParkManager.currentPark.PeepSpawner.GetAmountOfPeeps() : 0
           },
           {
             "lvlUpPeepHappiness",
-            (object) Mathf.RoundToInt(SimulationManager.Instance.GetPeepsSatisfaction(true))
+            Mathf.RoundToInt(SimulationManager.Instance.GetPeepsSatisfaction(true))
           },
           {
             "lvlUpParkValue",
-            (object) Mathf.RoundToInt(SimulationManager.Instance.ParkValue)
+            Mathf.RoundToInt(SimulationManager.Instance.ParkValue)
           }
         });
-        AnalyticsWrapper.SendTapjoyEvent("PlayerLevelUp", (long) Account.Instance.PlayerLevel);
+        AnalyticsWrapper.SendTapjoyEvent("PlayerLevelUp", Account.Instance.PlayerLevel);
         // Day and night cycles turn on once level 4 is reached, and only when a park is loaded.
-        if (this.playerLevel >= 4 && (UnityEngine.Object) ParkManager.currentPark != (UnityEngine.Object) null)
+        if (this.playerLevel >= 4 && ParkManager.currentPark != null)
           ParkManager.currentPark.SetDayNightCyclesEnabled(true);
       }
       this.SaveAccount();
