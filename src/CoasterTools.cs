@@ -80,15 +80,13 @@ public static class CoasterTools
 
 	public static Vector3 ComputeTangentVectorInNode(SplineComputer cmp,Node node)
 	{
-		Vector3 a = node.transform.position;
-		return ComputeTangentVectorInPosition(cmp, a);
+		return ComputeTangentVectorInPosition(cmp, node.transform.position);
 	}
 
 	public static Vector3 ComputeTangentVectorInPosition(SplineComputer cmp, Vector3 position)
 	{
 		double hintPercent = cmp.Project(position);
-		SplineResult r = cmp.Evaluate(hintPercent);
-		return r.direction;
+		return cmp.Evaluate(hintPercent).direction;
 	}
 
 	/// <summary>
