@@ -202,7 +202,7 @@ namespace Evrivik.RCTM.Player
 			{
 			case ShopCategoryEnum.Coins:	
 				GameDialog oGameDialogCoin = new GameDialog(string.Format(localization.GetLocalizedString("park_expansion__error__not_enough_money")));
-				oGameDialogCoin.viewId = 309993854;
+				oGameDialogCoin.viewId = GameDialogView.VIEW_ID;
 				oGameDialogCoin.title = localization.GetLocalizedString("park_expansion__error__not_enough_money_title");
 				oGameDialogCoin.acceptButtonString = localization.GetLocalizedString("generic__yes");
 				oGameDialogCoin.acceptButtonCallback = GotoShopView;
@@ -211,18 +211,18 @@ namespace Evrivik.RCTM.Player
 				oGameDialogCoin.acceptButtonCallbackData = currency;
 				oGameDialogCoin.closeButtonCallback = ClosePopupShopView;
 				oGameDialogCoin.closeButtonCallbackData = currency;
-				ViewManager.Instance.AddView (309993854, oGameDialogCoin);
+				ViewManager.Instance.AddView (GameDialogView.VIEW_ID, oGameDialogCoin);
 				break;
 			case ShopCategoryEnum.Tickets:				
 				GameDialog oGameDialogTicket = new GameDialog(string.Format(localization.GetLocalizedString("park_expansion__error__not_enough_ticket")));
-				oGameDialogTicket.viewId = 309993854;
+				oGameDialogTicket.viewId = GameDialogView.VIEW_ID;
 				oGameDialogTicket.title = localization.GetLocalizedString("park_expansion__error__not_enough_ticket_title");
 				oGameDialogTicket.acceptButtonString = localization.GetLocalizedString("generic__yes");
 				oGameDialogTicket.acceptButtonCallback = GotoShopView;
 				oGameDialogTicket.acceptButtonCallbackData = currency;
 				oGameDialogTicket.closeButtonCallback = ClosePopupShopView;
 				oGameDialogTicket.closeButtonCallbackData = currency;
-				ViewManager.Instance.AddView (309993854, oGameDialogTicket);
+				ViewManager.Instance.AddView (GameDialogView.VIEW_ID, oGameDialogTicket);
 				break;
 			case ShopCategoryEnum.CardsPack:	
 				// For cards, the message depends on whether the request came from the card
@@ -230,26 +230,26 @@ namespace Evrivik.RCTM.Player
 				if(fromCollectionCard)
 				{
 					GameDialog oGameDialogCard = new GameDialog(string.Format(localization.GetLocalizedString("park_expansion__error__collection_incomplete")));
-					oGameDialogCard.viewId = 309993854;
+					oGameDialogCard.viewId = GameDialogView.VIEW_ID;
 					oGameDialogCard.title = localization.GetLocalizedString("park_expansion__error__collection_incomplete_title");
 					oGameDialogCard.acceptButtonString = localization.GetLocalizedString("generic__yes");
 					oGameDialogCard.acceptButtonCallback = GotoShopView;
 					oGameDialogCard.acceptButtonCallbackData = currency;
 					oGameDialogCard.closeButtonCallback = ClosePopupShopView;
 					oGameDialogCard.closeButtonCallbackData = currency;
-					ViewManager.Instance.AddView (309993854, oGameDialogCard);
+					ViewManager.Instance.AddView (GameDialogView.VIEW_ID, oGameDialogCard);
 				}
 				else
 				{
 					GameDialog oGameDialogCard = new GameDialog(string.Format(localization.GetLocalizedString("park_expansion__error__not_enough_card")));
-					oGameDialogCard.viewId = 309993854;
+					oGameDialogCard.viewId = GameDialogView.VIEW_ID;
 					oGameDialogCard.title = localization.GetLocalizedString("park_expansion__error__not_enough_card_title");
 					oGameDialogCard.acceptButtonString = localization.GetLocalizedString("generic__yes");
 					oGameDialogCard.acceptButtonCallback = GotoShopView;
 					oGameDialogCard.acceptButtonCallbackData = currency;
 					oGameDialogCard.closeButtonCallback = ClosePopupShopView;
 					oGameDialogCard.closeButtonCallbackData = currency;
-					ViewManager.Instance.AddView (309993854, oGameDialogCard);
+					ViewManager.Instance.AddView (GameDialogView.VIEW_ID, oGameDialogCard);
 				}
 				break;
 			}
