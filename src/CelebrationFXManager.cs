@@ -278,10 +278,10 @@ public class CelebrationFXManager : MonoBehaviour
     {
         switch (itemID)
         {
-            case 1:
+            case (int)Gifts.tickets:
                 Copper.Utils.CoroutineRunner.RunCoroutine(DoPlayTicketsGiftVFX(giftData, canvasVFX));
                 break;
-            case 2:
+            case (int)Gifts.coins:
                 Copper.Utils.CoroutineRunner.RunCoroutine(DoPlayCoinsGiftVFX(giftData, canvasVFX));
                 break;
         }
