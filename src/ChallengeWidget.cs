@@ -830,8 +830,8 @@ public class ChallengeWidget : MonoBehaviour
 			// The goals block sets label text on the row fields without null checks. Any prefab
 			// that assigns goals must also assign every row's label, value, icon and container.
 			goals.SetActive(detailed);
-			// The type row is hidden when the challenge's coaster type has enum value 0.
-			if (coasterTypeEnum != 0)
+			// The type row is hidden when the challenge's coaster type is None.
+			if (coasterTypeEnum != CoasterTypeEnum.None)
 			{
 				typeLabel.text = Localization.Instance.GetLocalizedString(CoasterType);
 				typeValue.text = EnumToStringConverter.GetStringValueForCoasterType(coasterTypeEnum);
@@ -1765,7 +1765,7 @@ public class ChallengeWidget : MonoBehaviour
 			// Exactly three special-requirement slots. requiredSpecialId, requiredSpecialAmount,
 			// the manager's per-slot arrays and all five serialized row arrays need at least three
 			// entries each.
-			for (int i = 0; i < 3; i++)
+			for (int i = 0; i < ChallengeTable.REQUIRED_SPECIAL_COUNT; i++)
 			{
 				string specialId = currentChallenge.requiredSpecialId[i];
 				int specialAmount = currentChallenge.requiredSpecialAmount[i];
