@@ -582,7 +582,7 @@ namespace Evrivik.RCTM.Views
 
 			// If we already have the filter don't need to change the UI
 			// If filter is different than Friends and player didn't reach the level, ignore
-			if (currentFilter == (SocialViewFilters)filter || (filter != 0 && currentPlayerLevel < 5))
+			if (currentFilter == (SocialViewFilters)filter || (filter != (int)SocialViewFilters.Friends && currentPlayerLevel < LeaderboardsManager.UnlockLeaderboardLevel))
 			{
 				return;
 			}
@@ -668,7 +668,7 @@ namespace Evrivik.RCTM.Views
 			{
 				var filterName = categoryButtons[i].buildMenuCategory.filter;
 				// The lock rule is the same as the level 5 gate in UI_OnFilterSelected.
-				bool isLocked = filterName != SocialViewFilters.Friends.ToString() && currentPlayerLevel < 5;
+				bool isLocked = filterName != SocialViewFilters.Friends.ToString() && currentPlayerLevel < LeaderboardsManager.UnlockLeaderboardLevel;
 				categoryButtons[i].Refresh(filterName == filter.ToString(), isLocked);
 			}
 
