@@ -208,7 +208,7 @@ public class CoasterSuperNode {
         if (influenceType == InfluenceType.OneNeighbor) {
             // The outer pair is checked first; inserting at indexNode3High1 leaves the main and +1
             // indices unchanged, so the checks below stay valid.
-            if (CoasterTools.CreateSplinePointIfLargerThanMin(computer, indexNode2High1, indexNode3High1, 30f, ref fakeNodeHigh, maxBanking, InfluenceOnNeigbors1)) {
+            if (CoasterTools.CreateSplinePointIfLargerThanMin(computer, indexNode2High1, indexNode3High1, CoasterEditor.MaxDistanceBetweenNodes, ref fakeNodeHigh, maxBanking, InfluenceOnNeigbors1)) {
                 WorldBlock blockNodeHighNode2 = world.GetBlockAtPosition(fakeNodeHigh.position);
                 if (blockNodeHighNode2 != null) {
                     if (!blockNodeHighNode2.IsLocked()) {
@@ -219,7 +219,7 @@ public class CoasterSuperNode {
                     }
                 }
             }
-            else if (CoasterTools.GetSpecialtyPieceContainingIndex(indexNode3High1, pieces) == null && CoasterTools.VerifyIfPointsDistanceIsBelowMin(computer, indexNode2High1,  indexNode3High1, 10f)) {
+            else if (CoasterTools.GetSpecialtyPieceContainingIndex(indexNode3High1, pieces) == null && CoasterTools.VerifyIfPointsDistanceIsBelowMin(computer, indexNode2High1,  indexNode3High1, CoasterEditor.MinDistanceToMergeNodes)) {
                 // The last point is never removed; the main node is moved back instead if this
                 // move brought it closer to that point.
                 if (indexNode3High1 >= points.Length - 1) {
@@ -234,7 +234,7 @@ public class CoasterSuperNode {
             }
         }
         //Check if high 2 node is inside the minimum distance
-        if (CoasterTools.CreateSplinePointIfLargerThanMin(computer, indexNodeMain, indexNode2High1, 30f, ref fakeNodeHigh, maxBanking, InfluenceOnNeigbors1)) {
+        if (CoasterTools.CreateSplinePointIfLargerThanMin(computer, indexNodeMain, indexNode2High1, CoasterEditor.MaxDistanceBetweenNodes, ref fakeNodeHigh, maxBanking, InfluenceOnNeigbors1)) {
             WorldBlock blockNodeHighMain = world.GetBlockAtPosition(fakeNodeHigh.position);
             if (blockNodeHighMain != null) {
                 if (!blockNodeHighMain.IsLocked()) {
@@ -262,7 +262,7 @@ public class CoasterSuperNode {
                 }
             }
         }
-        else if (CoasterTools.GetSpecialtyPieceContainingIndex(indexNode2High1, pieces) == null && CoasterTools.VerifyIfPointsDistanceIsBelowMin(computer, indexNodeMain, indexNode2High1, 10f)) {
+        else if (CoasterTools.GetSpecialtyPieceContainingIndex(indexNode2High1, pieces) == null && CoasterTools.VerifyIfPointsDistanceIsBelowMin(computer, indexNodeMain, indexNode2High1, CoasterEditor.MinDistanceToMergeNodes)) {
             if (indexNode2High1 >= points.Length - 1) {
                 Vector3 distance = points[indexNode2High1].position - this.mainNode.transform.position;
                 if (distance.sqrMagnitude < (points[indexNode2High1].position - previousPosition).sqrMagnitude) {
@@ -275,7 +275,7 @@ public class CoasterSuperNode {
             }
         }
         //Check if low 2 node is inside the minimum distance
-        if (CoasterTools.CreateSplinePointIfLargerThanMin(computer, indexNode2Low1, indexNodeMain, 30f, ref fakeNodeLow, maxBanking, InfluenceOnNeigbors1)) {
+        if (CoasterTools.CreateSplinePointIfLargerThanMin(computer, indexNode2Low1, indexNodeMain, CoasterEditor.MaxDistanceBetweenNodes, ref fakeNodeLow, maxBanking, InfluenceOnNeigbors1)) {
             WorldBlock blockNodeLowMain = world.GetBlockAtPosition(fakeNodeLow.position);
             if (blockNodeLowMain != null) {
                 if (!blockNodeLowMain.IsLocked()) {
@@ -310,7 +310,7 @@ public class CoasterSuperNode {
                 }
             }
         }
-        else if (CoasterTools.GetSpecialtyPieceContainingIndex(indexNode2Low1, pieces) == null && CoasterTools.VerifyIfPointsDistanceIsBelowMin(computer, indexNode2Low1, indexNodeMain, 10f)) {
+        else if (CoasterTools.GetSpecialtyPieceContainingIndex(indexNode2Low1, pieces) == null && CoasterTools.VerifyIfPointsDistanceIsBelowMin(computer, indexNode2Low1, indexNodeMain, CoasterEditor.MinDistanceToMergeNodes)) {
             // A fixed point is never removed; the move is undone instead if it brought the main
             // node closer to it.
             if (indexNode2Low1 < CoasterEditor.NonEditableNodesIndex) {
@@ -335,7 +335,7 @@ public class CoasterSuperNode {
             // two lining up.
             indexNode2Low1 = mainNodeIndex - 1;
             indexNode3Low1 = mainNodeIndex - 2;
-            if (CoasterTools.CreateSplinePointIfLargerThanMin(computer, indexNode3Low1, indexNode2Low1, 30f, ref fakeNodeLow, maxBanking, InfluenceOnNeigbors1)) {
+            if (CoasterTools.CreateSplinePointIfLargerThanMin(computer, indexNode3Low1, indexNode2Low1, CoasterEditor.MaxDistanceBetweenNodes, ref fakeNodeLow, maxBanking, InfluenceOnNeigbors1)) {
                 WorldBlock blockNodeLowNode2 = world.GetBlockAtPosition(fakeNodeLow.position);
                 if (blockNodeLowNode2 != null) {
                     if (!blockNodeLowNode2.IsLocked()) {
@@ -350,7 +350,7 @@ public class CoasterSuperNode {
                     }
                 }
             }
-            else if (CoasterTools.GetSpecialtyPieceContainingIndex(indexNode3Low1, pieces) == null && CoasterTools.VerifyIfPointsDistanceIsBelowMin(computer, indexNode3Low1, indexNode2Low1, 10f)) {
+            else if (CoasterTools.GetSpecialtyPieceContainingIndex(indexNode3Low1, pieces) == null && CoasterTools.VerifyIfPointsDistanceIsBelowMin(computer, indexNode3Low1, indexNode2Low1, CoasterEditor.MinDistanceToMergeNodes)) {
                 if (indexNode3Low1 < CoasterEditor.NonEditableNodesIndex) {
                     Vector3 distance = points[indexNode3Low1].position - this.mainNode.transform.position;
                     if (distance.sqrMagnitude < (points[indexNode3Low1].position - previousPosition).sqrMagnitude) {
