@@ -3,7 +3,7 @@ using UnityEngine;
 public static class VectorMath
 {
 
-    // yaw == [0,360] -> along the horizontal
+    // yaw == [-180,180] -> along the horizontal
     // pitch == [-90, 90] -> along the vertical
 
     public static Vector3 YawPitchFromForward(this Vector3 vector)
