@@ -172,7 +172,7 @@ public class CoasterSuperNode {
     }
 
     /// <summary>
-    /// Checks for a height limit against the neighbor, if in violation it will swap height values.
+    /// Checks for a height limit against the neighbor, if in violation it clamps the height to that limit.
     /// </summary>
     private Vector3 CheckHeightLimitForNeighbor(Vector3 neighbor, float minHeightAllowed, float maxHeightAllowed) {
         Vector3 neighborResult = neighbor;
