@@ -82,9 +82,8 @@ namespace Evrivik.RCTM.Views
         }
 
 		/// <summary>
-		/// Ons the view animation in complete.
+		/// Opens the view: moves the HUD, closes the shop and main menu, and subscribes to the social events.
 		/// </summary>
-		/// <param name="success">If set to <c>true</c> success.</param>
 		public override void TransitionIn(ViewTransitionComplete onInComplete)
 		{
 			OnBackButtonPressed = UI_CloseView;
@@ -135,9 +134,8 @@ namespace Evrivik.RCTM.Views
 		}
 
 		/// <summary>
-		/// Ons the view animation out complete.
+		/// Closes the view: unsubscribes from the social events.
 		/// </summary>
-		/// <param name="success">If set to <c>true</c> success.</param>
 		public override void TransitionOut(ViewTransitionComplete onOutComplete)
 		{
 			SocialEventManager.OnFacebookAuthenticated -= OnFacebookAuthenticated;
