@@ -480,8 +480,7 @@ public class InputSystem
     }
 
     /// <summary>
-    /// Toggles all the Input event dispatching to a callback.
-    /// The input monitor is saving the inputs in the background but can`t replay once this is invoked.
+    /// Stops the input monitor from reading any input until EnableAllInputs is called.
     /// </summary>
     public static void DisableAllInputs()
     {
@@ -491,8 +490,7 @@ public class InputSystem
     }
 
     /// <summary>
-    /// Toggles all the Input event dispatching to a callback.
-    /// The input monitor is saving the inputs in the background but can`t replay once this is invoked.
+    /// Lets the input monitor read input again after DisableAllInputs.
     /// </summary>
     public static void EnableAllInputs()
     {
