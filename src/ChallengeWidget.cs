@@ -25,7 +25,7 @@ using Evrivik.RCTM.Views;
 /// <summary>
 /// HUD widget for the current timed coaster challenge. Refresh rebuilds the whole view from
 /// ChallengeManager state. Update only re-renders the countdown, and OnTrigger reruns Refresh when
-/// the manager asks for it. Every serialized reference is checked before use, so one prefab can
+/// the manager asks for it. Most serialized references are checked before use, so one prefab can
 /// leave out any part it doesn't need (popup, building-view overlay and so on).
 /// </summary>
 public class ChallengeWidget : MonoBehaviour
