@@ -25,7 +25,7 @@ public class CoasterSuperNode {
     CoasterSupportsManager supportsManager;
     SpecialtyPiecesContainer pieces;
     SplineComputer computer;
-    CoasterNodeWidgets snippets;
+    CoasterNodeWidgets nodeWidgets;
     ParkEntity coasterUnderConstruction;
     GameObject NodesParent;
 
@@ -68,8 +68,8 @@ public class CoasterSuperNode {
             neighborOneInitialPosition = neighborLow1 == null ? Vector3.zero : neighborLow1.transform.position;
             neighborTwoInitialPosition = neighborHigh1 == null ? Vector3.zero : neighborHigh1.transform.position;
             mainNode.GetComponent<FlashingAnimation>().StartHighlightAnimation();
-            if (snippets != null)
-                snippets.SetNodeToFollow(mainNode.gameObject);
+            if (nodeWidgets != null)
+                nodeWidgets.SetNodeToFollow(mainNode.gameObject);
         }
 
     }
@@ -89,12 +89,12 @@ public class CoasterSuperNode {
         // pulled along.
         Node neighborHigh1Light = mainNodeIndex + 1 >= nodes.Count - 1 ? null : nodes[mainNodeIndex + 1];
         int mainNodeIndexVisual = nodes[mainNodeIndex].GetConnection().pointIndex,
-        nodeIndexVisual = neighborLow1Light == null ? -1 : neighborLow1Light.GetConnection().pointIndex,
-        tipIndexVisual = neighborHigh1Light == null ? -1 : neighborHigh1Light.GetConnection().pointIndex;
+        lowNeighborIndexVisual = neighborLow1Light == null ? -1 : neighborLow1Light.GetConnection().pointIndex,
+        highNeighborIndexVisual = neighborHigh1Light == null ? -1 : neighborHigh1Light.GetConnection().pointIndex;
         // A list neighbor counts only if its spline point is directly next to the main point; a
         // gap in point indices drops it.
-        neighborLow1 = nodeIndexVisual != mainNodeIndexVisual - 1 ? null : neighborLow1Light.gameObject;
-        neighborHigh1 = tipIndexVisual != mainNodeIndexVisual + 1 ? null : neighborHigh1Light.gameObject;
+        neighborLow1 = lowNeighborIndexVisual != mainNodeIndexVisual - 1 ? null : neighborLow1Light.gameObject;
+        neighborHigh1 = highNeighborIndexVisual != mainNodeIndexVisual + 1 ? null : neighborHigh1Light.gameObject;
 
         // Posts depend on the neighbors just mapped, so they are found again each time nodes are
         // remapped.
@@ -136,18 +136,18 @@ public class CoasterSuperNode {
         // limit fails, the node is moved back.
         this.mainNode.transform.position = mainNode.transform.position + direction;
         //Check if length is larger than maximum
-        int maxCoasterLength = Mathf.CeilToInt(computer.CalculateLength(0.0, 1.0, 1.0)); // The current track length
+        int currentCoasterLength = Mathf.CeilToInt(computer.CalculateLength(0.0, 1.0, 1.0)); // The current track length
         // A hard limit: the move is undone. The brick's MaxLength below only shows a warning and
         // keeps the move.
         const int maxCoasterPhysRep = 2000; // The maximum track length as the physics engine sets it
-        if (maxCoasterLength > maxCoasterPhysRep) {
+        if (currentCoasterLength > maxCoasterPhysRep) {
             this.mainNode.transform.position = mainPreviousPosition;
 			CoasterEditor.ShowCoasterEditorMaxLengthWarningMessage();
             return;
         }
 
         // Check if we're near the coaster max length
-        if (maxCoasterLength > coasterUnderConstruction.construction.GetBrick<CoasterBrick>().MaxLength)
+        if (currentCoasterLength > coasterUnderConstruction.construction.GetBrick<CoasterBrick>().MaxLength)
         {
 			CoasterEditor.ShowMaxLengthWarningMessage();
         }
@@ -172,7 +172,7 @@ public class CoasterSuperNode {
     }
 
     /// <summary>
-    /// Checks for a height limit against the neighbor, if in violation it will swap height values.
+    /// Checks for a height limit against the neighbor, if in violation it clamps the height to that limit.
     /// </summary>
     private Vector3 CheckHeightLimitForNeighbor(Vector3 neighbor, float minHeightAllowed, float maxHeightAllowed) {
         Vector3 neighborResult = neighbor;
@@ -208,7 +208,7 @@ public class CoasterSuperNode {
         if (influenceType == InfluenceType.OneNeighbor) {
             // The outer pair is checked first; inserting at indexNode3High1 leaves the main and +1
             // indices unchanged, so the checks below stay valid.
-            if (CoasterTools.CreateSplinePointIfLargerThanMin(computer, indexNode2High1, indexNode3High1, 30f, ref fakeNodeHigh, maxBanking, InfluenceOnNeigbors1)) {
+            if (CoasterTools.CreateSplinePointIfLargerThanMin(computer, indexNode2High1, indexNode3High1, CoasterEditor.MaxDistanceBetweenNodes, ref fakeNodeHigh, maxBanking, InfluenceOnNeigbors1)) {
                 WorldBlock blockNodeHighNode2 = world.GetBlockAtPosition(fakeNodeHigh.position);
                 if (blockNodeHighNode2 != null) {
                     if (!blockNodeHighNode2.IsLocked()) {
@@ -219,7 +219,7 @@ public class CoasterSuperNode {
                     }
                 }
             }
-            else if (CoasterTools.GetSpecialtyPieceContainingIndex(indexNode3High1, pieces) == null && CoasterTools.VerifyIfPointsDistanceIsBelowMin(computer, indexNode2High1,  indexNode3High1, 10f)) {
+            else if (CoasterTools.GetSpecialtyPieceContainingIndex(indexNode3High1, pieces) == null && CoasterTools.VerifyIfPointsDistanceIsBelowMin(computer, indexNode2High1,  indexNode3High1, CoasterEditor.MinDistanceToMergeNodes)) {
                 // The last point is never removed; the main node is moved back instead if this
                 // move brought it closer to that point.
                 if (indexNode3High1 >= points.Length - 1) {
@@ -234,7 +234,7 @@ public class CoasterSuperNode {
             }
         }
         //Check if high 2 node is inside the minimum distance
-        if (CoasterTools.CreateSplinePointIfLargerThanMin(computer, indexNodeMain, indexNode2High1, 30f, ref fakeNodeHigh, maxBanking, InfluenceOnNeigbors1)) {
+        if (CoasterTools.CreateSplinePointIfLargerThanMin(computer, indexNodeMain, indexNode2High1, CoasterEditor.MaxDistanceBetweenNodes, ref fakeNodeHigh, maxBanking, InfluenceOnNeigbors1)) {
             WorldBlock blockNodeHighMain = world.GetBlockAtPosition(fakeNodeHigh.position);
             if (blockNodeHighMain != null) {
                 if (!blockNodeHighMain.IsLocked()) {
@@ -262,7 +262,7 @@ public class CoasterSuperNode {
                 }
             }
         }
-        else if (CoasterTools.GetSpecialtyPieceContainingIndex(indexNode2High1, pieces) == null && CoasterTools.VerifyIfPointsDistanceIsBelowMin(computer, indexNodeMain, indexNode2High1, 10f)) {
+        else if (CoasterTools.GetSpecialtyPieceContainingIndex(indexNode2High1, pieces) == null && CoasterTools.VerifyIfPointsDistanceIsBelowMin(computer, indexNodeMain, indexNode2High1, CoasterEditor.MinDistanceToMergeNodes)) {
             if (indexNode2High1 >= points.Length - 1) {
                 Vector3 distance = points[indexNode2High1].position - this.mainNode.transform.position;
                 if (distance.sqrMagnitude < (points[indexNode2High1].position - previousPosition).sqrMagnitude) {
@@ -275,7 +275,7 @@ public class CoasterSuperNode {
             }
         }
         //Check if low 2 node is inside the minimum distance
-        if (CoasterTools.CreateSplinePointIfLargerThanMin(computer, indexNode2Low1, indexNodeMain, 30f, ref fakeNodeLow, maxBanking, InfluenceOnNeigbors1)) {
+        if (CoasterTools.CreateSplinePointIfLargerThanMin(computer, indexNode2Low1, indexNodeMain, CoasterEditor.MaxDistanceBetweenNodes, ref fakeNodeLow, maxBanking, InfluenceOnNeigbors1)) {
             WorldBlock blockNodeLowMain = world.GetBlockAtPosition(fakeNodeLow.position);
             if (blockNodeLowMain != null) {
                 if (!blockNodeLowMain.IsLocked()) {
@@ -305,12 +305,12 @@ public class CoasterSuperNode {
                     mainNodeIndex++;
 
                     MapNodes(nodes);
-                    if (snippets != null)
-                        snippets.SetNodeToFollow(mainNode.gameObject);
+                    if (nodeWidgets != null)
+                        nodeWidgets.SetNodeToFollow(mainNode.gameObject);
                 }
             }
         }
-        else if (CoasterTools.GetSpecialtyPieceContainingIndex(indexNode2Low1, pieces) == null && CoasterTools.VerifyIfPointsDistanceIsBelowMin(computer, indexNode2Low1, indexNodeMain, 10f)) {
+        else if (CoasterTools.GetSpecialtyPieceContainingIndex(indexNode2Low1, pieces) == null && CoasterTools.VerifyIfPointsDistanceIsBelowMin(computer, indexNode2Low1, indexNodeMain, CoasterEditor.MinDistanceToMergeNodes)) {
             // A fixed point is never removed; the move is undone instead if it brought the main
             // node closer to it.
             if (indexNode2Low1 < CoasterEditor.NonEditableNodesIndex) {
@@ -324,8 +324,8 @@ public class CoasterSuperNode {
                 // Removing a point below the main node moves it down by one index.
                 mainNodeIndex--;
                 MapNodes(nodes);
-                if (snippets != null)
-                    snippets.SetNodeToFollow(mainNode.gameObject);
+                if (nodeWidgets != null)
+                    nodeWidgets.SetNodeToFollow(mainNode.gameObject);
             }
         }
         //Check if low 3 node is inside the minimum distance
@@ -335,7 +335,7 @@ public class CoasterSuperNode {
             // two lining up.
             indexNode2Low1 = mainNodeIndex - 1;
             indexNode3Low1 = mainNodeIndex - 2;
-            if (CoasterTools.CreateSplinePointIfLargerThanMin(computer, indexNode3Low1, indexNode2Low1, 30f, ref fakeNodeLow, maxBanking, InfluenceOnNeigbors1)) {
+            if (CoasterTools.CreateSplinePointIfLargerThanMin(computer, indexNode3Low1, indexNode2Low1, CoasterEditor.MaxDistanceBetweenNodes, ref fakeNodeLow, maxBanking, InfluenceOnNeigbors1)) {
                 WorldBlock blockNodeLowNode2 = world.GetBlockAtPosition(fakeNodeLow.position);
                 if (blockNodeLowNode2 != null) {
                     if (!blockNodeLowNode2.IsLocked()) {
@@ -345,12 +345,12 @@ public class CoasterSuperNode {
                         CoasterTools.InsertNode(computer, indexNode2Low1, fakeNodeLow, supportsManager, pieces, NodesParent, ref nodes, OnNodeAdded);
                         mainNodeIndex++;
                         MapNodes(nodes);
-                        if (snippets != null)
-                            snippets.SetNodeToFollow(mainNode.gameObject);
+                        if (nodeWidgets != null)
+                            nodeWidgets.SetNodeToFollow(mainNode.gameObject);
                     }
                 }
             }
-            else if (CoasterTools.GetSpecialtyPieceContainingIndex(indexNode3Low1, pieces) == null && CoasterTools.VerifyIfPointsDistanceIsBelowMin(computer, indexNode3Low1, indexNode2Low1, 10f)) {
+            else if (CoasterTools.GetSpecialtyPieceContainingIndex(indexNode3Low1, pieces) == null && CoasterTools.VerifyIfPointsDistanceIsBelowMin(computer, indexNode3Low1, indexNode2Low1, CoasterEditor.MinDistanceToMergeNodes)) {
                 if (indexNode3Low1 < CoasterEditor.NonEditableNodesIndex) {
                     Vector3 distance = points[indexNode3Low1].position - this.mainNode.transform.position;
                     if (distance.sqrMagnitude < (points[indexNode3Low1].position - previousPosition).sqrMagnitude) {
@@ -361,8 +361,8 @@ public class CoasterSuperNode {
                     CoasterTools.RemoveNode(computer, indexNode3Low1, supportsManager, pieces, NodesParent, ref nodes);
                     mainNodeIndex--;
                     MapNodes(nodes);
-                    if (snippets != null)
-                        snippets.SetNodeToFollow(mainNode.gameObject);
+                    if (nodeWidgets != null)
+                        nodeWidgets.SetNodeToFollow(mainNode.gameObject);
                 }
             }
         }
@@ -623,8 +623,8 @@ public class CoasterSuperNode {
     public void AttachWidgets(CoasterNodeWidgets widgets) {
         // The widgets are stored only once a main node exists; otherwise the call has no effect.
         if (mainNode != null) {
-            this.snippets = widgets;
-            snippets.SetNodeToFollow(mainNode.gameObject);
+            this.nodeWidgets = widgets;
+            nodeWidgets.SetNodeToFollow(mainNode.gameObject);
         }
     }
 

@@ -44,10 +44,10 @@ public class CollectionButton : MonoBehaviour {
 			// The button follows its entity's visibility; a hidden entity hides the button too.
 			if (entity.gameObject.activeSelf) {
 				gameObject.SetActive(true);
-				if ((bool)equalImage) equalImage.enabled = ((isOpen) && (isEqual));
-				if ((bool)plusImage) plusImage.enabled = ((isOpen) && (isPlus));
-				if ((bool)openImage) openImage.gameObject.SetActive(((!isOpen) && (isOpenClose)));
-				if ((bool)closeImage) closeImage.gameObject.SetActive((isOpen) && (isOpenClose));
+				if (equalImage) equalImage.enabled = ((isOpen) && (isEqual));
+				if (plusImage) plusImage.enabled = ((isOpen) && (isPlus));
+				if (openImage) openImage.gameObject.SetActive(((!isOpen) && (isOpenClose)));
+				if (closeImage) closeImage.gameObject.SetActive((isOpen) && (isOpenClose));
 				if (isOpenClose) {
 					GetComponent<LayoutElement>().ignoreLayout = false;
 					// The toggle is narrower when open (100) than collapsed (300).
@@ -66,7 +66,7 @@ public class CollectionButton : MonoBehaviour {
 					}
 					// A toggle never needs the badge images, so they are destroyed once; later
 					// passes see them missing and skip this.
-					if ((bool)equalImage && (bool)plusImage) {
+					if (equalImage && plusImage) {
 						Destroy(equalImage.gameObject);
 						Destroy(plusImage.gameObject);
 					}
@@ -75,7 +75,7 @@ public class CollectionButton : MonoBehaviour {
 					GetComponent<LayoutElement>().ignoreLayout = true;
 					// Badge buttons ignore layout and are pinned over their entity instead.
 					RefreshPosition();
-					if ((bool)openImage && (bool)closeImage) {
+					if (openImage && closeImage) {
 						Destroy(openImage.gameObject);
 						Destroy(closeImage.gameObject);
 					}
@@ -106,7 +106,7 @@ public class CollectionButton : MonoBehaviour {
 			}
 			// Collapsed, the coaster entry goes first before the others are stacked; expanded, it
 			// is moved first last of all so it ends up at the front.
-			if ((bool)entityDataCoaster && (!isOpen)) entityDataCoaster.transform.SetAsFirstSibling();
+			if (entityDataCoaster && (!isOpen)) entityDataCoaster.transform.SetAsFirstSibling();
 			if (isOpen) {
 				foreach (var collectionButton in collectionButtons)
 					if (collectionButton.gameObject.activeSelf)
@@ -121,7 +121,7 @@ public class CollectionButton : MonoBehaviour {
 					if ((collectionButton.gameObject.activeSelf) && (!collectionButton.isOpenClose))
 						count ++;
 				}
-				int kount = 0;
+				int stackIndex = 0;
 				float sf = transform.root.GetComponent<Canvas>().scaleFactor;
 				for (int i = collectionButtons.Length - 1; i >= 0; i--) {
 					var collectionButton = collectionButtons[i];
@@ -129,12 +129,12 @@ public class CollectionButton : MonoBehaviour {
 						collectionButton.entity.transform.SetAsFirstSibling();
 						// Spreads entries across 185 scaled units starting 380 left of the toggle;
 						// with 5 entries and sf 1 the offsets are -380, -343, -306, -269, -232.
-						collectionButton.entity.GetComponent<RectTransform>().position = transform.GetComponent<RectTransform>().position + Vector3.right * ((kount * 185 * sf / count)  - (380 * sf));
-						kount++;
+						collectionButton.entity.GetComponent<RectTransform>().position = transform.GetComponent<RectTransform>().position + Vector3.right * ((stackIndex * 185 * sf / count)  - (380 * sf));
+						stackIndex++;
 					}
 				}
 			}
-			if ((bool)entityDataCoaster && (isOpen)) entityDataCoaster.transform.SetAsFirstSibling();
+			if (entityDataCoaster && (isOpen)) entityDataCoaster.transform.SetAsFirstSibling();
 			Refresh(false, false, false, true);
 		}
 	}
