@@ -121,9 +121,9 @@ namespace Evrivik.RCTM.Cardulum
 
 			this.identificationName = cardPackData.identificationName;
 
-			// qwerty scales every count in this pack by player level. The forced blocks, the
+			// cardAmountMultiplier scales every count in this pack by player level. The forced blocks, the
 			// filler and the final total all use the same value, so they stay in proportion.
-			float qwerty = PlayerLevel.GetCardAmountMultiplierForPlayerLevel(cardPackData);
+			float cardAmountMultiplier = PlayerLevel.GetCardAmountMultiplierForPlayerLevel(cardPackData);
 			int cardTotal = 0;
 			int currentCard = 0;
 			int currentAmount = 0;
@@ -133,10 +133,10 @@ namespace Evrivik.RCTM.Cardulum
 			if (cardPackData.forcedCommon > 0)
 			{
 				currentAmount = cardPackData.forcedCommonMultiplier;
-				// Worked example: forcedCommon 2, multiplier 3 and qwerty 1.5 give RoundToInt(2 *
+				// Worked example: forcedCommon 2, multiplier 3 and cardAmountMultiplier 1.5 give RoundToInt(2 *
 				// 1.5 * 3) = 9. The loop below adds card0 x3 and card1 x3, wraps, then adds card0,
 				// card1 and card0 at x1 each, for 9 in total.
-				cardTotal = Mathf.RoundToInt(cardPackData.forcedCommon * qwerty * currentAmount);
+				cardTotal = Mathf.RoundToInt(cardPackData.forcedCommon * cardAmountMultiplier * currentAmount);
 				// tempCards is shared by every block, so it must be cleared before each draw or
 				// earlier picks would be reused.
 				tempCards.Clear();
@@ -147,7 +147,7 @@ namespace Evrivik.RCTM.Cardulum
 					tempCards.Add(CardDatabase.GetWeightedRandomCardOfRarity(CardRarityEnum.Common, cardPackData));
 				}
 
-				// Loop through until our card total qwerty met ...
+				// Loop through until our card total is met ...
 				if (0 < tempCards.Count && tempCards[0] != null)
 				{
 					currentCard = 0;
@@ -179,7 +179,7 @@ namespace Evrivik.RCTM.Cardulum
 			if (cardPackData.forcedRare > 0)
 			{
 				currentAmount = cardPackData.forcedRareMultiplier;
-				cardTotal = Mathf.RoundToInt(cardPackData.forcedRare * qwerty * currentAmount);
+				cardTotal = Mathf.RoundToInt(cardPackData.forcedRare * cardAmountMultiplier * currentAmount);
 				tempCards.Clear();
 
 				// Collect a number of cards to refer from 
@@ -188,7 +188,7 @@ namespace Evrivik.RCTM.Cardulum
 					tempCards.Add(CardDatabase.GetWeightedRandomCardOfRarity(CardRarityEnum.Rare, cardPackData));
 				}
 
-				// Loop through until our card total qwerty met ...
+				// Loop through until our card total is met ...
 				if (0 < tempCards.Count && tempCards[0] != null)
 				{
 					currentCard = 0;
@@ -215,7 +215,7 @@ namespace Evrivik.RCTM.Cardulum
 			if (cardPackData.forcedEpic > 0)
 			{
 				currentAmount = cardPackData.forcedEpicMultiplier;
-				cardTotal = Mathf.RoundToInt(cardPackData.forcedEpic * qwerty * currentAmount);
+				cardTotal = Mathf.RoundToInt(cardPackData.forcedEpic * cardAmountMultiplier * currentAmount);
 				tempCards.Clear();
 
 				// Collect a number of cards to refer from 
@@ -224,7 +224,7 @@ namespace Evrivik.RCTM.Cardulum
 					tempCards.Add(CardDatabase.GetWeightedRandomCardOfRarity(CardRarityEnum.Epic, cardPackData));
 				}
 
-				// Loop through until our card total qwerty met ...
+				// Loop through until our card total is met ...
 				if (0 < tempCards.Count && tempCards[0] != null)
 				{
 					currentCard = 0;
@@ -251,7 +251,7 @@ namespace Evrivik.RCTM.Cardulum
 			if (cardPackData.forcedLegendary > 0)
 			{
 				currentAmount = cardPackData.forcedLegendaryMultiplier;
-				cardTotal = Mathf.RoundToInt(cardPackData.forcedLegendary * qwerty * currentAmount);
+				cardTotal = Mathf.RoundToInt(cardPackData.forcedLegendary * cardAmountMultiplier * currentAmount);
 				tempCards.Clear();
 
 				// Collect a number of cards to refer from 
@@ -260,7 +260,7 @@ namespace Evrivik.RCTM.Cardulum
 					tempCards.Add(CardDatabase.GetWeightedRandomCardOfRarity(CardRarityEnum.Legendary, cardPackData));
 				}
 
-				// Loop through until our card total qwerty met ...
+				// Loop through until our card total is met ...
 				if (0 < tempCards.Count && tempCards[0] != null)
 				{
 					currentCard = 0;
@@ -287,7 +287,7 @@ namespace Evrivik.RCTM.Cardulum
 			if (cardPackData.forcedFlatRide > 0)
 			{
 				currentAmount = cardPackData.forcedFlatRideMultiplier;
-				cardTotal = Mathf.RoundToInt(cardPackData.forcedFlatRide * qwerty * currentAmount);
+				cardTotal = Mathf.RoundToInt(cardPackData.forcedFlatRide * cardAmountMultiplier * currentAmount);
 				tempCards.Clear();
 
 				// Collect a number of cards to refer from 
@@ -298,7 +298,7 @@ namespace Evrivik.RCTM.Cardulum
 					tempCards.Add(CardDatabase.GetWeightedRandomCardOfType<RideData>(CardDatabase.RideDatabase.Cast<BaseCardData>().ToList(), cardPackData));
 				}
 
-				// Loop through until our card total qwerty met ...
+				// Loop through until our card total is met ...
 				if (0 < tempCards.Count && tempCards[0] != null)
 				{
 					currentCard = 0;
@@ -325,7 +325,7 @@ namespace Evrivik.RCTM.Cardulum
 			if (cardPackData.forcedProp > 0)
 			{
 				currentAmount = cardPackData.forcedPropMultiplier;
-				cardTotal = Mathf.RoundToInt(cardPackData.forcedProp * qwerty * currentAmount);
+				cardTotal = Mathf.RoundToInt(cardPackData.forcedProp * cardAmountMultiplier * currentAmount);
 				tempCards.Clear();
 
 				// Collect a number of cards to refer from 
@@ -334,7 +334,7 @@ namespace Evrivik.RCTM.Cardulum
 					tempCards.Add(CardDatabase.GetWeightedRandomCardOfType<PropData>(CardDatabase.PropDatabase.Cast<BaseCardData>().ToList(), cardPackData));
 				}
 
-				// Loop through until our card total qwerty met ...
+				// Loop through until our card total is met ...
 				if (0 < tempCards.Count && tempCards[0] != null)
 				{
 					currentCard = 0;
@@ -361,7 +361,7 @@ namespace Evrivik.RCTM.Cardulum
 			if (cardPackData.forcedResto > 0)
 			{
 				currentAmount = cardPackData.forcedRestoMultiplier;
-				cardTotal = Mathf.RoundToInt(cardPackData.forcedResto * qwerty * currentAmount);
+				cardTotal = Mathf.RoundToInt(cardPackData.forcedResto * cardAmountMultiplier * currentAmount);
 				tempCards.Clear();
 
 				// Collect a number of cards to refer from 
@@ -370,7 +370,7 @@ namespace Evrivik.RCTM.Cardulum
 					tempCards.Add(CardDatabase.GetWeightedRandomCardOfType<RestoData>(CardDatabase.RestoDatabase.Cast<BaseCardData>().ToList(), cardPackData));
 				}
 
-				// Loop through until our card total qwerty met ...
+				// Loop through until our card total is met ...
 				if (0 < tempCards.Count && tempCards[0] != null)
 				{
 					currentCard = 0;
@@ -397,7 +397,7 @@ namespace Evrivik.RCTM.Cardulum
 			if (cardPackData.forcedShop > 0)
 			{
 				currentAmount = cardPackData.forcedShopMultiplier;
-				cardTotal = Mathf.RoundToInt(cardPackData.forcedShop * qwerty * currentAmount);
+				cardTotal = Mathf.RoundToInt(cardPackData.forcedShop * cardAmountMultiplier * currentAmount);
 				tempCards.Clear();
 
 				// Collect a number of cards to refer from 
@@ -406,7 +406,7 @@ namespace Evrivik.RCTM.Cardulum
 					tempCards.Add(CardDatabase.GetWeightedRandomCardOfType<ShopData>(CardDatabase.ShopDatabase.Cast<BaseCardData>().ToList(), cardPackData));
 				}
 
-				// Loop through until our card total qwerty met ...
+				// Loop through until our card total is met ...
 				if (0 < tempCards.Count && tempCards[0] != null)
 				{
 					currentCard = 0;
@@ -433,7 +433,7 @@ namespace Evrivik.RCTM.Cardulum
 			if (cardPackData.forcedUtilities > 0)
 			{
 				currentAmount = cardPackData.forcedUtilitiesMultiplier;
-				cardTotal = Mathf.RoundToInt(cardPackData.forcedUtilities * qwerty * currentAmount);
+				cardTotal = Mathf.RoundToInt(cardPackData.forcedUtilities * cardAmountMultiplier * currentAmount);
 				tempCards.Clear();
 
 				// Collect a number of cards to refer from 
@@ -442,7 +442,7 @@ namespace Evrivik.RCTM.Cardulum
 					tempCards.Add(CardDatabase.GetWeightedRandomCardOfType<BaseParkEntityData>(CardDatabase.UtilityDatabase.Cast<BaseCardData>().ToList(), cardPackData));
 				}
 
-				// Loop through until our card total qwerty met ...
+				// Loop through until our card total is met ...
 				if (0 < tempCards.Count && tempCards[0] != null)
 				{
 					currentCard = 0;
@@ -478,7 +478,7 @@ namespace Evrivik.RCTM.Cardulum
 				cardCache.Add(CardDatabase.GetCardByIdentificationName(CardDatabase.coasterRecipeDatabase[i].card));
 			}
 
-			List<BaseCardData> cardCacheB = new List<BaseCardData>();
+			List<BaseCardData> nonRecipeStations = new List<BaseCardData>();
 
 			// Track all our coaster stations that are NOT artifacts ...
 			for (int i = 0, count = CardDatabase.CoasterStationDatabase.Count; i < count; i++)
@@ -488,11 +488,11 @@ namespace Evrivik.RCTM.Cardulum
 				// object the recipe lookup returned.
 				if (!cardCache.Contains(entity))
 				{
-					cardCacheB.Add(entity);
+					nonRecipeStations.Add(entity);
 				}
 			}
 
-			List<BaseCardData> cardCacheC = new List<BaseCardData>();
+			List<BaseCardData> nonRecipeTrains = new List<BaseCardData>();
 
 			// Track all our coaster trains that are NOT atifacts ...
 			for (int i = 0, count = CardDatabase.CoasterTrainDatabase.Count; i < count; i++)
@@ -500,7 +500,7 @@ namespace Evrivik.RCTM.Cardulum
 				BaseCardData entity = CardDatabase.CoasterTrainDatabase[i];
 				if (!cardCache.Contains(entity))
 				{
-					cardCacheC.Add(entity);
+					nonRecipeTrains.Add(entity);
 				}
 			}
 
@@ -510,7 +510,7 @@ namespace Evrivik.RCTM.Cardulum
 			if (cardPackData.forcedBaseSet > 0)
 			{
 				currentAmount = cardPackData.forcedBaseSetMultiplier;
-				cardTotal = Mathf.RoundToInt(cardPackData.forcedBaseSet * qwerty * currentAmount);
+				cardTotal = Mathf.RoundToInt(cardPackData.forcedBaseSet * cardAmountMultiplier * currentAmount);
 				tempCards.Clear();
 
 				// Collect a number of cards to refer from 
@@ -520,7 +520,7 @@ namespace Evrivik.RCTM.Cardulum
 					tempCards.Add(CardDatabase.GetWeightedRandomCardOfType<BaseCardData>(cardCache, cardPackData));
 				}
 
-				// Loop through until our card total qwerty met ...
+				// Loop through until our card total is met ...
 				if (0 < tempCards.Count && tempCards[0] != null)
 				{
 					currentCard = 0;
@@ -547,7 +547,7 @@ namespace Evrivik.RCTM.Cardulum
 			if (cardPackData.forcedBlueprint > 0)
 			{
 				currentAmount = cardPackData.forcedBlueprintMultiplier;
-				cardTotal = Mathf.RoundToInt(cardPackData.forcedBlueprint * qwerty * currentAmount);
+				cardTotal = Mathf.RoundToInt(cardPackData.forcedBlueprint * cardAmountMultiplier * currentAmount);
 				tempCards.Clear();
 
 				// Collect a number of cards to refer from 
@@ -556,7 +556,7 @@ namespace Evrivik.RCTM.Cardulum
 					tempCards.Add(CardDatabase.GetWeightedRandomCardOfType<CoasterStationData>(CardDatabase.BlueprintCoasterDatabase.Cast<BaseCardData>().ToList(), cardPackData));
 				}
 
-				// Loop through until our card total qwerty met ...
+				// Loop through until our card total is met ...
 				if (0 < tempCards.Count && tempCards[0] != null)
 				{
 					currentCard = 0;
@@ -583,7 +583,7 @@ namespace Evrivik.RCTM.Cardulum
 			if (cardPackData.forcedColor > 0)
 			{
 				currentAmount = cardPackData.forcedColorMultiplier;
-				cardTotal = Mathf.RoundToInt(cardPackData.forcedColor * qwerty * currentAmount);
+				cardTotal = Mathf.RoundToInt(cardPackData.forcedColor * cardAmountMultiplier * currentAmount);
 				tempCards.Clear();
 
 				// Collect a number of cards to refer from 
@@ -592,7 +592,7 @@ namespace Evrivik.RCTM.Cardulum
 					tempCards.Add(CardDatabase.GetWeightedRandomCardOfType<CoasterColorData>(CardDatabase.CoasterColorDatabase.Cast<BaseCardData>().ToList(), cardPackData));
 				}
 
-				// Loop through until our card total qwerty met ...
+				// Loop through until our card total is met ...
 				if (0 < tempCards.Count && tempCards[0] != null)
 				{
 					currentCard = 0;
@@ -619,7 +619,7 @@ namespace Evrivik.RCTM.Cardulum
 			if (cardPackData.forcedSpecialnsert > 0)
 			{
 				currentAmount = cardPackData.forcedSpecialnsertMultiplier;
-				cardTotal = Mathf.RoundToInt(cardPackData.forcedSpecialnsert * qwerty * currentAmount);
+				cardTotal = Mathf.RoundToInt(cardPackData.forcedSpecialnsert * cardAmountMultiplier * currentAmount);
 				tempCards.Clear();
 
 				// Collect a number of cards to refer from 
@@ -628,7 +628,7 @@ namespace Evrivik.RCTM.Cardulum
 					tempCards.Add(CardDatabase.GetWeightedRandomCardOfType<CoasterSpecialInsertData>(CardDatabase.CoasterSpecialInsertDatabase.Cast<BaseCardData>().ToList(), cardPackData));
 				}
 
-				// Loop through until our card total qwerty met ...
+				// Loop through until our card total is met ...
 				if (0 < tempCards.Count && tempCards[0] != null)
 				{
 					currentCard = 0;
@@ -655,18 +655,18 @@ namespace Evrivik.RCTM.Cardulum
 			if (cardPackData.forcedStation > 0)
 			{
 				currentAmount = cardPackData.forcedStationMultiplier;
-				cardTotal = Mathf.RoundToInt(cardPackData.forcedStation * qwerty * currentAmount);
+				cardTotal = Mathf.RoundToInt(cardPackData.forcedStation * cardAmountMultiplier * currentAmount);
 				tempCards.Clear();
 
 				// Collect a number of cards to refer from 
 				for (int i = 0, count = cardPackData.forcedStation; i < count; i++)
 				{
-					// Stations come from cardCacheB, so recipe stations never appear through
+					// Stations come from nonRecipeStations, so recipe stations never appear through
 					// forcedStation.
-					tempCards.Add(CardDatabase.GetWeightedRandomCardOfType<CoasterStationData>(cardCacheB, cardPackData));
+					tempCards.Add(CardDatabase.GetWeightedRandomCardOfType<CoasterStationData>(nonRecipeStations, cardPackData));
 				}
 
-				// Loop through until our card total qwerty met ...
+				// Loop through until our card total is met ...
 				if (0 < tempCards.Count && tempCards[0] != null)
 				{
 					currentCard = 0;
@@ -693,18 +693,18 @@ namespace Evrivik.RCTM.Cardulum
 			if (cardPackData.forcedTrain > 0)
 			{
 				currentAmount = cardPackData.forcedTrainMultiplier;
-				cardTotal = Mathf.RoundToInt(cardPackData.forcedTrain * qwerty * currentAmount);
+				cardTotal = Mathf.RoundToInt(cardPackData.forcedTrain * cardAmountMultiplier * currentAmount);
 				tempCards.Clear();
 
 				// Collect a number of cards to refer from 
 				for (int i = 0, count = cardPackData.forcedTrain; i < count; i++)
 				{
-					// Trains come from cardCacheC, so recipe trains never appear through
+					// Trains come from nonRecipeTrains, so recipe trains never appear through
 					// forcedTrain.
-					tempCards.Add(CardDatabase.GetWeightedRandomCardOfType<CoasterTrainData>(cardCacheC, cardPackData));
+					tempCards.Add(CardDatabase.GetWeightedRandomCardOfType<CoasterTrainData>(nonRecipeTrains, cardPackData));
 				}
 
-				// Loop through until our card total qwerty met ...
+				// Loop through until our card total is met ...
 				if (0 < tempCards.Count && tempCards[0] != null)
 				{
 					currentCard = 0;
@@ -736,8 +736,8 @@ namespace Evrivik.RCTM.Cardulum
 
 			// The fill or trim must come after every forced addition, because GetTotalCards
 			// measures what the forced rules already put in the pack.
-			int packCardTotal = Mathf.RoundToInt(cardPackData.total * qwerty);
-			// Worked example: total 10, qwerty 1.5 and 12 forced cards give 15 - 12 = 3 to fill.
+			int packCardTotal = Mathf.RoundToInt(cardPackData.total * cardAmountMultiplier);
+			// Worked example: total 10, cardAmountMultiplier 1.5 and 12 forced cards give 15 - 12 = 3 to fill.
 			// With 17 forced cards the result is -2, and Common entries are trimmed instead.
 			int amountToFill = packCardTotal - GetTotalCards(); // Find number of cards needed to fill minimum ... (or remove .. dupe filtering .. etc)
 
@@ -788,7 +788,7 @@ namespace Evrivik.RCTM.Cardulum
 						tempCards.Add(entitiesToFill[UnityEngine.Random.Range(0, entitiesToFill.Count)]);
 					}
 
-					// Loop through until our card total qwerty met ...
+					// Loop through until our card total is met ...
 					if (0 < tempCards.Count && tempCards[0] != null)
 					{
 						currentCard = 0;
