@@ -781,7 +781,7 @@ namespace Evrivik.RCTM.Cardulum
 					// Collect a number of cards to refer from 
 					for (int i = 0, count = cardPackData.maxFillerAmount; i < count; i++)
 					{
-						// maxFillerAmount caps how many distinct filler picks are made. Picks can
+						// maxFillerAmount caps how many filler picks are made. Picks can
 						// repeat, since Random.Range with ints excludes the upper bound but is
 						// drawn independently each time. A value of 0 leaves tempCards empty and
 						// no filler is added.
