@@ -166,7 +166,7 @@ namespace Evrivik.RCTM.Social
 				return;
 			}
 	
-			for (int i = 0, oi = saveData.playerID.Count; i < oi; i++)
+			for (int i = 0, count = saveData.playerID.Count; i < count; i++)
 			{
 				this.mappingPlayerIDToDateTime.Add(saveData.playerID[i], saveData.dateTimes[i]);
 			}
