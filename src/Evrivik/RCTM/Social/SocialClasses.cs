@@ -117,8 +117,7 @@ namespace Evrivik.RCTM.Social
 			Coins = Wallet.Instance.SoftCurrency;
 			Tickets = Wallet.Instance.HardCurrency;
 
-			var data = SaveData<PlayerBasicInfo, PlayerBasicInfoSaveData>.CreateSaveDataObject(this);
-		    data.Save();
+			SaveData<PlayerBasicInfo, PlayerBasicInfoSaveData>.CreateSaveDataObject(this).Save();
 		}
 
 		/// <summary>
@@ -189,8 +188,7 @@ namespace Evrivik.RCTM.Social
 	
 			mappingPlayerIDToDateTime[playerID] = JsonUtilityX.DateTime2String(dateTime);
 	
-			var data = SaveData<PlayerGiftingInfo, PlayerGiftingInfoSaveData>.CreateSaveDataObject(this);
-		    data.Save();
+			SaveData<PlayerGiftingInfo, PlayerGiftingInfoSaveData>.CreateSaveDataObject(this).Save();
 		}
 	
 		public bool CanGiftPlayer(FriendInfo frendInfo)
