@@ -157,7 +157,7 @@ public class Train : MonoBehaviour
         
         // This is the spline length in world units; the loop below takes one sample per unit, so a
         // track 120 long gives 121 points.
-        double totalPercent = computer.CalculateLength(0, 1, 1, null);
+        double totalLength = computer.CalculateLength(0, 1, 1, null);
         Matrix4x4 worldToLocalMatrix = transform.worldToLocalMatrix;
 
         if (substitute != null)
@@ -170,7 +170,7 @@ public class Train : MonoBehaviour
             TrackPoint newTrackPoint = new TrackPoint(worldToLocalMatrix * (firstPoint.position.toVector4(1.0f)), worldToLocalMatrix * firstPoint.direction, worldToLocalMatrix * firstPoint.normal);
             trackPoints.Add(newTrackPoint);
 
-            for (int i = 1; i <= totalPercent; ++i)
+            for (int i = 1; i <= totalLength; ++i)
             {
                 substitute.SetDistance(i);
                 TrackPoint newPoint = new TrackPoint(worldToLocalMatrix * (substitute.followResult.position.toVector4(1.0f)), worldToLocalMatrix * substitute.followResult.direction, worldToLocalMatrix * substitute.followResult.normal);
@@ -199,7 +199,7 @@ public class Train : MonoBehaviour
                    
                     // A spline of zero length leaves the follower's own settings as they are; in
                     // every case it is disabled, because Update places the wagons itself.
-                    if (totalPercent != 0)
+                    if (totalLength != 0)
                     {
                         splineUser.autoFollow = false;
                         splineUser.updateMethod = SplineUser.UpdateMethod.Update;
@@ -382,7 +382,7 @@ public class Train : MonoBehaviour
         float maxBanking = float.MinValue;
         float averageBanking = 0f;
 
-        bool temp = false;
+        bool inDrop = false;
 
         // Skips the points before NonEditableNodesIndex and the last point, since on a closed
         // spline the last point repeats the first.
@@ -420,16 +420,16 @@ public class Train : MonoBehaviour
                     totalAirTime++;
                 }
 
-                // temp remembers that a drop is under way, so a long descent counts once; it
+                // inDrop remembers that a drop is under way, so a long descent counts once; it
                 // clears when the track stops going down.
-                if (!temp && pointPos.y + speedMetersPerPoint * MinDistanceForDrop < previousPointPos.y)
+                if (!inDrop && pointPos.y + speedMetersPerPoint * MinDistanceForDrop < previousPointPos.y)
                 {
                     totalDrops++;
-                    temp = true;
+                    inDrop = true;
                 }
-                else if (temp && previousPointPos.y <= pointPos.y)
+                else if (inDrop && previousPointPos.y <= pointPos.y)
                 {
-                    temp = false;
+                    inDrop = false;
                 }
             }
 
