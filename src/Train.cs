@@ -458,10 +458,8 @@ public class Train : MonoBehaviour
         int trackArrayTestLength = trackPoints.Count;
         float tickDt = 0.1f;
 
-        TrackPoint startPoint = trackPoints[0];
-        float currentHeightLoop = startPoint.position.y;
-        TrackPoint initialTrackpoint = trackPoints[0];
-        float previousHeightLoop = initialTrackpoint.position.y;
+        float currentHeightLoop = trackPoints[0].position.y;
+        float previousHeightLoop = trackPoints[0].position.y;
         float currentTestSpeed = 0.0f;
         float previousTestSpeed = 0.0f;
         float averagedTestSpeed = 0.0f;
@@ -539,7 +537,7 @@ public class Train : MonoBehaviour
         resultTrackParameters.averageSpeed = averagedTestSpeed;
         resultTrackParameters.drops = totalDrops;
         resultTrackParameters.duration = totalTestDuration;
-        resultTrackParameters.length = (float)totalDistance;
+        resultTrackParameters.length = totalDistance;
 
         resultTrackParameters.completed = true;
         return resultTrackParameters;
