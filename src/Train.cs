@@ -474,8 +474,8 @@ public class Train : MonoBehaviour
         Matrix4x4 localToWorldMatrix = transform.localToWorldMatrix;
 
         // Runs the same speed model as Update on a fixed 0.1 step, from index 0 with no wrapping,
-        // until the position passes the last point; the duration is the number of steps after the
-        // first.
+        // until the position passes the last point; the duration adds tickDt (0.1) for every step
+        // after the first.
         while (trackArrayTestIndex < trackArrayTestLength)
         {
             previousWagonPos = unroundedWagonPos;
