@@ -125,12 +125,12 @@ public class DailyReward : MonoBehaviour
 
   public void OnVideoCompletedEvent(bool wasUnityAd)
   {
-    string str = !wasUnityAd ? "VideoAdTapjoy" : "VideoAdUnity";
+    string videoAdNetwork = !wasUnityAd ? "VideoAdTapjoy" : "VideoAdUnity";
     AnalyticsWrapper.SendEvent(AnalyticsConstants.VideoAdSeenEventName, new Dictionary<string, object>()
     {
       {
         "videoAdNetwork",
-        (object) str
+        (object) videoAdNetwork
       },
       {
         "videoAdFeature",
@@ -250,28 +250,28 @@ public class DailyReward : MonoBehaviour
   /// </summary>
   private TimeSpan? GetNextDailyRewardTime()
   {
-    TimeSpan? nullable1 = new TimeSpan?();
-    DateTime? dateTime1 = TimeManager.Instance.GetDateTime();
-    if (dateTime1.HasValue)
+    TimeSpan? timeLeft = new TimeSpan?();
+    DateTime? now = TimeManager.Instance.GetDateTime();
+    if (now.HasValue)
     {
       DateTime? rewardDateTime = Account.Instance.LastDailyRewardDateTime;
       if (rewardDateTime.HasValue)
       {
         DateTime dateTime2 = Account.Instance.LastDailyRewardDateTime.Value;
-        nullable1 = new TimeSpan?(dateTime2.AddHours((double) SimulationParameters.GetDailyRewardTimeIntervalInHours()).Subtract(dateTime1.Value));
+        timeLeft = new TimeSpan?(dateTime2.AddHours((double) SimulationParameters.GetDailyRewardTimeIntervalInHours()).Subtract(now.Value));
         // A remainder longer than the interval means the stored time is in the future, such as
         // after a clock change, so it is reset to now.
-        if (nullable1.Value.TotalHours > (double) SimulationParameters.GetDailyRewardTimeIntervalInHours())
+        if (timeLeft.Value.TotalHours > (double) SimulationParameters.GetDailyRewardTimeIntervalInHours())
         {
-          Account.Instance.LastDailyRewardDateTime = dateTime1;
+          Account.Instance.LastDailyRewardDateTime = now;
           DateTime dateTime3 = Account.Instance.LastDailyRewardDateTime.Value;
-          nullable1 = new TimeSpan?(dateTime3.AddHours((double) SimulationParameters.GetDailyRewardTimeIntervalInHours()).Subtract(dateTime1.Value));
+          timeLeft = new TimeSpan?(dateTime3.AddHours((double) SimulationParameters.GetDailyRewardTimeIntervalInHours()).Subtract(now.Value));
         }
       }
       else
-        nullable1 = new TimeSpan?(new TimeSpan());
+        timeLeft = new TimeSpan?(new TimeSpan());
     }
-    return nullable1;
+    return timeLeft;
   }
 
   /// <summary>
@@ -280,19 +280,19 @@ public class DailyReward : MonoBehaviour
   private TimeSpan? GetNextVideoRewardTime()
   {
     TimeSpan? rewardTime = new TimeSpan?();
-    DateTime? dateTime1 = TimeManager.Instance.GetDateTime();
-    if (dateTime1.HasValue)
+    DateTime? now = TimeManager.Instance.GetDateTime();
+    if (now.HasValue)
     {
       DateTime? rewardDateTime = Account.Instance.LastVideoRewardDateTime;
       if (rewardDateTime.HasValue)
       {
         DateTime dateTime2 = Account.Instance.LastVideoRewardDateTime.Value;
-        rewardTime = new TimeSpan?(dateTime2.AddMinutes((double) SimulationParameters.GetVideoRewardTimeIntervalInMinutes()).Subtract(dateTime1.Value));
+        rewardTime = new TimeSpan?(dateTime2.AddMinutes((double) SimulationParameters.GetVideoRewardTimeIntervalInMinutes()).Subtract(now.Value));
         if (rewardTime.Value.TotalMinutes > (double) SimulationParameters.GetVideoRewardTimeIntervalInMinutes())
         {
-          Account.Instance.LastVideoRewardDateTime = dateTime1;
+          Account.Instance.LastVideoRewardDateTime = now;
           DateTime dateTime3 = Account.Instance.LastVideoRewardDateTime.Value;
-          rewardTime = new TimeSpan?(dateTime3.AddMinutes((double) SimulationParameters.GetVideoRewardTimeIntervalInMinutes()).Subtract(dateTime1.Value));
+          rewardTime = new TimeSpan?(dateTime3.AddMinutes((double) SimulationParameters.GetVideoRewardTimeIntervalInMinutes()).Subtract(now.Value));
         }
       }
       else
