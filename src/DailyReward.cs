@@ -44,9 +44,9 @@ public class DailyReward : MonoBehaviour
   public void Update()
   {
     // Refreshes at most once per second after the first frame.
-    if (!this.firstUpdate && (double) Time.time < (double) this.nextTime)
+    if (!this.firstUpdate && Time.time < this.nextTime)
       return;
-    if ((bool) ((UnityEngine.Object) this.button) && (bool) ((UnityEngine.Object) this.counter))
+    if (this.button && this.counter)
     {
       TimeSpan? dailyRewardTime = this.GetNextDailyRewardTime();
       // While the daily pack is still counting down, the video pack is offered if videos can play
@@ -69,7 +69,7 @@ public class DailyReward : MonoBehaviour
             this.videoIcon.color = Color.gray;
             // The countdown is shown as whole minutes and the seconds part, e.g. 90.5 seconds
             // shows as 1 and 30.
-            this.counter.text = string.Format(Localization.Instance.GetLocalizedString("view__main_hud__video_pack__counter_message"), (object) (int) rewardTime.Value.TotalMinutes, (object) rewardTime.Value.Seconds);
+            this.counter.text = string.Format(Localization.Instance.GetLocalizedString("view__main_hud__video_pack__counter_message"), (int) rewardTime.Value.TotalMinutes, rewardTime.Value.Seconds);
           }
           else if (rewardTime.HasValue)
           {
@@ -92,7 +92,7 @@ public class DailyReward : MonoBehaviour
           this.icon.enabled = true;
           this.icon.color = Color.gray;
           // TotalHours is truncated, so 25h30m shows as 25 and 30.
-          this.counter.text = string.Format(Localization.Instance.GetLocalizedString("view__main_hud__free_pack__counter_message"), (object) (int) dailyRewardTime.Value.TotalHours, (object) dailyRewardTime.Value.Minutes);
+          this.counter.text = string.Format(Localization.Instance.GetLocalizedString("view__main_hud__free_pack__counter_message"), (int) dailyRewardTime.Value.TotalHours, dailyRewardTime.Value.Minutes);
           this.icon.GetComponent<JumpingFeedback>().enabled = false;
           this.videoIcon.enabled = false;
           this.videoIcon.GetComponent<JumpingFeedback>().enabled = false;
@@ -130,11 +130,11 @@ public class DailyReward : MonoBehaviour
     {
       {
         "videoAdNetwork",
-        (object) videoAdNetwork
+        videoAdNetwork
       },
       {
         "videoAdFeature",
-        (object) "FreePack"
+        "FreePack"
       }
     });
     // A null time marks a video reward, so the daily timer is not reset.
@@ -156,10 +156,10 @@ public class DailyReward : MonoBehaviour
         gameDialog.acceptButtonString = instance.GetLocalizedString("generic__yes");
         gameDialog.acceptButtonCallback = new GameDialogCallback(this.PlayVideo);
         gameDialog.closeButtonCallback = new GameDialogCallback(this.DismissedVideoAdPopup);
-        ViewManager.Instance.AddView((IComparable) GameDialogView.VIEW_ID, (object) gameDialog);
+        ViewManager.Instance.AddView(GameDialogView.VIEW_ID, gameDialog);
       }
       else
-        this.PlayVideo((object) null);
+        this.PlayVideo(null);
     }
     else
     {
@@ -178,7 +178,7 @@ public class DailyReward : MonoBehaviour
     {
       {
         "acceptVideoAdAnswer",
-        (object) "Yes"
+        "Yes"
       }
     });
   }
@@ -189,7 +189,7 @@ public class DailyReward : MonoBehaviour
     {
       {
         "acceptVideoAdAnswer",
-        (object) "No"
+        "No"
       }
     });
   }
@@ -200,7 +200,7 @@ public class DailyReward : MonoBehaviour
     WaitForSeconds waitForSecondsInstance = new WaitForSeconds(1f);
     // Polls once a second until the connection check reports done.
     while (!ConnectionManager.checkingDone)
-      yield return (object) waitForSecondsInstance;
+      yield return waitForSecondsInstance;
     if (!ConnectionManager.hasInternetConnection)
       ParkManager.currentParkManager.CloseGame(Localization.Instance.GetLocalizedString("error_no_internet_connection"), "DailyReward:DismissedVideoAdPopup");
     else if (RewardVideosManager.Instance.CanPlayVideos())
@@ -235,13 +235,13 @@ public class DailyReward : MonoBehaviour
       // The same key hash is used to cancel and schedule, so only one pack reminder is ever
       // pending.
       NotificationsManager.Instance.CancelNotification("pushnotes__pack".GetHashCode());
-      NotificationsManager.Instance.ScheduleNotification(time.Value.AddHours((double) SimulationParameters.GetDailyRewardTimeIntervalInHours()), Localization.Instance.GetLocalizedString("pushnotes__pack"), "pushnotes__pack".GetHashCode());
+      NotificationsManager.Instance.ScheduleNotification(time.Value.AddHours(SimulationParameters.GetDailyRewardTimeIntervalInHours()), Localization.Instance.GetLocalizedString("pushnotes__pack"), "pushnotes__pack".GetHashCode());
     }
     else
       Account.Instance.DailyRewardVideoShown = true;
     CardPack cardPack = new CardPack();
     cardPack.Generate(cardPackOfPackId);
-    EventSystem.Dispatch<UIEvent>(UIEvent.OpenPackPressed, (object) cardPack, (object) false);
+    EventSystem.Dispatch<UIEvent>(UIEvent.OpenPackPressed, cardPack, false);
   }
 
   /// <summary>
@@ -254,18 +254,15 @@ public class DailyReward : MonoBehaviour
     DateTime? now = TimeManager.Instance.GetDateTime();
     if (now.HasValue)
     {
-      DateTime? rewardDateTime = Account.Instance.LastDailyRewardDateTime;
-      if (rewardDateTime.HasValue)
+      if (Account.Instance.LastDailyRewardDateTime.HasValue)
       {
-        DateTime dateTime2 = Account.Instance.LastDailyRewardDateTime.Value;
-        timeLeft = new TimeSpan?(dateTime2.AddHours((double) SimulationParameters.GetDailyRewardTimeIntervalInHours()).Subtract(now.Value));
+        timeLeft = new TimeSpan?(Account.Instance.LastDailyRewardDateTime.Value.AddHours(SimulationParameters.GetDailyRewardTimeIntervalInHours()).Subtract(now.Value));
         // A remainder longer than the interval means the stored time is in the future, such as
         // after a clock change, so it is reset to now.
-        if (timeLeft.Value.TotalHours > (double) SimulationParameters.GetDailyRewardTimeIntervalInHours())
+        if (timeLeft.Value.TotalHours > SimulationParameters.GetDailyRewardTimeIntervalInHours())
         {
           Account.Instance.LastDailyRewardDateTime = now;
-          DateTime dateTime3 = Account.Instance.LastDailyRewardDateTime.Value;
-          timeLeft = new TimeSpan?(dateTime3.AddHours((double) SimulationParameters.GetDailyRewardTimeIntervalInHours()).Subtract(now.Value));
+          timeLeft = new TimeSpan?(Account.Instance.LastDailyRewardDateTime.Value.AddHours(SimulationParameters.GetDailyRewardTimeIntervalInHours()).Subtract(now.Value));
         }
       }
       else
@@ -283,16 +280,13 @@ public class DailyReward : MonoBehaviour
     DateTime? now = TimeManager.Instance.GetDateTime();
     if (now.HasValue)
     {
-      DateTime? rewardDateTime = Account.Instance.LastVideoRewardDateTime;
-      if (rewardDateTime.HasValue)
+      if (Account.Instance.LastVideoRewardDateTime.HasValue)
       {
-        DateTime dateTime2 = Account.Instance.LastVideoRewardDateTime.Value;
-        rewardTime = new TimeSpan?(dateTime2.AddMinutes((double) SimulationParameters.GetVideoRewardTimeIntervalInMinutes()).Subtract(now.Value));
-        if (rewardTime.Value.TotalMinutes > (double) SimulationParameters.GetVideoRewardTimeIntervalInMinutes())
+        rewardTime = new TimeSpan?(Account.Instance.LastVideoRewardDateTime.Value.AddMinutes(SimulationParameters.GetVideoRewardTimeIntervalInMinutes()).Subtract(now.Value));
+        if (rewardTime.Value.TotalMinutes > SimulationParameters.GetVideoRewardTimeIntervalInMinutes())
         {
           Account.Instance.LastVideoRewardDateTime = now;
-          DateTime dateTime3 = Account.Instance.LastVideoRewardDateTime.Value;
-          rewardTime = new TimeSpan?(dateTime3.AddMinutes((double) SimulationParameters.GetVideoRewardTimeIntervalInMinutes()).Subtract(now.Value));
+          rewardTime = new TimeSpan?(Account.Instance.LastVideoRewardDateTime.Value.AddMinutes(SimulationParameters.GetVideoRewardTimeIntervalInMinutes()).Subtract(now.Value));
         }
       }
       else
