@@ -146,10 +146,10 @@ public class DailyReward : MonoBehaviour
     // The visible video icon is what tells the tap apart as a video reward or a daily claim.
     if (this.videoIcon.enabled)
     {
-      if (!PlayerPrefsX.GetBool("AlreadySeenVideoReward"))
+      if (!PlayerPrefsX.GetBool(SHOW_VIDEO_ADD_CONFIRMATION_MESSAGE_PREF_KEY))
       {
         // Marked as seen before the dialog opens, so it shows only once even if it is dismissed.
-        PlayerPrefsX.SetBool("AlreadySeenVideoReward", true);
+        PlayerPrefsX.SetBool(SHOW_VIDEO_ADD_CONFIRMATION_MESSAGE_PREF_KEY, true);
         Localization instance = Localization.Instance;
         GameDialog gameDialog = new GameDialog(instance.GetLocalizedString("video_ad__confirmation__message"));
         gameDialog.title = instance.GetLocalizedString("video_ad__confirmation__title");
@@ -234,8 +234,8 @@ public class DailyReward : MonoBehaviour
       Account.Instance.DailyRewardVideoShown = false;
       // The same key hash is used to cancel and schedule, so only one pack reminder is ever
       // pending.
-      NotificationsManager.Instance.CancelNotification("pushnotes__pack".GetHashCode());
-      NotificationsManager.Instance.ScheduleNotification(time.Value.AddHours(SimulationParameters.GetDailyRewardTimeIntervalInHours()), Localization.Instance.GetLocalizedString("pushnotes__pack"), "pushnotes__pack".GetHashCode());
+      NotificationsManager.Instance.CancelNotification(PACK_NOTIFICATION.GetHashCode());
+      NotificationsManager.Instance.ScheduleNotification(time.Value.AddHours(SimulationParameters.GetDailyRewardTimeIntervalInHours()), Localization.Instance.GetLocalizedString(PACK_NOTIFICATION), PACK_NOTIFICATION.GetHashCode());
     }
     else
       Account.Instance.DailyRewardVideoShown = true;
