@@ -833,7 +833,7 @@ namespace Evrivik.RCTM.Social
                 request = new UpdateUserDataRequest()
                 {
                     Data = new Dictionary<string, string>(playfabData),
-                    Permission = (!IsPrivate) ? (UserDataPermission?)(UserDataPermission.Public) : UserDataPermission.Private
+                    Permission = (!IsPrivate) ? UserDataPermission.Public : UserDataPermission.Private
                 };
 
             }
@@ -1075,9 +1075,8 @@ namespace Evrivik.RCTM.Social
                     if (numberOfTries > 0)
                     {
 
-                        string userPlayfabId_ = userPlayfabID;
                         numberOfTries = numberOfTries - 1;
-                        CoroutineRunner.RunCoroutine(GetPlayfabUserData(userPlayfabId_, numberOfTries));
+                        CoroutineRunner.RunCoroutine(GetPlayfabUserData(userPlayfabID, numberOfTries));
                     }
                     else
                     {
@@ -1092,9 +1091,8 @@ namespace Evrivik.RCTM.Social
 
                 if (numberOfTries > 0)
                 {
-                    string userPlayfabId_ = userPlayfabID;
                     numberOfTries = numberOfTries - 1;
-                    CoroutineRunner.RunCoroutine(GetPlayfabUserData(userPlayfabId_, numberOfTries));
+                    CoroutineRunner.RunCoroutine(GetPlayfabUserData(userPlayfabID, numberOfTries));
                 }
                 else
                 {
