@@ -1105,7 +1105,7 @@ namespace Evrivik.RCTM.Social
         private void CopyPlayerBasicInfoFromUserSave()
         {
             var playerBasicInfoData = new PlayerBasicInfoSaveData();
-            var loadedDataString = SaveManager.SaveManager.LoadBySaveDataName("PlayerBasicInfoSaveData.gd");
+            var loadedDataString = SaveManager.SaveManager.LoadBySaveDataName(PlayerBasicInfo.PlayerBasicInfoSaveKey);
             if (loadedDataString.Length > 0)
             {
                 JsonUtility.FromJsonOverwrite(loadedDataString, playerBasicInfoData);
@@ -1689,7 +1689,7 @@ namespace Evrivik.RCTM.Social
                 checksum = string.Empty;
             }
             string PlayfabID = this.PlayerBasicInfo.PlayfabId;
-            if (PlayfabID != null && PlayfabID != "N/A")
+            if (PlayfabID != null && PlayfabID != PlayerBasicInfo.UnknownPlayerId)
             {
                 PlayerPrefs.SetString(PLAYER_SAVE_GAME_PLAYER_ID_KEY, PlayfabID);
             }
@@ -1758,7 +1758,7 @@ namespace Evrivik.RCTM.Social
 
         private IEnumerator TrackPlayfabIdChanges(string oldValue, string newValue)
         {
-            if (oldValue != "N/A" && newValue != "N/A")
+            if (oldValue != PlayerBasicInfo.UnknownPlayerId && newValue != PlayerBasicInfo.UnknownPlayerId)
             {
 
                 float currentWaitBetweenGetUserDataCalled = Time.unscaledTime - lastTimeGetUserDataCalled;
