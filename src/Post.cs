@@ -384,8 +384,7 @@ public class Post : System.IDisposable
 
     private void SetPostPrefabsByCoasterType(CoasterTypeEnum coasterType)
     {
-        CoasterTypeEnum type = coasterType;
-        switch (type)
+        switch (coasterType)
         {
             case CoasterTypeEnum.Metallic:
                 this.postPrefab = Post.PostPrefabMetallic;
