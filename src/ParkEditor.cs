@@ -753,8 +753,7 @@ public class ParkEditor : IEventObserver
 		}
 		else if (gameEvent is UIEvent)
 		{
-			UIEvent uiEvent = (UIEvent)gameEvent;
-			switch (uiEvent)
+			switch ((UIEvent)gameEvent)
 			{
 				case UIEvent.BuildButtonPressed:
 				{
