@@ -1190,8 +1190,8 @@ public class ParkEditor : IEventObserver
 		// 10 plus 5. For example, with worldSize 20 and x = 15, (15 - 5) / 10 + 10 gives grid
 		// column 11.
 		return new Point(
-			(int)Mathf.Round((worldSpacePosition.x - 5) / 10 + worldSize / 2),
-			(int)Mathf.Round((worldSpacePosition.z - 5) / 10) + worldSize / 2);
+			(int)Mathf.Round((worldSpacePosition.x - 5) / Tile.width + worldSize / 2),
+			(int)Mathf.Round((worldSpacePosition.z - 5) / Tile.width) + worldSize / 2);
 	}
 	
 	private Point CalculatePEGridPosition(ParkEntity parkEntity)
@@ -1201,8 +1201,8 @@ public class ParkEditor : IEventObserver
 		float worldX, worldZ;
 		// This shifts the entity's centre back to its first tile's centre before converting to a
 		// grid point. A 3-wide entity at world x 20 moves by (1.5 - 0.5) * 10 = 10 to x 10.
-		worldX = parkEntity.gameObject.transform.position.x - (peSize.x / 2f - 0.5f) * 10f;
-		worldZ = parkEntity.gameObject.transform.position.z - (peSize.y / 2f - 0.5f) * 10f;
+		worldX = parkEntity.gameObject.transform.position.x - (peSize.x / 2f - 0.5f) * Tile.width;
+		worldZ = parkEntity.gameObject.transform.position.z - (peSize.y / 2f - 0.5f) * Tile.width;
 
 		return CalculateGridPoint(new Vector3(worldX, 0f, worldZ));
 	}
@@ -1214,8 +1214,8 @@ public class ParkEditor : IEventObserver
 		// This is the inverse of CalculateGridPoint for the entity's centre. It returns the world
 		// centre of a footprint whose lowest corner is gridPosition. For example, with worldSize
 		// 20, grid x 11 and size 2, (11 - 10 + 1) * 10 gives world x 20.
-		float posX = (gridPosition.x - (float)worldSize / 2 + (float)peSize.x / 2) * 10;
-		float posZ = (gridPosition.y - (float)worldSize / 2 + (float)peSize.y / 2) * 10;
+		float posX = (gridPosition.x - (float)worldSize / 2 + (float)peSize.x / 2) * Tile.width;
+		float posZ = (gridPosition.y - (float)worldSize / 2 + (float)peSize.y / 2) * Tile.width;
 		
 		return new Vector3(posX, 0f, posZ);
 	}
@@ -1536,7 +1536,7 @@ public class ParkEditor : IEventObserver
 			// Drag distance is measured in whole tiles from where the drag began. Work is skipped
 			// until the rounded tile offset changes. For example, a drag of 14 units rounds to 1
 			// tile and a drag of 16 units rounds to 2.
-			Point gridDistance = new Point(Mathf.RoundToInt(worldDDistance.x / 10f), Mathf.RoundToInt(worldDDistance.z / 10f));
+			Point gridDistance = new Point(Mathf.RoundToInt(worldDDistance.x / Tile.width), Mathf.RoundToInt(worldDDistance.z / Tile.width));
 			if (gridDistance == currentGridDist)
 			{
 				return;
