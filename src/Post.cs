@@ -429,7 +429,7 @@ public class Post : System.IDisposable
         }
         // The limit is ten times the coaster type's maxHeight from the database. The lookup needs
         // the enum value to be a key in the database.
-        maxHeightAllowed = CoasterDatabase.CoasterLimitationsDatabase[coasterType].maxHeight * 10;
+        maxHeightAllowed = CoasterDatabase.CoasterLimitationsDatabase[coasterType].maxHeight * Tile.height;
     }
     #endregion Methods
 }
