@@ -296,8 +296,7 @@ public class PlayerNotificationPopupManager : IEventObserver
 		Version rhs = new Version(previousVersion);
 		// Components compare as integers, so "1.10" counts as newer than "1.9". Only a newer build
 		// resets the rate dismissal.
-		bool flag = lhs.CompareTo(rhs) > 0;
-		if (flag)
+		if (lhs.CompareTo(rhs) > 0)
 		{
 			HasDismissedRatePopup = false;
 			PreviousBuildVersion = applicationVersion;
