@@ -90,7 +90,7 @@ public class PlayerNotificationPopupManager : IEventObserver
 		set
 		{
 			hasDismissedRatePopup = value;
-			PlayerPrefs.SetInt("HasDismissedRatePopup", (!hasDismissedRatePopup) ? 0 : 1);
+			PlayerPrefs.SetInt(RatePopupPref, (!hasDismissedRatePopup) ? 0 : 1);
 		}
 	}
 
@@ -103,7 +103,7 @@ public class PlayerNotificationPopupManager : IEventObserver
 		set
 		{
 			previousBuildVersion = value;
-			PlayerPrefs.SetString("PreviousBuildVersion", previousBuildVersion);
+			PlayerPrefs.SetString(PreviousBuildVersionPref, previousBuildVersion);
 		}
 	}
 
@@ -129,8 +129,8 @@ public class PlayerNotificationPopupManager : IEventObserver
 
 	public void SetSettingsFromPrefs()
 	{
-		hasDismissedRatePopup = PlayerPrefs.GetInt("HasDismissedRatePopup", 0) != 0;
-		previousBuildVersion = PlayerPrefs.GetString("PreviousBuildVersion", "0.0");
+		hasDismissedRatePopup = PlayerPrefs.GetInt(RatePopupPref, 0) != 0;
+		previousBuildVersion = PlayerPrefs.GetString(PreviousBuildVersionPref, DefaultBuildVersion);
 	}
 
 	public void HandleEvent(IComparable gameEvent, object data)
@@ -159,11 +159,11 @@ public class PlayerNotificationPopupManager : IEventObserver
 			CelebrationManager.PlayLevelUpCelebration();
 			// Branch order sets priority: Facebook at exactly level 7, rate at exactly 10, then
 			// push notifications, then rate again above 10.
-			if (Account.Instance.PlayerLevel == 7 && !SocialPlatformsManager.Instance.IsFacebookConnected())
+			if (Account.Instance.PlayerLevel == levelToReachForConnectToFbPopup && !SocialPlatformsManager.Instance.IsFacebookConnected())
 			{
 				CoroutineRunner.RunCoroutine(DoShowConnectToFacebookPopup());
 			}
-			else if (Account.Instance.PlayerLevel == 10 && !IsShowingRatePopup)
+			else if (Account.Instance.PlayerLevel == levelToReachForRatePopup && !IsShowingRatePopup)
 			{
 				CoroutineRunner.RunCoroutine(DoShowRateTheAppPopup());
 			}
@@ -171,7 +171,7 @@ public class PlayerNotificationPopupManager : IEventObserver
 			{
 				StartShowingPushNotificationsPopup();
 			}
-			else if ((lastPopupShown != PopupType.RateApp || !Account.Instance.HasRescheduledNotifPopup) && Account.Instance.PlayerLevel > 10 && !IsShowingRatePopup && !hasDismissedRatePopup)
+			else if ((lastPopupShown != PopupType.RateApp || !Account.Instance.HasRescheduledNotifPopup) && Account.Instance.PlayerLevel > levelToReachForRatePopup && !IsShowingRatePopup && !hasDismissedRatePopup)
 			{
 				CoroutineRunner.RunCoroutine(DoShowRateTheAppPopup());
 			}
@@ -191,7 +191,7 @@ public class PlayerNotificationPopupManager : IEventObserver
 		// count to zero.
 		for (int clearFrames = 0; clearFrames < 3; clearFrames++)
 		{
-			while (needCheckForNextTutorial && (CelebrationManager.levelUpCeremonyOngoing || cardOpeningOngoing || needShowPushNotificationsPopup || needShowRateTheAppPopup || needShowConnectToFacebookPopup || needShowChallengePopup || ViewManager.Instance.IsActiveView(1438040387) || ViewManager.Instance.IsActiveView(1438040387) || ViewManager.Instance.IsActiveView(-1727290650) || ViewManager.Instance.IsActiveView(-1405139796) || TutorialManager.Instance.IsInSequence || !CelebrationManager.IsInNormalGameState || ViewManager.Instance.IsOverlayOpen()))
+			while (needCheckForNextTutorial && (CelebrationManager.levelUpCeremonyOngoing || cardOpeningOngoing || needShowPushNotificationsPopup || needShowRateTheAppPopup || needShowConnectToFacebookPopup || needShowChallengePopup || ViewManager.Instance.IsActiveView(ViewRegistry.PUSH_NOTIFICATIONS_POPUP) || ViewManager.Instance.IsActiveView(ViewRegistry.PUSH_NOTIFICATIONS_POPUP) || ViewManager.Instance.IsActiveView(ViewRegistry.CONNECT_FACEBOOK_POPUP) || ViewManager.Instance.IsActiveView(ViewRegistry.ANNOUNCEMENT) || TutorialManager.Instance.IsInSequence || !CelebrationManager.IsInNormalGameState || ViewManager.Instance.IsOverlayOpen()))
 			{
 				clearFrames = 0;
 				yield return null;
@@ -219,7 +219,7 @@ public class PlayerNotificationPopupManager : IEventObserver
 		// Same wait as the tutorial check, but two clear frames suffice.
 		for (int clearFrames = 0; clearFrames < 2; clearFrames++)
 		{
-			while (needShowChallengePopup && (CelebrationManager.levelUpCeremonyOngoing || cardOpeningOngoing || needShowPushNotificationsPopup || needShowRateTheAppPopup || needShowConnectToFacebookPopup || ViewManager.Instance.IsActiveView(1438040387) || ViewManager.Instance.IsActiveView(1438040387) || ViewManager.Instance.IsActiveView(-1727290650) || TutorialManager.Instance.IsInSequence || !CelebrationManager.IsInNormalGameState || ViewManager.Instance.IsOverlayOpen()))
+			while (needShowChallengePopup && (CelebrationManager.levelUpCeremonyOngoing || cardOpeningOngoing || needShowPushNotificationsPopup || needShowRateTheAppPopup || needShowConnectToFacebookPopup || ViewManager.Instance.IsActiveView(ViewRegistry.PUSH_NOTIFICATIONS_POPUP) || ViewManager.Instance.IsActiveView(ViewRegistry.PUSH_NOTIFICATIONS_POPUP) || ViewManager.Instance.IsActiveView(ViewRegistry.CONNECT_FACEBOOK_POPUP) || TutorialManager.Instance.IsInSequence || !CelebrationManager.IsInNormalGameState || ViewManager.Instance.IsOverlayOpen()))
 			{
 				clearFrames = 0;
 				yield return null;
@@ -229,7 +229,7 @@ public class PlayerNotificationPopupManager : IEventObserver
 		if (needShowChallengePopup)
 		{
 			MainHUDView.ClearScreen();
-			AnnouncementManager.Instance.ShowAnnouncement("WeeklyChallengeAnnouncement");
+			AnnouncementManager.Instance.ShowAnnouncement(WeeklyChallengeAnnouncement);
 			needShowChallengePopup = false;
 		}
 	}
@@ -260,7 +260,7 @@ public class PlayerNotificationPopupManager : IEventObserver
 			yield return null;
 		}
 		MainHUDView.ClearScreen();
-		ViewManager.Instance.AddView(1438040387, null);
+		ViewManager.Instance.AddView(ViewRegistry.PUSH_NOTIFICATIONS_POPUP, null);
 		needShowPushNotificationsPopup = false;
 	}
 
@@ -272,7 +272,7 @@ public class PlayerNotificationPopupManager : IEventObserver
 		{
 			yield return null;
 		}
-		ViewManager.Instance.AddView(-1976750527, null);
+		ViewManager.Instance.AddView(ViewRegistry.RATE_APP_POPUP, null);
 		needShowRateTheAppPopup = false;
 	}
 
@@ -284,7 +284,7 @@ public class PlayerNotificationPopupManager : IEventObserver
 		{
 			yield return null;
 		}
-		ViewManager.Instance.AddView(-1727290650, null);
+		ViewManager.Instance.AddView(ViewRegistry.CONNECT_FACEBOOK_POPUP, null);
 		needShowConnectToFacebookPopup = false;
 	}
 
