@@ -44,7 +44,7 @@ namespace Evrivik.RCTM.Views
         {
             if (achievementInfoPrefab == null)
             {
-                achievementInfoPrefab = Resources.Load<GameObject>(prefabFilePath) as GameObject;
+                achievementInfoPrefab = Resources.Load<GameObject>(prefabFilePath);
             }
         }
 
