@@ -87,7 +87,7 @@ public  class GiftFriendData : MonoBehaviour
             int softCurrency = Wallet.Instance.SoftCurrency;
             // Animates the displayed coins from the current balance to the balance plus the gift.
             // The wallet is not changed here.
-            mainHUDView.StartRefreshLerpSoftCurrency(transform.position, softCurrency, softCurrency + (int)giftAmount);
+            mainHUDView.StartRefreshLerpSoftCurrency(transform.position, softCurrency, softCurrency + giftAmount);
         }
     }
 
@@ -102,7 +102,7 @@ public  class GiftFriendData : MonoBehaviour
             int hardCurrency = Wallet.Instance.HardCurrency;
             // Tickets animate the hard-currency display in the same way, and the wallet is not
             // changed here either.
-            mainHUDView.StartRefreshLerpHardCurrency(transform.position, hardCurrency, hardCurrency + (int)giftAmount);
+            mainHUDView.StartRefreshLerpHardCurrency(transform.position, hardCurrency, hardCurrency + giftAmount);
         }
     }
 
