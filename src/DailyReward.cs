@@ -44,9 +44,9 @@ public class DailyReward : MonoBehaviour
   public void Update()
   {
     // Refreshes at most once per second after the first frame.
-    if (!this.firstUpdate && (double) Time.time < (double) this.nextTime)
+    if (!this.firstUpdate && Time.time < this.nextTime)
       return;
-    if ((bool) ((UnityEngine.Object) this.button) && (bool) ((UnityEngine.Object) this.counter))
+    if (this.button && this.counter)
     {
       TimeSpan? dailyRewardTime = this.GetNextDailyRewardTime();
       // While the daily pack is still counting down, the video pack is offered if videos can play
@@ -69,7 +69,7 @@ public class DailyReward : MonoBehaviour
             this.videoIcon.color = Color.gray;
             // The countdown is shown as whole minutes and the seconds part, e.g. 90.5 seconds
             // shows as 1 and 30.
-            this.counter.text = string.Format(Localization.Instance.GetLocalizedString("view__main_hud__video_pack__counter_message"), (object) (int) rewardTime.Value.TotalMinutes, (object) rewardTime.Value.Seconds);
+            this.counter.text = string.Format(Localization.Instance.GetLocalizedString("view__main_hud__video_pack__counter_message"), (int) rewardTime.Value.TotalMinutes, rewardTime.Value.Seconds);
           }
           else if (rewardTime.HasValue)
           {
@@ -92,7 +92,7 @@ public class DailyReward : MonoBehaviour
           this.icon.enabled = true;
           this.icon.color = Color.gray;
           // TotalHours is truncated, so 25h30m shows as 25 and 30.
-          this.counter.text = string.Format(Localization.Instance.GetLocalizedString("view__main_hud__free_pack__counter_message"), (object) (int) dailyRewardTime.Value.TotalHours, (object) dailyRewardTime.Value.Minutes);
+          this.counter.text = string.Format(Localization.Instance.GetLocalizedString("view__main_hud__free_pack__counter_message"), (int) dailyRewardTime.Value.TotalHours, dailyRewardTime.Value.Minutes);
           this.icon.GetComponent<JumpingFeedback>().enabled = false;
           this.videoIcon.enabled = false;
           this.videoIcon.GetComponent<JumpingFeedback>().enabled = false;
@@ -125,16 +125,16 @@ public class DailyReward : MonoBehaviour
 
   public void OnVideoCompletedEvent(bool wasUnityAd)
   {
-    string str = !wasUnityAd ? "VideoAdTapjoy" : "VideoAdUnity";
+    string videoAdNetwork = !wasUnityAd ? "VideoAdTapjoy" : "VideoAdUnity";
     AnalyticsWrapper.SendEvent(AnalyticsConstants.VideoAdSeenEventName, new Dictionary<string, object>()
     {
       {
         "videoAdNetwork",
-        (object) str
+        videoAdNetwork
       },
       {
         "videoAdFeature",
-        (object) "FreePack"
+        "FreePack"
       }
     });
     // A null time marks a video reward, so the daily timer is not reset.
@@ -146,20 +146,20 @@ public class DailyReward : MonoBehaviour
     // The visible video icon is what tells the tap apart as a video reward or a daily claim.
     if (this.videoIcon.enabled)
     {
-      if (!PlayerPrefsX.GetBool("AlreadySeenVideoReward"))
+      if (!PlayerPrefsX.GetBool(SHOW_VIDEO_ADD_CONFIRMATION_MESSAGE_PREF_KEY))
       {
         // Marked as seen before the dialog opens, so it shows only once even if it is dismissed.
-        PlayerPrefsX.SetBool("AlreadySeenVideoReward", true);
+        PlayerPrefsX.SetBool(SHOW_VIDEO_ADD_CONFIRMATION_MESSAGE_PREF_KEY, true);
         Localization instance = Localization.Instance;
         GameDialog gameDialog = new GameDialog(instance.GetLocalizedString("video_ad__confirmation__message"));
         gameDialog.title = instance.GetLocalizedString("video_ad__confirmation__title");
         gameDialog.acceptButtonString = instance.GetLocalizedString("generic__yes");
         gameDialog.acceptButtonCallback = new GameDialogCallback(this.PlayVideo);
         gameDialog.closeButtonCallback = new GameDialogCallback(this.DismissedVideoAdPopup);
-        ViewManager.Instance.AddView((IComparable) GameDialogView.VIEW_ID, (object) gameDialog);
+        ViewManager.Instance.AddView(GameDialogView.VIEW_ID, gameDialog);
       }
       else
-        this.PlayVideo((object) null);
+        this.PlayVideo(null);
     }
     else
     {
@@ -178,7 +178,7 @@ public class DailyReward : MonoBehaviour
     {
       {
         "acceptVideoAdAnswer",
-        (object) "Yes"
+        "Yes"
       }
     });
   }
@@ -189,7 +189,7 @@ public class DailyReward : MonoBehaviour
     {
       {
         "acceptVideoAdAnswer",
-        (object) "No"
+        "No"
       }
     });
   }
@@ -200,7 +200,7 @@ public class DailyReward : MonoBehaviour
     WaitForSeconds waitForSecondsInstance = new WaitForSeconds(1f);
     // Polls once a second until the connection check reports done.
     while (!ConnectionManager.checkingDone)
-      yield return (object) waitForSecondsInstance;
+      yield return waitForSecondsInstance;
     if (!ConnectionManager.hasInternetConnection)
       ParkManager.currentParkManager.CloseGame(Localization.Instance.GetLocalizedString("error_no_internet_connection"), "DailyReward:DismissedVideoAdPopup");
     else if (RewardVideosManager.Instance.CanPlayVideos())
@@ -234,14 +234,14 @@ public class DailyReward : MonoBehaviour
       Account.Instance.DailyRewardVideoShown = false;
       // The same key hash is used to cancel and schedule, so only one pack reminder is ever
       // pending.
-      NotificationsManager.Instance.CancelNotification("pushnotes__pack".GetHashCode());
-      NotificationsManager.Instance.ScheduleNotification(time.Value.AddHours((double) SimulationParameters.GetDailyRewardTimeIntervalInHours()), Localization.Instance.GetLocalizedString("pushnotes__pack"), "pushnotes__pack".GetHashCode());
+      NotificationsManager.Instance.CancelNotification(PACK_NOTIFICATION.GetHashCode());
+      NotificationsManager.Instance.ScheduleNotification(time.Value.AddHours(SimulationParameters.GetDailyRewardTimeIntervalInHours()), Localization.Instance.GetLocalizedString(PACK_NOTIFICATION), PACK_NOTIFICATION.GetHashCode());
     }
     else
       Account.Instance.DailyRewardVideoShown = true;
     CardPack cardPack = new CardPack();
     cardPack.Generate(cardPackOfPackId);
-    EventSystem.Dispatch<UIEvent>(UIEvent.OpenPackPressed, (object) cardPack, (object) false);
+    EventSystem.Dispatch<UIEvent>(UIEvent.OpenPackPressed, cardPack, false);
   }
 
   /// <summary>
@@ -250,28 +250,25 @@ public class DailyReward : MonoBehaviour
   /// </summary>
   private TimeSpan? GetNextDailyRewardTime()
   {
-    TimeSpan? nullable1 = new TimeSpan?();
-    DateTime? dateTime1 = TimeManager.Instance.GetDateTime();
-    if (dateTime1.HasValue)
+    TimeSpan? timeLeft = new TimeSpan?();
+    DateTime? now = TimeManager.Instance.GetDateTime();
+    if (now.HasValue)
     {
-      DateTime? rewardDateTime = Account.Instance.LastDailyRewardDateTime;
-      if (rewardDateTime.HasValue)
+      if (Account.Instance.LastDailyRewardDateTime.HasValue)
       {
-        DateTime dateTime2 = Account.Instance.LastDailyRewardDateTime.Value;
-        nullable1 = new TimeSpan?(dateTime2.AddHours((double) SimulationParameters.GetDailyRewardTimeIntervalInHours()).Subtract(dateTime1.Value));
+        timeLeft = new TimeSpan?(Account.Instance.LastDailyRewardDateTime.Value.AddHours(SimulationParameters.GetDailyRewardTimeIntervalInHours()).Subtract(now.Value));
         // A remainder longer than the interval means the stored time is in the future, such as
         // after a clock change, so it is reset to now.
-        if (nullable1.Value.TotalHours > (double) SimulationParameters.GetDailyRewardTimeIntervalInHours())
+        if (timeLeft.Value.TotalHours > SimulationParameters.GetDailyRewardTimeIntervalInHours())
         {
-          Account.Instance.LastDailyRewardDateTime = dateTime1;
-          DateTime dateTime3 = Account.Instance.LastDailyRewardDateTime.Value;
-          nullable1 = new TimeSpan?(dateTime3.AddHours((double) SimulationParameters.GetDailyRewardTimeIntervalInHours()).Subtract(dateTime1.Value));
+          Account.Instance.LastDailyRewardDateTime = now;
+          timeLeft = new TimeSpan?(Account.Instance.LastDailyRewardDateTime.Value.AddHours(SimulationParameters.GetDailyRewardTimeIntervalInHours()).Subtract(now.Value));
         }
       }
       else
-        nullable1 = new TimeSpan?(new TimeSpan());
+        timeLeft = new TimeSpan?(new TimeSpan());
     }
-    return nullable1;
+    return timeLeft;
   }
 
   /// <summary>
@@ -280,19 +277,16 @@ public class DailyReward : MonoBehaviour
   private TimeSpan? GetNextVideoRewardTime()
   {
     TimeSpan? rewardTime = new TimeSpan?();
-    DateTime? dateTime1 = TimeManager.Instance.GetDateTime();
-    if (dateTime1.HasValue)
+    DateTime? now = TimeManager.Instance.GetDateTime();
+    if (now.HasValue)
     {
-      DateTime? rewardDateTime = Account.Instance.LastVideoRewardDateTime;
-      if (rewardDateTime.HasValue)
+      if (Account.Instance.LastVideoRewardDateTime.HasValue)
       {
-        DateTime dateTime2 = Account.Instance.LastVideoRewardDateTime.Value;
-        rewardTime = new TimeSpan?(dateTime2.AddMinutes((double) SimulationParameters.GetVideoRewardTimeIntervalInMinutes()).Subtract(dateTime1.Value));
-        if (rewardTime.Value.TotalMinutes > (double) SimulationParameters.GetVideoRewardTimeIntervalInMinutes())
+        rewardTime = new TimeSpan?(Account.Instance.LastVideoRewardDateTime.Value.AddMinutes(SimulationParameters.GetVideoRewardTimeIntervalInMinutes()).Subtract(now.Value));
+        if (rewardTime.Value.TotalMinutes > SimulationParameters.GetVideoRewardTimeIntervalInMinutes())
         {
-          Account.Instance.LastVideoRewardDateTime = dateTime1;
-          DateTime dateTime3 = Account.Instance.LastVideoRewardDateTime.Value;
-          rewardTime = new TimeSpan?(dateTime3.AddMinutes((double) SimulationParameters.GetVideoRewardTimeIntervalInMinutes()).Subtract(dateTime1.Value));
+          Account.Instance.LastVideoRewardDateTime = now;
+          rewardTime = new TimeSpan?(Account.Instance.LastVideoRewardDateTime.Value.AddMinutes(SimulationParameters.GetVideoRewardTimeIntervalInMinutes()).Subtract(now.Value));
         }
       }
       else

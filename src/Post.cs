@@ -384,8 +384,7 @@ public class Post : System.IDisposable
 
     private void SetPostPrefabsByCoasterType(CoasterTypeEnum coasterType)
     {
-        CoasterTypeEnum type = coasterType;
-        switch (type)
+        switch (coasterType)
         {
             case CoasterTypeEnum.Metallic:
                 this.postPrefab = Post.PostPrefabMetallic;
@@ -430,7 +429,7 @@ public class Post : System.IDisposable
         }
         // The limit is ten times the coaster type's maxHeight from the database. The lookup needs
         // the enum value to be a key in the database.
-        maxHeightAllowed = CoasterDatabase.CoasterLimitationsDatabase[coasterType].maxHeight * 10;
+        maxHeightAllowed = CoasterDatabase.CoasterLimitationsDatabase[coasterType].maxHeight * Tile.height;
     }
     #endregion Methods
 }

@@ -157,7 +157,7 @@ public class Train : MonoBehaviour
         
         // This is the spline length in world units; the loop below takes one sample per unit, so a
         // track 120 long gives 121 points.
-        double totalPercent = computer.CalculateLength(0, 1, 1, null);
+        double totalLength = computer.CalculateLength(0, 1, 1, null);
         Matrix4x4 worldToLocalMatrix = transform.worldToLocalMatrix;
 
         if (substitute != null)
@@ -170,7 +170,7 @@ public class Train : MonoBehaviour
             TrackPoint newTrackPoint = new TrackPoint(worldToLocalMatrix * (firstPoint.position.toVector4(1.0f)), worldToLocalMatrix * firstPoint.direction, worldToLocalMatrix * firstPoint.normal);
             trackPoints.Add(newTrackPoint);
 
-            for (int i = 1; i <= totalPercent; ++i)
+            for (int i = 1; i <= totalLength; ++i)
             {
                 substitute.SetDistance(i);
                 TrackPoint newPoint = new TrackPoint(worldToLocalMatrix * (substitute.followResult.position.toVector4(1.0f)), worldToLocalMatrix * substitute.followResult.direction, worldToLocalMatrix * substitute.followResult.normal);
@@ -199,7 +199,7 @@ public class Train : MonoBehaviour
                    
                     // A spline of zero length leaves the follower's own settings as they are; in
                     // every case it is disabled, because Update places the wagons itself.
-                    if (totalPercent != 0)
+                    if (totalLength != 0)
                     {
                         splineUser.autoFollow = false;
                         splineUser.updateMethod = SplineUser.UpdateMethod.Update;
@@ -382,7 +382,7 @@ public class Train : MonoBehaviour
         float maxBanking = float.MinValue;
         float averageBanking = 0f;
 
-        bool temp = false;
+        bool inDrop = false;
 
         // Skips the points before NonEditableNodesIndex and the last point, since on a closed
         // spline the last point repeats the first.
@@ -420,16 +420,16 @@ public class Train : MonoBehaviour
                     totalAirTime++;
                 }
 
-                // temp remembers that a drop is under way, so a long descent counts once; it
+                // inDrop remembers that a drop is under way, so a long descent counts once; it
                 // clears when the track stops going down.
-                if (!temp && pointPos.y + speedMetersPerPoint * MinDistanceForDrop < previousPointPos.y)
+                if (!inDrop && pointPos.y + speedMetersPerPoint * MinDistanceForDrop < previousPointPos.y)
                 {
                     totalDrops++;
-                    temp = true;
+                    inDrop = true;
                 }
-                else if (temp && previousPointPos.y <= pointPos.y)
+                else if (inDrop && previousPointPos.y <= pointPos.y)
                 {
-                    temp = false;
+                    inDrop = false;
                 }
             }
 
@@ -458,10 +458,8 @@ public class Train : MonoBehaviour
         int trackArrayTestLength = trackPoints.Count;
         float tickDt = 0.1f;
 
-        TrackPoint startPoint = trackPoints[0];
-        float currentHeightLoop = startPoint.position.y;
-        TrackPoint initialTrackpoint = trackPoints[0];
-        float previousHeightLoop = initialTrackpoint.position.y;
+        float currentHeightLoop = trackPoints[0].position.y;
+        float previousHeightLoop = trackPoints[0].position.y;
         float currentTestSpeed = 0.0f;
         float previousTestSpeed = 0.0f;
         float averagedTestSpeed = 0.0f;
@@ -476,8 +474,8 @@ public class Train : MonoBehaviour
         Matrix4x4 localToWorldMatrix = transform.localToWorldMatrix;
 
         // Runs the same speed model as Update on a fixed 0.1 step, from index 0 with no wrapping,
-        // until the position passes the last point; the duration is the number of steps after the
-        // first.
+        // until the position passes the last point; the duration adds tickDt (0.1) for every step
+        // after the first.
         while (trackArrayTestIndex < trackArrayTestLength)
         {
             previousWagonPos = unroundedWagonPos;
@@ -539,7 +537,7 @@ public class Train : MonoBehaviour
         resultTrackParameters.averageSpeed = averagedTestSpeed;
         resultTrackParameters.drops = totalDrops;
         resultTrackParameters.duration = totalTestDuration;
-        resultTrackParameters.length = (float)totalDistance;
+        resultTrackParameters.length = totalDistance;
 
         resultTrackParameters.completed = true;
         return resultTrackParameters;

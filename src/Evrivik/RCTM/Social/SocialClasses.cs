@@ -117,8 +117,7 @@ namespace Evrivik.RCTM.Social
 			Coins = Wallet.Instance.SoftCurrency;
 			Tickets = Wallet.Instance.HardCurrency;
 
-			var data = SaveData<PlayerBasicInfo, PlayerBasicInfoSaveData>.CreateSaveDataObject(this);
-		    data.Save();
+			SaveData<PlayerBasicInfo, PlayerBasicInfoSaveData>.CreateSaveDataObject(this).Save();
 		}
 
 		/// <summary>
@@ -166,7 +165,7 @@ namespace Evrivik.RCTM.Social
 				return;
 			}
 	
-			for (int i = 0, oi = saveData.playerID.Count; i < oi; i++)
+			for (int i = 0, count = saveData.playerID.Count; i < count; i++)
 			{
 				this.mappingPlayerIDToDateTime.Add(saveData.playerID[i], saveData.dateTimes[i]);
 			}
@@ -189,8 +188,7 @@ namespace Evrivik.RCTM.Social
 	
 			mappingPlayerIDToDateTime[playerID] = JsonUtilityX.DateTime2String(dateTime);
 	
-			var data = SaveData<PlayerGiftingInfo, PlayerGiftingInfoSaveData>.CreateSaveDataObject(this);
-		    data.Save();
+			SaveData<PlayerGiftingInfo, PlayerGiftingInfoSaveData>.CreateSaveDataObject(this).Save();
 		}
 	
 		public bool CanGiftPlayer(FriendInfo frendInfo)

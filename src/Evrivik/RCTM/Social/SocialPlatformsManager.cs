@@ -833,7 +833,7 @@ namespace Evrivik.RCTM.Social
                 request = new UpdateUserDataRequest()
                 {
                     Data = new Dictionary<string, string>(playfabData),
-                    Permission = (!IsPrivate) ? (UserDataPermission?)(UserDataPermission.Public) : UserDataPermission.Private
+                    Permission = (!IsPrivate) ? UserDataPermission.Public : UserDataPermission.Private
                 };
 
             }
@@ -1075,9 +1075,8 @@ namespace Evrivik.RCTM.Social
                     if (numberOfTries > 0)
                     {
 
-                        string userPlayfabId_ = userPlayfabID;
                         numberOfTries = numberOfTries - 1;
-                        CoroutineRunner.RunCoroutine(GetPlayfabUserData(userPlayfabId_, numberOfTries));
+                        CoroutineRunner.RunCoroutine(GetPlayfabUserData(userPlayfabID, numberOfTries));
                     }
                     else
                     {
@@ -1092,9 +1091,8 @@ namespace Evrivik.RCTM.Social
 
                 if (numberOfTries > 0)
                 {
-                    string userPlayfabId_ = userPlayfabID;
                     numberOfTries = numberOfTries - 1;
-                    CoroutineRunner.RunCoroutine(GetPlayfabUserData(userPlayfabId_, numberOfTries));
+                    CoroutineRunner.RunCoroutine(GetPlayfabUserData(userPlayfabID, numberOfTries));
                 }
                 else
                 {
@@ -1107,7 +1105,7 @@ namespace Evrivik.RCTM.Social
         private void CopyPlayerBasicInfoFromUserSave()
         {
             var playerBasicInfoData = new PlayerBasicInfoSaveData();
-            var loadedDataString = SaveManager.SaveManager.LoadBySaveDataName("PlayerBasicInfoSaveData.gd");
+            var loadedDataString = SaveManager.SaveManager.LoadBySaveDataName(PlayerBasicInfo.PlayerBasicInfoSaveKey);
             if (loadedDataString.Length > 0)
             {
                 JsonUtility.FromJsonOverwrite(loadedDataString, playerBasicInfoData);
@@ -1691,7 +1689,7 @@ namespace Evrivik.RCTM.Social
                 checksum = string.Empty;
             }
             string PlayfabID = this.PlayerBasicInfo.PlayfabId;
-            if (PlayfabID != null && PlayfabID != "N/A")
+            if (PlayfabID != null && PlayfabID != PlayerBasicInfo.UnknownPlayerId)
             {
                 PlayerPrefs.SetString(PLAYER_SAVE_GAME_PLAYER_ID_KEY, PlayfabID);
             }
@@ -1760,7 +1758,7 @@ namespace Evrivik.RCTM.Social
 
         private IEnumerator TrackPlayfabIdChanges(string oldValue, string newValue)
         {
-            if (oldValue != "N/A" && newValue != "N/A")
+            if (oldValue != PlayerBasicInfo.UnknownPlayerId && newValue != PlayerBasicInfo.UnknownPlayerId)
             {
 
                 float currentWaitBetweenGetUserDataCalled = Time.unscaledTime - lastTimeGetUserDataCalled;
