@@ -219,15 +219,14 @@ public class CoasterSupportsManager : MonoBehaviour
 		{
 			postList.Remove(post);
 			post.Dispose();
-			// Shifts only after a post was found at index. If none was found, later indexes stay
-			// unshifted.
-			int count = postList.Count;;
-			for (int i = 0; i < count; i++)
+		}
+		// Later posts shift down whether or not a post stood at index, as the points do.
+		int count = postList.Count;;
+		for (int i = 0; i < count; i++)
+		{
+			if (postList[i].pointIndex >= index)
 			{
-				if (postList[i].pointIndex >= index)
-				{
-					postList[i].pointIndex -= 1;
-				}
+				postList[i].pointIndex -= 1;
 			}
 		}
 	}
