@@ -162,6 +162,8 @@ public class ParkEditor : IEventObserver
 		
 		UnregisterInputEvents();
 
+		StopCheckParkEntitiesConnections();
+
 		InfluenceSystem.Instance.Dispose();
 		
 		currentParkEntity = null;
@@ -407,6 +409,7 @@ public class ParkEditor : IEventObserver
 							{
 								if(currentParkEntity != null)
 								{
+									worldObject.RemoveParkEntity(currentGridPosition, currentParkEntity.GetRotation(), currentParkEntity);
 									currentParkEntity.Dispose();
 								}
 								
@@ -1297,7 +1300,7 @@ public class ParkEditor : IEventObserver
 			WorldBlock currentBlock = worldObject.GetBlockAtPosition(worldPosition);
 			
 			// A fence placed on a path tile removes that path from pathfinding.
-			if (currentBlock.GetTileTextureType() == ParkConstants.TileTextureType.Path)
+			if (currentBlock != null && currentBlock.GetTileTextureType() == ParkConstants.TileTextureType.Path)
 			{
 				removedPaths.Add(currentBlock);
 			}
@@ -1565,7 +1568,8 @@ public class ParkEditor : IEventObserver
 			WorldBlock currentBlock = worldObject.GetBlockAtPosition(worldPosition);
 			
 			if (currentBlock != null && currentBlock.CanPlacePathOn() 
-				&& currentBlock.GetTileTextureType() != textureToPaint)
+				&& currentBlock.GetTileTextureType() != textureToPaint
+				&& !currentBlock.HasFence())
 			{
 				if (textureToPaint == ParkConstants.TileTextureType.Path)
 				{
@@ -1584,7 +1588,7 @@ public class ParkEditor : IEventObserver
 			Vector3 worldPosition = CameraUtils.ScreenToGround(curDragPos, 0f);
 			
 			WorldBlock currentBlock = worldObject.GetBlockAtPosition(worldPosition);
-			if (currentBlock.GetTileTextureType() == ParkConstants.TileTextureType.Path)
+			if (currentBlock != null && currentBlock.GetTileTextureType() == ParkConstants.TileTextureType.Path)
 			{
 				removedPaths.Add(currentBlock);
 			}

@@ -375,6 +375,26 @@ namespace Game.Tests
             Assert.Equal("0", PlayerSession.Shown(output, "InfoPanelView", "cashFlowText"));
         }
 
+        // Zoomed out, the top of the screen shows ground beyond the park's grid.
+        [Fact]
+        public void PaintingFencesBeyondTheParksEdgeLeavesTheToolOpen()
+        {
+            string output = Play(Start, Do(
+                "pinch 540 960 800 100",
+                "frames 30",
+                "call MainHUDView(Clone) UI_TerraformButton",
+                "frames 20",
+                "call TerraformToolSelectionHUDView(Clone) UI_FenceTool",
+                "touch 540 20",
+                "frames 5",
+                "drag 100 20 1000 20",
+                "frames 5",
+                "show"));
+
+            Assert.Contains("[TerraformEditorView]", LastShownViews(output));
+            Assert.DoesNotContain("Exception", output);
+        }
+
         [Fact]
         public void BuyingALandPlotBesideTheParkTakesItsCost()
         {
