@@ -748,7 +748,7 @@ public class ParkEntityDataButton : BaseView
                         buildButton.transform.parent.gameObject.SetActive(false);
                     }
                 }
-                else if (maxCountLabel && GetPlacingNumber() >= placingLimitation[0])
+                else if (maxCountLabel && placingLimitation[0] > 0 && GetPlacingNumber() >= placingLimitation[0])
                 {
                     if (entityData is BYOCoasterData || entityData is BlueprintCoasterData)
                     {
