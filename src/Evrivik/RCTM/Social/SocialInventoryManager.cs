@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Copper.Module.ViewManagerSystem;
 using Evrivik.RCTM.Gift;
 using Evrivik.RCTM.Player;
 using PlayFab;
@@ -212,7 +213,7 @@ namespace Evrivik.RCTM.Social
             });
         }
 
-        public void GiftCardPack(string targetPlayerID, Action onSuccessAction = null)
+        public void GiftCardPack(string targetPlayerID, Action onSuccessAction = null, Action onFailAction = null)
         {
             try
             {
@@ -234,9 +235,15 @@ namespace Evrivik.RCTM.Social
                     }
                 };
 
-                // On failure GiftCardPackError builds a message but never shows it, and
-                // onSuccessAction is not called.
-                PlayFabClientAPI.ExecuteCloudScript(request, successAction, GiftCardPackError);
+                // On failure GiftCardPackError shows the server's message, and onFailAction runs.
+                PlayFabClientAPI.ExecuteCloudScript(request, successAction, (error) =>
+                {
+                    GiftCardPackError(error);
+                    if (onFailAction != null)
+                    {
+                        onFailAction();
+                    }
+                });
             }
             catch (Exception)
             {
@@ -256,6 +263,7 @@ namespace Evrivik.RCTM.Social
                     }
                 }
             }
+            ViewManager.Instance.AddView(GameDialogView.VIEW_ID, new GameDialog(errorPopupMessage));
         }
 
         /// <summary>

@@ -88,6 +88,10 @@ namespace Evrivik.RCTM.Views
 				giftingInfo.AddPlayerGifted(friendID, TimeManager.Instance.GetDateTime());
 				sendingGift = false;
 				RefreshSendGiftButton();
+			}, () =>
+			{
+				sendingGift = false;
+				RefreshSendGiftButton();
 			});
 		}
 
